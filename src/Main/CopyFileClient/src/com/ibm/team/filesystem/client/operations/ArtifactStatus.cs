@@ -1,0 +1,9 @@
+namespace com.ibm.team.filesystem.client.operations
+{
+    public enum ArtifactStatus
+    {
+        Outgoing,
+        Incoming,
+        Suspended
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace com.ibm.team.filesystem.client
+{
+	/// <summary>
+	/// EventArgs class carrying a copy file area
+	/// </summary>
+	public class CfaEventArgs : System.EventArgs
+	{
+		readonly string copyFileArea;
+
+		public CfaEventArgs(string cfa)
+		{
+			this.copyFileArea = cfa;
+		}
+
+        public string CopyFileArea
+        {
+            get
+            {
+                return this.copyFileArea;
+            }
+        }
+	}
+}

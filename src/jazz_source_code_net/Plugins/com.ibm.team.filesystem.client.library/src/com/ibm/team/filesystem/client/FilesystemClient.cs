@@ -1,0 +1,421 @@
+namespace com.ibm.team.filesystem.client {
+    using com.ibm.team.filesystem.rest.client.conflict;
+    using com.ibm.team.filesystem.client.rest.parameters;
+    using com.ibm.team.foundation.core.operationrunner;
+    using com.ibm.team.filesystem.client.resources;
+    using com.ibm.team.scm.rest.dto;
+    using com.ibm.team.repository.common;
+    using com.ibm.team.repository.client.internalimpl;
+    using com.ibm.team.repository.client;
+    using com.ibm.team.scm.client;
+    using com.ibm.team.filesystem.rest.client.resource;
+    using com.ibm.team.filesystem.rest.client.sync;
+    using com.ibm.team.repository.common.exception;
+    using com.ibm.team.foundation.dtos;
+    using com.ibm.team.repository.service.rest.internalimpl;
+    using com.ibm.team.filesystem.rest.client.share;
+    using com.ibm.team.scm;
+    using com.ibm.team.scm.common;
+    using System;
+    using com.ibm.team.filesystem.service.rest;
+    using com.ibm.team.filesystem.rest.client.core;
+    using com.ibm.team.filesystem.client.dilemma;
+
+    public partial class FilesystemClient {
+        public com.ibm.team.filesystem.rest.client.conflict.ResolveWithProposedResultDTO ResolveWithProposed(string cfa, com.ibm.team.filesystem.client.rest.parameters.ParmsResolveWithProposed parms, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_resolve_with_proposed, 10);
+            try {
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2)));
+                return fsRestClient.postResolveWithProposed(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8)));
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+
+        public com.ibm.team.filesystem.rest.client.conflict.ResolveAsMergedResultDTO ResolveAsMerged(string cfa, com.ibm.team.filesystem.client.rest.parameters.ParmsResolveAsMerged parms, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_resolve_conflicts, 10);
+            try {
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2)));
+                return fsRestClient.postResolveAsMerged(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8)));
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+
+        public com.ibm.team.scm.rest.dto.VersionableDTO GetRemoteItemInfo(com.ibm.team.repository.common.ITeamRepository repository, string resourcePath, string sandboxPath, string wsItemId, string targetWsItemId, string targetRepositoryUri, string compItemId, string remotePath, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            if (string.IsNullOrEmpty(resourcePath) || string.IsNullOrEmpty(sandboxPath) || string.IsNullOrEmpty(wsItemId) || string.IsNullOrEmpty(compItemId) || string.IsNullOrEmpty(remotePath) || repository == null) {
+                return null;
+            }
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.GET_LATEST_STATUS, 20);
+
+            bool useDocument;
+            if (string.IsNullOrEmpty(targetWsItemId) || string.IsNullOrEmpty(targetRepositoryUri)) {
+                string destRef = null;
+                useDocument = false;
+                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out useDocument, out targetWsItemId, out destRef, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))))) {
+                    return null;
+                }
+            }
+
+            com.ibm.team.scm.rest.dto.VersionableDTO remoteVersionInfo = null;
+            try {
+                com.ibm.team.repository.common.ITeamRepository targetRepository = com.ibm.team.repository.client.internalimpl.TeamRepositoryClient.DefaultInstance.GetTeamRepository(targetRepositoryUri);
+                if (targetRepository != null) {
+                    remoteVersionInfo = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetVersionableForPath(targetRepository, targetWsItemId, compItemId, remotePath, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))));
+                }
+            } catch (Exception ex) {
+                com.ibm.team.RTC.NET.diagnostic.RTCTrace.Exception(ex);
+            }
+            monitor.Done();
+            return remoteVersionInfo;
+        }
+
+        public string GetPreviousInRepositoryFile(string copyFileArea, string resourcePath) {
+            com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, null);
+            if (string.IsNullOrEmpty(resourceProperties.StateId)) {
+                throw new System.Exception(System.String.Format(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_resource_not_shared, resourcePath));
+            }
+            string baseStateId = null;
+            object sync;
+            FilesystemClient.SyncStatus? syncStatus = this.GetSyncStatus(copyFileArea, resourcePath, out sync, null);
+            switch (syncStatus) {
+                case FilesystemClient.SyncStatus.Outgoing:
+                    com.ibm.team.filesystem.rest.client.sync.ChangeSyncDTO changeSync = sync as com.ibm.team.filesystem.rest.client.sync.ChangeSyncDTO;
+                    baseStateId = changeSync.BeforeStateId;
+                    break;
+                case FilesystemClient.SyncStatus.Conflict:
+                    com.ibm.team.filesystem.rest.client.sync.ConflictSyncDTO conflictSync = sync as com.ibm.team.filesystem.rest.client.sync.ConflictSyncDTO;
+                    baseStateId = conflictSync.CommonAncestorVersionableStateId;
+                    break;
+                default:
+                    baseStateId = resourceProperties.StateId;
+                    break;
+            }
+            return this.GetRemoteFile(copyFileArea, resourcePath, baseStateId, null);
+        }
+
+        private string GetRemoteFile(string copyFileArea, string resourcePath, string stateId, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_merge_output, 5);
+            try {
+                com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2))));
+                if (resourceProperties.Shared) {
+                    com.ibm.team.filesystem.rest.client.core.ShareDTO shareable = resourceProperties.Share;
+                    com.ibm.team.repository.client.ITeamRepositoryClient repositoryClient = com.ibm.team.repository.client.internalimpl.TeamRepositoryClient.DefaultInstance;
+                    com.ibm.team.repository.common.ITeamRepository repository = repositoryClient.GetTeamRepositoryById(shareable.RepositoryId);
+                    if (repository == null) {
+                        throw new com.ibm.team.repository.common.exception.UnknownRepositoryException(shareable.RepositoryId, com.ibm.team.repository.client.TeamPlatform.GetTeamRepositoryClient().GetTeamRepositories());
+                    }
+                    string fileName = PathUtil.GetFileNameFromPath(resourceProperties.FullPath);
+                    return this.GetRemoteFile(repository, shareable.ContextItemId, shareable.ComponentItemId, resourceProperties.ItemId, stateId, fileName, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2))));
+                }
+                throw new System.Exception(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_file_not_shared);
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+
+        public string GetRemoteFile(com.ibm.team.repository.common.ITeamRepository repository, string workspaceId, string componentId, string itemId, string stateId, string fileName, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            if (fileName == null || fileName.Contains(System.IO.Path.DirectorySeparatorChar.ToString())) {
+                throw new System.ArgumentException(System.String.Format(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_invalid_file_name, fileName));
+            }
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_load_remote_file, 4);
+            string filePath;
+            try {
+                monitor.Subtask = (com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_create_temp_folder);
+                string repoFolder =com.ibm.team.foundation.core.io.ResilientPath.Combine(System.IO.Path.GetTempPath(), ".jazz");
+                if (!System.IO.Directory.Exists(repoFolder)) {
+                    System.IO.Directory.CreateDirectory(repoFolder);
+                }
+                monitor.Worked(1);
+
+                string folderForFileState =com.ibm.team.foundation.core.io.ResilientPath.Combine(repoFolder, (itemId + stateId));
+                if (!System.IO.Directory.Exists(folderForFileState)) {
+                    System.IO.Directory.CreateDirectory(folderForFileState);
+                }
+                monitor.Worked(1);
+
+                filePath = com.ibm.team.foundation.core.io.ResilientPath.Combine(folderForFileState, fileName);
+
+                // delete previous file, if it exists
+                System.IO.FileInfo repoFileInfo = new System.IO.FileInfo(filePath);
+                if (repoFileInfo.Exists) {
+                    if ((repoFileInfo.Attributes & System.IO.FileAttributes.ReadOnly) != 0) {
+                        repoFileInfo.Attributes &= ~System.IO.FileAttributes.ReadOnly;
+                    }
+                    try {
+                        repoFileInfo.Delete();
+                    } catch (System.Exception ex) {
+                        com.ibm.team.RTC.NET.diagnostic.RTCTrace.Msg(System.Diagnostics.TraceLevel.Info, "Failed to delete file at path: " + filePath + ": " + ex);
+                        return filePath;
+                    }
+                }
+
+                if (string.IsNullOrEmpty(stateId)) {
+                    return System.IO.Path.GetTempFileName();
+                }
+                com.ibm.team.repository.service.rest.ServiceInterfaceManager manager = com.ibm.team.repository.service.rest.internalimpl.RepositoryRestServiceProxy.DefaultInstance.GetServiceInterfaceManagerForRepository(repository);
+                com.ibm.team.filesystem.service.@internal.rest.IFilesystemContentService contentService = manager.GetRemoteContentRestServiceInterface<com.ibm.team.filesystem.service.@internal.rest.IFilesystemContentService>();
+                com.ibm.team.filesystem.service.@internal.rest.ParmsGetContentForFileState parms = new com.ibm.team.filesystem.service.@internal.rest.ParmsGetContentForFileState();
+                parms.itemId = (itemId);
+                parms.stateId = (stateId);
+
+                byte[] content = null;
+                bool isContentDeleted = false;
+                try {
+                    content = contentService.getContent(parms,workspaceId,componentId, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2)));
+                } catch (com.ibm.team.foundation.dtos.VersionedContentDeletedException) {
+                    isContentDeleted = true;
+                }
+                using (System.IO.FileStream fileStream = System.IO.File.Create(filePath)) {
+                    if (!isContentDeleted) {
+                        using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(fileStream)) {
+                            writer.Write(content);
+                        }
+                    } else {
+                        using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileStream)) {
+                            writer.Write(com.ibm.team.filesystem.client.resources.FilesystemClientResources.VersionedContentDeletedMessage);
+                        }
+                    }
+                }
+                repoFileInfo.Attributes |= System.IO.FileAttributes.ReadOnly;
+            }
+            finally {
+                monitor.Done();
+            }
+            return filePath;
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO GetResourceProperties(string copyFileArea, string resourcePath, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            return this.GetResourceProperties(copyFileArea, resourcePath, false, monitor);
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            return this.GetResourceProperties(copyFileArea, resourcePaths, false, monitor);
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO GetResourceProperties(string copyFileArea, string resourcePath, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] resourcesProperties = this.GetResourceProperties(copyFileArea, new string[] { resourcePath }, computeFully, monitor);
+            if (resourcesProperties != null && resourcesProperties.Length > 0) {
+                return resourcesProperties[0];
+            }
+            return null;
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
+            try {
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
+                parms.fullResourcePaths = resourcePaths;
+                parms.computeFully = computeFully;
+
+                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+
+                return resourcesDTO.ResourceProperties;
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string[] resourcePaths, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
+            try {
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
+                parms.fullResourcePaths = resourcePaths;
+                parms.computeFully = false;
+
+                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+
+                return resourcesDTO.ResourceProperties;
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string copyFileArea, string[] osPaths, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 8);
+            try {
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
+                parms.fullResourcePaths = osPaths;
+                parms.computeFully = computeFully;
+
+                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+
+                return resourcesDTO.ResourceProperties;
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+
+        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertyChangeResultDTO SetResourceProperties(string sandbox, string resourcePath, com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange change, com.ibm.team.filesystem.client.dilemma.InvalidMimeTypeDilemma dilemma, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_update_properties, 5);
+            try {
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyUpdates updates = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyUpdates();
+                if (change == null) change = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange();
+                change.sandboxPath = sandbox;
+                change.filePath = resourcePath;
+                com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange[] propertyChanges = { change };
+                updates.resourcePropertyChanges = propertyChanges;
+                updates.invalidMimeTypeDilemmaHandler = dilemma.Instruction;
+
+                return fsRestClient.postResourceProperties(updates, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+		
+        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToNewComponent(string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, com.ibm.team.scm.Workspace workspace, string componentName, com.ibm.team.scm.common.SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_sharing, 100);
+            try {
+                com.ibm.team.filesystem.rest.client.core.ComponentDTO compDTO;
+                CreateNewComponentForWorkspace(repository, workspace, componentName, componentScope, out compDTO, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30))));
+                com.ibm.team.scm.Component component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, (workspace.ItemId), compDTO.ItemId, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 20)));
+                return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30)));
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+		
+        /**
+             * Share one or more projects to an existing workspace/component pair.
+             * @param copyFileArea The path to the root folder where the sharing process should take place.
+             * @param repository The repository instance of the registered in which the sharing process should take place.
+             * @param workspace The workspace to share the project to.
+             * @param component The component to share the project to.
+             * @param checkInNewShareChildren If set to true, the sharing process will be considered complete and will check-in children.  Use this if
+             * 								  the projects being shared to workspace/component pair have no conflicts.
+             * @param shareRoots The project directories to be shared.
+             * @param ignoreRules The ignore rules to persist in the share mappings. 
+             * @param monitor
+             * @return Returns a ShareResult containing the report from the server on the sharing state.
+             */
+        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToComponent(string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, com.ibm.team.scm.Workspace workspace, com.ibm.team.scm.Component component, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules,  com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            // we don't monitor here since we are delegating all this out to "public" sharing
+            return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, (monitor));
+        }
+		
+        private com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToComponent(string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, string workspaceItemId, com.ibm.team.scm.Component component, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            try {
+                com.ibm.team.filesystem.client.rest.parameters.ParmsShareRequest shareRequest = new com.ibm.team.filesystem.client.rest.parameters.ParmsShareRequest();
+                shareRequest.workspace = new com.ibm.team.filesystem.client.rest.parameters.ParmsWorkspace();
+                shareRequest.workspace.repositoryUrl = (repository.ConnectionInfo.RepositoryURI);
+                shareRequest.workspace.workspaceItemId = (workspaceItemId);
+
+                if (component.ItemId.Equals("new")) {
+                    shareRequest.componentName = (component.Name);
+                } else {
+                    shareRequest.componentItemId = (component.ItemId);
+                    shareRequest.parentFolderItemId = (component.RootFolder.ItemId);
+                }
+
+                string[] relShareRoots = new string[shareRoots.Length];
+                for (int index = 0; index < shareRoots.Length; index++) {
+                    string currentRoot = shareRoots[index];
+                    relShareRoots[index] = (com.ibm.team.foundation.core.io.ResilientPath.IsPathRooted(currentRoot) == true) ? this.GetRelativePath(currentRoot, copyFileArea) : currentRoot;
+                }
+
+                shareRequest.itemsToShare = (relShareRoots);
+                shareRequest.sandboxPath = (copyFileArea);
+                shareRequest.ignoreRules = (ignoreRules);
+
+                com.ibm.team.filesystem.client.rest.parameters.ParmsShareRequest[] parmsShareRequest = { shareRequest };
+
+                // Share to the new WS/Component
+                com.ibm.team.filesystem.rest.client.share.ShareResultDTO result = this.Share(copyFileArea, checkInNewShareChildren, parmsShareRequest, monitor);
+                return result;
+            }
+            catch (System.Exception ex) {
+                com.ibm.team.RTC.NET.diagnostic.RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, ex.ToString());
+                throw;
+            }
+        }
+
+        /**
+             * Create a new workspace/component pair and share to it.
+             * @param copyFileArea The path to the root folder where the sharing process should take place.
+             * @param repository The repository instance of the registered in which the sharing process should take place.
+             * @param checkInNewShareChildren If set to true, the sharing process will be considered complete and will check-in children.  Use this if
+             * 								  the projects being shared to workspace/component pair have no conflicts.
+             * @param shareRoots The project directories to be shared.
+             * @param seedWorkspace The workspace to use as the seed workspace.
+             * @param monitor
+             * @return Returns a ShareResult containing the report from the server on the sharing state.
+             */
+		
+        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, string newWorkspaceName, com.ibm.team.scm.Workspace seedWorkspace, com.ibm.team.scm.Component component, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            return ShareToNewWorkspace(ref workspace, copyFileArea, repository, newWorkspaceName, seedWorkspace, component, null, checkInNewShareChildren, shareRoots, ignoreRules, (monitor));	
+        }
+		
+        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, string newWorkspaceName, com.ibm.team.scm.Workspace seedWorkspace, com.ibm.team.scm.Component component, com.ibm.team.scm.common.SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_sharing, 100);
+            try {
+                bool createNewComponent = false;
+                // Get access to the REST service interfaces
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+
+                // component check before workspace checking...
+                if (component == null) {
+                    createNewComponent = true;
+                } else {
+                    if ((component.ItemId) == ("new")) {
+                        // Create a new component
+                        com.ibm.team.filesystem.rest.client.core.ComponentDTO compDTO;
+                        CreateNewComponentForWorkspace(repository, seedWorkspace, component.Name, null, out compDTO, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 6))));
+                        if (compDTO != null) {
+                            (component.ItemId) = (compDTO.ItemId);
+                        }
+                    } else {
+                        monitor.Worked(9);
+                    }
+                }
+
+                // Create a new workspace
+                com.ibm.team.filesystem.rest.client.core.WorkspaceDetailsDTO result = CreateWorkspaceDetails(repository, newWorkspaceName, null, false, null, null, null, seedWorkspace, true, null, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5))));
+                workspace = (result.ItemId);
+
+                if (!createNewComponent && result.Components != null) {
+                    for (int index = 0; index < result.Components.Count; index++) {
+                        com.ibm.team.filesystem.rest.client.core.WorkspaceComponentDTO currentComponentDTO = (com.ibm.team.filesystem.rest.client.core.WorkspaceComponentDTO)result.Components[index];
+                        if ((currentComponentDTO.ItemId) == (component.ItemId)) {
+                            com.ibm.team.scm.FolderHandle folderHandle = new com.ibm.team.scm.FolderHandle();
+                            (folderHandle.ItemId) = (currentComponentDTO.RootFolder);
+                            component.RootFolder = folderHandle;
+                            break;
+                        }
+                    }
+                }
+
+                // Create new component if necessary after finding the workspace UUID
+                if (createNewComponent) {
+                    // Find the new workspace
+                    com.ibm.team.scm.rest.dto.WorkspaceDTO newWorkspace = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetWorkspace(repository, workspace, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 3))));
+                    if (newWorkspace != null) {
+                        com.ibm.team.filesystem.rest.client.core.ComponentDTO newComponentDTO;
+                        CreateNewComponentForWorkspace(repository, newWorkspace.Workspace, newWorkspaceName, componentScope, out newComponentDTO, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5))));
+                        if (newComponentDTO != null) {
+                            component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, result.ItemId, newComponentDTO.ItemId, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))));
+                        }
+                    }
+                }
+
+                com.ibm.team.filesystem.rest.client.share.ShareResultDTO shareResult = ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 80)));
+
+                return shareResult;
+            }
+            finally {
+                monitor.Done();
+            }
+        }
+    }
+}
