@@ -43,6 +43,7 @@ namespace com.ibm.team.filesystem.client
             daemonConnection.Disconnecting += OnDaemonDisconnecting;
 
             Connected += SynchronizeLoginStates;
+            Connected += CheckVersion;
 
             Disconnecting += PostShutdown;
         }

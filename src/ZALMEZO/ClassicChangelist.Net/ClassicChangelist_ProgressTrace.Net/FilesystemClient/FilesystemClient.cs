@@ -283,11 +283,6 @@ namespace com.ibm.team.filesystem.client {
             return GetRelativePath(path, GetCopyFileArea(path));
         }
 
-        public enum SyncStatus
-        {
-            Incoming, Outgoing, Conflict, Unresolved
-        }
-
         /// <summary>
         /// Gets the sync status for the specified resource contained in the file
         /// system sandbox identified by the given copy file area.

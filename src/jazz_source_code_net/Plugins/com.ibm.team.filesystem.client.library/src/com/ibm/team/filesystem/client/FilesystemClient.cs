@@ -385,7 +385,7 @@ namespace com.ibm.team.filesystem.client {
                 workspace = (result.ItemId);
 
                 if (!createNewComponent && result.Components != null) {
-                    for (int index = 0; index < result.Components.Count; index++) {
+                    for (int index = 0; index < result.Components.Length; index++) {
                         com.ibm.team.filesystem.rest.client.core.WorkspaceComponentDTO currentComponentDTO = (com.ibm.team.filesystem.rest.client.core.WorkspaceComponentDTO)result.Components[index];
                         if ((currentComponentDTO.ItemId) == (component.ItemId)) {
                             com.ibm.team.scm.FolderHandle folderHandle = new com.ibm.team.scm.FolderHandle();

@@ -1,0 +1,33 @@
+// Stand-in for the Jazz SDK's com.ibm.team.filesystem.rest.client.resource (the daemon's answers about sandbox resources).
+using com.ibm.team.filesystem.rest.client.core;
+
+namespace com.ibm.team.filesystem.rest.client.resource
+{
+    /// <summary>The properties of a sandbox resource.</summary>
+    public class ResourcePropertiesDTO
+    {
+        public PathDTO FullPath { get; set; }
+        public ShareableDTO Path { get; set; }
+        public bool Shared { get; set; }
+        public ShareDTO Share { get; set; }
+        public string ItemId { get; set; }
+        public string StateId { get; set; }
+    }
+
+    /// <summary>The properties of several sandbox resources.</summary>
+    public class ResourcesDTO
+    {
+        public ResourcePropertiesDTO[] ResourceProperties { get; set; }
+    }
+
+    /// <summary>Result of changing resource properties.</summary>
+    public class ResourcePropertyChangeResultDTO
+    {
+    }
+
+    /// <summary>The sandbox paths of the requested file system paths (entries may be null).</summary>
+    public class SandboxPathsResultDTO
+    {
+        public ShareableDTO[] Paths { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the Jazz SDK's com.ibm.team.filesystem.rest.client.share (the daemon's answer of the share call).
+
+namespace com.ibm.team.filesystem.rest.client.share
+{
+    /// <summary>Result of sharing folders into a component.</summary>
+    public class ShareResultDTO
+    {
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the Jazz SDK's WorkspaceWrapper (a workspace known by repository URL and item id).
+namespace com.ibm.team.foundation.core.operationrunner {
+
+    public class WorkspaceWrapper {
+        public WorkspaceWrapper(string repositoryURL, string itemId, string name,
+                com.ibm.team.scm.Workspace workspace, com.ibm.team.repository.common.Value value, bool isStream) {
+            RepositoryURL = repositoryURL;
+            ItemId = itemId;
+            Name = name;
+            Workspace = workspace;
+            Value = value;
+            IsStream = isStream;
+        }
+
+        public string RepositoryURL { get; set; }
+        public string ItemId { get; set; }
+        public string Name { get; set; }
+        public com.ibm.team.scm.Workspace Workspace { get; set; }
+        public com.ibm.team.repository.common.Value Value { get; set; }
+        public bool IsStream { get; set; }
+    }
+}

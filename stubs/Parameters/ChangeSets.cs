@@ -1,0 +1,137 @@
+// Stand-in for the Jazz SDK's com.ibm.team.filesystem.client.rest.parameters (daemon REST parameters for change sets, check-in, undo and patches).
+namespace com.ibm.team.filesystem.client.rest.parameters
+{
+    public class ParmsChangeSet
+    {
+        public string repositoryUrl;
+        public string changeSetItemId;
+    }
+
+    public class ParmsCreateChangeSet
+    {
+        public ParmsWorkspace workspace;
+        public string componentItemId;
+        public bool current;
+        public string comment;
+    }
+
+    public class ParmsSetChangeSetComment
+    {
+        public ParmsChangeSet changeSet;
+        public string comment;
+    }
+
+    public class ParmsSetCurrentChangeSet
+    {
+    }
+
+    public class ParmsCompleteChangeSets
+    {
+    }
+
+    public class ParmsDiscardChangeSets
+    {
+    }
+
+    public class ParmsSuspendChangeSets
+    {
+    }
+
+    public class ParmsResumeChangeSets
+    {
+    }
+
+    public class ParmsRemoveSuspendedChangeSets
+    {
+    }
+
+    public class ParmsResolveChangeSet
+    {
+        public ParmsContext context;
+        public bool? includeChanges;
+    }
+
+    public class ParmsGetChangeSets
+    {
+        public string repositoryUrl;
+        public string[] changeSetItemIds;
+        public ParmsResolveChangeSet settings;
+    }
+
+    public class ParmsPostRemoveChangeRequest
+    {
+        public string repositoryUrl;
+        public string changeSetId;
+        public string targetRepositoryUrl;
+        public string targetOslcResourceUri;
+        public bool? force;
+    }
+
+    public class ParmsCheckInOptions
+    {
+        public bool? allowNonAtomicCommit;
+        public int? numberOfUploads;
+    }
+
+    public class ParmsPreOperationRefresh
+    {
+        public string refreshMode;
+    }
+
+    public class ParmsCheckInShareablesRequest
+    {
+        public string sandboxPath;
+        public ParmsChangeSet changeSet;
+        public string newChangeSetComment;
+        public string[] resourcesToCheckIn;
+    }
+
+    public class ParmsCheckInVersionablesRequest
+    {
+        public ParmsWorkspace workspace;
+        public string componentItemId;
+        public string changeSetItemId;
+        public string newChangeSetComment;
+        public string[] versionablesToCheckIn;
+    }
+
+    public class ParmsCheckInComponentRequest
+    {
+        public ParmsWorkspace workspace;
+        public string componentItemId;
+        public string changeSetItemId;
+        public string newChangeSetComment;
+    }
+
+    public class ParmsCheckInChanges
+    {
+        public ParmsCheckInShareablesRequest[] paths;
+        public ParmsCheckInVersionablesRequest[] versionables;
+        public ParmsCheckInComponentRequest[] components;
+        public ParmsCheckInOptions checkInOptions;
+        public ParmsPreOperationRefresh preoperationRefresh;
+        public ParmsCommitDilemmaHandler commitDilemmaHandler;
+        public ParmsOutOfSyncInstructions outOfSyncInstructions;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
+    }
+
+    public class ParmsUndoLocalChanges
+    {
+    }
+
+    public class ParmsUndoCheckedInChanges
+    {
+    }
+
+    public class ParmsAcceptAsPatch
+    {
+    }
+
+    public class ParmsPendingPatches
+    {
+    }
+
+    public class ParmsMergePatch
+    {
+    }
+}
