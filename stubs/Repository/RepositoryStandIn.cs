@@ -10,7 +10,7 @@ namespace com.ibm.team.repository.service {
     /// components and workspaces/streams (with their components, versionables and flow targets).
     /// The collections are public and plain; lock the stand-in object while changing them.
     /// </summary>
-    public class RepositoryStandIn {
+    public partial class RepositoryStandIn {
         public const string PROJECT_AREA = "ProjectArea";
         public const string TEAM_AREA = "TeamArea";
         public const string CONTRIBUTOR = "Contributor";
@@ -204,7 +204,7 @@ namespace com.ibm.team.repository.service {
         public string EmailAddress;
     }
 
-    public class RepoComponent {
+    public partial class RepoComponent {
         public string ItemId;
         public string Name;
         /// <summary>Item id of the owning contributor, project area or team area.</summary>
@@ -217,7 +217,7 @@ namespace com.ibm.team.repository.service {
     }
 
     /// <summary>A workspace or (IsStream) a stream.</summary>
-    public class RepoWorkspace {
+    public partial class RepoWorkspace {
         public string ItemId;
         public string Name;
         public string Description;
@@ -252,7 +252,7 @@ namespace com.ibm.team.repository.service {
     }
 
     /// <summary>A component as configured in one workspace: its files and folders there.</summary>
-    public class RepoWorkspaceComponent {
+    public partial class RepoWorkspaceComponent {
         public string ComponentId;
         /// <summary>Item id of the baseline the component was last replaced with (null when none).</summary>
         public string BaselineId;
@@ -308,7 +308,7 @@ namespace com.ibm.team.repository.service {
     }
 
     /// <summary>A file or folder of a component in a workspace.</summary>
-    public class RepoVersionable {
+    public partial class RepoVersionable {
         public string ItemId;
         public string StateId;
         public string Name;
