@@ -22,6 +22,8 @@ namespace com.ibm.team.filesystem.rest.client.core
         public PathDTO Path { get; set; }
         public string RepositoryId { get; set; }
         public string ContextItemId { get; set; }
+        public string ContextName { get; set; }
+        public bool IsWorkspaceContext { get; set; }
         public string ComponentItemId { get; set; }
         public string ComponentName { get; set; }
         public string RootVersionableItemId { get; set; }
@@ -42,6 +44,15 @@ namespace com.ibm.team.filesystem.rest.client.core
         public string Name { get; set; }
     }
 
+    /// <summary>A baseline.</summary>
+    public class BaselineDTO
+    {
+        public string ItemId { get; set; }
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string ComponentItemId { get; set; }
+    }
+
     /// <summary>A component of a workspace.</summary>
     public class WorkspaceComponentDTO
     {
@@ -49,7 +60,7 @@ namespace com.ibm.team.filesystem.rest.client.core
         public string Name { get; set; }
         public OwnerDTO Owner { get; set; }
         public string RootFolder { get; set; }
-        public com.ibm.team.filesystem.rest.client.sync.BaselineDTO Baseline { get; set; }
+        public BaselineDTO Baseline { get; set; }
         public com.ibm.team.filesystem.rest.client.sync.ReadScopeDTO ReadScope { get; set; }
     }
 

@@ -9,9 +9,12 @@ namespace com.ibm.team.filesystem.rest.client.resource
         public PathDTO FullPath { get; set; }
         public ShareableDTO Path { get; set; }
         public bool Shared { get; set; }
+        public bool Ignored { get; set; }
         public ShareDTO Share { get; set; }
         public string ItemId { get; set; }
         public string StateId { get; set; }
+        /// <summary>The kind of versionable ("file", "folder", "symbolic_link"); null when not shared.</summary>
+        public string VersionableItemType { get; set; }
     }
 
     /// <summary>The properties of several sandbox resources.</summary>

@@ -227,15 +227,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
     public class RepoItemDTO
     {
         public string ItemId { get; set; }
-    }
-
-    /// <summary>A baseline.</summary>
-    public class BaselineDTO
-    {
-        public string ItemId { get; set; }
-        public int Id { get; set; }
         public string Name { get; set; }
-        public string ComponentItemId { get; set; }
     }
 
     /// <summary>A baseline delivered into a workspace and when.</summary>

@@ -124,6 +124,16 @@ namespace com.ibm.team.foundation.core.io {
             return IsSeparator(p[p.Length - 1]) || c[p.Length] == Sep;
         }
 
+        /// <summary>True when <paramref name="child"/> is <paramref name="parent"/> or below it.</summary>
+        public static bool IsSameOrChildOf(string child, string parent) {
+            return Equals(child, parent) || IsChildOf(child, parent);
+        }
+
+        /// <summary>True when the path is a valid path of an existing folder.</summary>
+        public static bool ValidateDirectoryPath(string path) {
+            return IsPathRooted(path) != null && Directory.Exists(path);
+        }
+
         /// <summary>True when <paramref name="child"/> is directly in <paramref name="parent"/>.</summary>
         public static bool IsDirectChildOf(string child, string parent) {
             return IsChildOf(child, parent) && Equals(GetDirectoryName(child), parent);

@@ -1,5 +1,5 @@
 // Stand-in for the Jazz SDK's WorkspaceWrapper (a workspace known by repository URL and item id).
-namespace com.ibm.team.foundation.core.operationrunner {
+namespace com.ibm.team.scm.common.wrappers {
 
     public class WorkspaceWrapper {
         public WorkspaceWrapper(string repositoryURL, string itemId, string name,

@@ -11,7 +11,7 @@ using com.ibm.team.repository.service;
 namespace com.ibm.team.process.client.internalimpl {
 
     /// <summary>Reads the process areas from the repository stand-in of the repository's URL.</summary>
-    public class ProcessClient {
+    public partial class ProcessClient {
         private static readonly ProcessClient instance = new ProcessClient();
 
         public static ProcessClient DefaultInstance {
@@ -27,8 +27,9 @@ namespace com.ibm.team.process.client.internalimpl {
             }
             return new ProjectAreaWorkingCopy {
                 Parent = repository,
-                DTO = new RepoItemDTO { ItemId = projectArea.ItemId },
-                Name = projectArea.Name
+                DTO = new RepoItemDTO { ItemId = projectArea.ItemId, Name = projectArea.Name },
+                Name = projectArea.Name,
+                State = projectArea.Archived ? ProjectAreaState.ARCHIVED : ProjectAreaState.STARTED
             };
         }
 

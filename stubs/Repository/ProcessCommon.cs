@@ -10,6 +10,12 @@ namespace com.ibm.team.process.common {
         /// <summary>The project area item (its ItemId is the project area's id).</summary>
         public RepoItemDTO DTO { get; set; }
         public string Name { get; set; }
+        public ProjectAreaState State { get; set; }
+    }
+
+    public enum ProjectAreaState {
+        STARTED,
+        ARCHIVED
     }
 
     public class TeamAreaWorkingCopy {

@@ -18,6 +18,8 @@ namespace com.ibm.team.repository.client {
         ITeamRepository GetTeamRepository(string repositoryUri);
         void AddTeamRepository(ITeamRepository repository);
         void RemoveTeamRepository(ITeamRepository repository);
+        /// <summary>The contributor the client is logged in as (the connection's user), null when the repository has no such user.</summary>
+        Contributor GetCurrentLoggedInContributor(ITeamRepository repository);
     }
 
     public static class TeamPlatform {
@@ -82,6 +84,15 @@ namespace com.ibm.team.repository.client.internalimpl {
             lock (repositories) {
                 repositories.Remove(repository);
             }
+        }
+
+        public Contributor GetCurrentLoggedInContributor(ITeamRepository repository) {
+            RepositoryStandIn server = RepositoryStandIn.Find(repository.ConnectionInfo.RepositoryURI);
+            RepoContributor contributor = server == null ? null : server.FindContributorByUserId(repository.ConnectionInfo.UserName);
+            if (contributor == null) {
+                return null;
+            }
+            return new Contributor { ItemId = contributor.ItemId, UserId = contributor.UserId, Name = contributor.Name };
         }
     }
 

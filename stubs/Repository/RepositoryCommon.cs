@@ -35,13 +35,35 @@ namespace com.ibm.team.repository.common {
         Connected,
         LoggedIn,
         Live,
-        Stale
+        Stale,
+        /// <summary>Another name of Live: logged in and in use.</summary>
+        Active = Live
     }
 
     public enum TeamRepositoryErrorState {
         None,
         ClientVersionMismatch,
         RepositoryConnectionLost
+    }
+
+    /// <summary>Repositories are the same when they have the same repository URI.</summary>
+    public class RepositoryComparer : System.Collections.Generic.IEqualityComparer<ITeamRepository> {
+        public bool Equals(ITeamRepository x, ITeamRepository y) {
+            if (x == null || y == null) {
+                return x == y;
+            }
+            return String.Equals(Key(x), Key(y), StringComparison.OrdinalIgnoreCase);
+        }
+
+        public int GetHashCode(ITeamRepository repository) {
+            string key = repository == null ? null : Key(repository);
+            return key == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(key);
+        }
+
+        private static string Key(ITeamRepository repository) {
+            string uri = repository.ConnectionInfo.RepositoryURI;
+            return uri == null ? null : uri.TrimEnd('/');
+        }
     }
 
     /// <summary>An item value of the repository, passed along untyped (no caller reads it).</summary>

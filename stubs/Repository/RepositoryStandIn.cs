@@ -189,6 +189,7 @@ namespace com.ibm.team.repository.service {
         public string ItemId;
         public string Name;
         public string Description;
+        public bool Archived;
     }
 
     public class RepoTeamArea {

@@ -15,7 +15,7 @@ using com.ibm.team.scm.rich.rest.dto;
 namespace com.ibm.team.scm.client {
 
     /// <summary>Reads the SCM items from the repository stand-in of the repository's URL.</summary>
-    public class ScmClient {
+    public partial class ScmClient {
         /// <summary>The owner type of a stream owned by a project area.</summary>
         public const string PROJECT_AREA = RepositoryStandIn.PROJECT_AREA;
 

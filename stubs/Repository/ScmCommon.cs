@@ -20,7 +20,7 @@ namespace com.ibm.team.scm.common {
         public string OptionalDeferToProjectAreaName { get; set; }
     }
 
-    public class WorkspaceWorkingCopy {
+    public partial class WorkspaceWorkingCopy {
         public WorkspaceWorkingCopy(ITeamRepository repository, Workspace workspace) {
             Repository = repository;
             Workspace = workspace;
@@ -32,7 +32,7 @@ namespace com.ibm.team.scm.common {
     }
 
     /// <summary>A stream with its owning project area or team area.</summary>
-    public class StreamWorkingCopy {
+    public partial class StreamWorkingCopy {
         public StreamWorkingCopy(ProjectAreaWorkingCopy projectArea, Workspace stream) {
             ProjectArea = projectArea;
             Stream = stream;

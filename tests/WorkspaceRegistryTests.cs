@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using com.ibm.team.filesystem.client.registry;
+using com.ibm.team.process.client.internalimpl;
+using com.ibm.team.process.common;
+using com.ibm.team.repository.service;
+using com.ibm.team.scm.client;
+using com.ibm.team.scm.common;
+using Xunit;
+
+namespace FilesystemClient.Tests
+{
+    public class WorkspaceRegistryTests : IDisposable
+    {
+        private readonly StandIn standIn = new StandIn();
+        private readonly WorkspaceRegistry registry = WorkspaceRegistry.DefaultInstance;
+        private readonly ProjectAreaWorkingCopy projectArea;
+
+        public WorkspaceRegistryTests()
+        {
+            projectArea = ProcessClient.DefaultInstance.GetProjectAreaByUUID(standIn.Repository, standIn.ProjectArea.ItemId, standIn.Monitor);
+        }
+
+        public void Dispose()
+        {
+            registry.RemoveProjectArea(projectArea);
+            registry.RemoveComponentFolderRepository(standIn.Repository);
+            registry.RemoveWorkspacesForRepository(standIn.Repository);
+            standIn.Dispose();
+        }
+
+        private static List<string> Names(IEnumerable<ComponentWorkingCopy> components)
+        {
+            return components.Select(c => c.Name).ToList();
+        }
+
+        [Fact]
+        public void AProjectAreaKeepsItsComponentsAndStreamsAsTheCallsChangeThem()
+        {
+            registry.AddProjectArea(projectArea, standIn.Monitor);
+            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForProjectArea(projectArea, standIn.Monitor)));
+
+            RepoComponent teamComponent = standIn.Server.CreateComponent("Team component", standIn.TeamArea.ItemId, RepositoryStandIn.TEAM_AREA);
+            standIn.Server.CreateComponent("Alice's", standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
+            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForProjectArea(projectArea, standIn.Monitor)));
+            List<ComponentWorkingCopy> components = registry.RefreshComponentsForProjectArea(projectArea, standIn.Monitor);
+            Assert.Equal(new[] { "Component", "Team component" }, Names(components));
+
+            registry.RemoveComponentsForProjectArea(projectArea, components.Where(c => c.ItemId == teamComponent.ItemId).ToList());
+            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForProjectArea(projectArea, false, standIn.Monitor)));
+
+            StreamWorkingCopy stream = new StreamWorkingCopy(projectArea, ScmClient.DefaultInstance.GetWorkspace(standIn.Repository, standIn.Stream.ItemId, standIn.Monitor).Workspace);
+            registry.AddNewStream(projectArea, stream, new List<ComponentWorkingCopy>(components));
+            Assert.Same(stream, registry.GetStreamInProjectArea(projectArea, standIn.Stream.ItemId));
+            registry.RemoveComponentsFromStream(stream, new List<string> { teamComponent.ItemId });
+            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForStream(stream, standIn.Monitor)));
+
+            registry.RemoveStream(projectArea, stream);
+            Assert.Empty(registry.GetCachedStreamsInProjectArea(projectArea));
+        }
+
+        [Fact]
+        public void TheContributorsComponentsAndWorkspacesAreKeptPerRepository()
+        {
+            standIn.Server.CreateComponent("Alice's", standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
+            Assert.Equal(new[] { "Alice's" }, Names(registry.GetComponentsForContributor(standIn.Repository, standIn.Monitor)));
+
+            RepoWorkspace repoWorkspace = standIn.Server.CreateWorkspace("Alice's workspace", false, standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
+            WorkspaceWorkingCopy workspace = new WorkspaceWorkingCopy(standIn.Repository, ScmClient.DefaultInstance.GetWorkspace(standIn.Repository, repoWorkspace.ItemId, standIn.Monitor).Workspace);
+            registry.AddNewWorkspace(workspace, registry.GetComponentsForContributor(standIn.Repository, standIn.Monitor));
+
+            Assert.Same(workspace, Assert.Single(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository)));
+            Assert.Same(workspace, registry.GetWorkspace(standIn.Repository, repoWorkspace.ItemId));
+            Assert.Equal(new[] { "Alice's" }, Names(registry.GetComponentsForWorkspace(workspace, standIn.Monitor)));
+
+            registry.RemoveWorkspace(workspace);
+            Assert.Empty(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository));
+            Assert.Null(registry.GetWorkspace(standIn.Repository, repoWorkspace.ItemId));
+        }
+    }
+}
