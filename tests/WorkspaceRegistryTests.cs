@@ -78,5 +78,32 @@ namespace FilesystemClient.Tests
             Assert.Empty(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository));
             Assert.Null(registry.GetWorkspace(standIn.Repository, repoWorkspace.ItemId));
         }
+
+        [Fact]
+        public void StreamsAndWorkspacesAreReadFromTheRepositoryAndRefreshed()
+        {
+            registry.AddProjectArea(projectArea, standIn.Monitor);
+            StreamWorkingCopy stream = Assert.Single(registry.GetStreamsInProjectArea(projectArea, standIn.Monitor));
+            Assert.Equal(standIn.Stream.ItemId, stream.DTO.ItemId);
+            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForStream(stream, standIn.Monitor)));
+
+            RepoWorkspace teamStream = standIn.Server.CreateWorkspace("Team stream", true, standIn.TeamArea.ItemId, RepositoryStandIn.TEAM_AREA);
+            Assert.Single(registry.GetCachedStreamsInProjectArea(projectArea));
+            Assert.Equal(new[] { "Stream", "Team stream" }, registry.RefreshStreams(projectArea, standIn.Monitor).Select(s => s.DTO.Name).OrderBy(n => n));
+            Assert.Contains(registry.GetAllStreams(), s => s.DTO.ItemId == teamStream.ItemId);
+
+            standIn.Stream.AddComponent(standIn.Server.CreateComponent("Second", standIn.ProjectArea.ItemId, RepositoryStandIn.PROJECT_AREA));
+            StreamWorkingCopy cached = registry.GetStreamInProjectArea(projectArea, standIn.Stream.ItemId);
+            Assert.Equal(new[] { "Component", "Second" }, Names(registry.RefreshComponentsForStream(cached, standIn.Monitor)).OrderBy(n => n));
+
+            RepoWorkspace mine = standIn.Server.CreateWorkspace("Alice's workspace", false, standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
+            mine.AddComponent(standIn.Component);
+            WorkspaceWorkingCopy workspace = Assert.Single(registry.GetCurrentContributorRepositoryWorkspaces(standIn.Repository, standIn.Monitor));
+            Assert.Equal(mine.ItemId, workspace.DTO.ItemId);
+            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForWorkspace(workspace, standIn.Monitor)));
+
+            registry.RemoveWorkspacesForRepository(standIn.Repository);
+            Assert.Empty(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository));
+        }
     }
 }
