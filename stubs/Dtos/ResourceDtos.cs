@@ -12,6 +12,8 @@ namespace com.ibm.team.filesystem.rest.client.resource
         public ShareDTO Share { get; set; }
         public string ItemId { get; set; }
         public string StateId { get; set; }
+        public string MimeType { get; set; }
+        public string LineDelimiter { get; set; }
     }
 
     /// <summary>The properties of several sandbox resources.</summary>
@@ -20,9 +22,11 @@ namespace com.ibm.team.filesystem.rest.client.resource
         public ResourcePropertiesDTO[] ResourceProperties { get; set; }
     }
 
-    /// <summary>Result of changing resource properties.</summary>
+    /// <summary>Result of changing resource properties: cancelled when an invalid MIME type was refused.</summary>
     public class ResourcePropertyChangeResultDTO
     {
+        public bool Cancelled { get; set; }
+        public ShareableDTO[] InvalidMimeTypes { get; set; }
     }
 
     /// <summary>The sandbox paths of the requested file system paths (entries may be null).</summary>

@@ -308,14 +308,17 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public IgnoreRuleDTO[] Rules { get; set; }
     }
 
-    /// <summary>Evaluation of a load.</summary>
+    /// <summary>Evaluation of a load: the shares it would make and the sandbox paths already taken on disk.</summary>
     public class LoadEvaluationDTO
     {
+        public ShareDTO[] SharesToLoad { get; set; }
+        public ShareableDTO[] Collisions { get; set; }
     }
 
-    /// <summary>Result of a load.</summary>
+    /// <summary>Result of a load: the shares loaded.</summary>
     public class LoadResultDTO
     {
+        public ShareDTO[] Shares { get; set; }
     }
 
     /// <summary>Result of an unload.</summary>
@@ -335,9 +338,18 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public StatusDTO FailureStatus { get; set; }
     }
 
-    /// <summary>Result of creating a load rule for a sandbox.</summary>
+    /// <summary>Result of creating a load rule for a sandbox: one load rule per workspace loaded.</summary>
     public class SandboxLoadRulesResultDTO
     {
+        public SandboxLoadRuleDTO[] LoadRules { get; set; }
+    }
+
+    /// <summary>The load rule (its file contents) of a workspace loaded in a sandbox.</summary>
+    public class SandboxLoadRuleDTO
+    {
+        public string RepositoryUrl { get; set; }
+        public string WorkspaceItemId { get; set; }
+        public string LoadRule { get; set; }
     }
 
     /// <summary>Result of rebuilding (repairing) a sandbox.</summary>
@@ -361,6 +373,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>The check-in policy settings.</summary>
     public class CheckinPolicyDTO
     {
+        public bool AutoCheckin { get; set; }
     }
 
     // ---- locks ----

@@ -24,5 +24,9 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsSetVersionablePermissionsRequest
     {
+        public ParmsWorkspace workspace;
+        public string componentItemId;
+        public string[] versionableItemIds;
+        public ParmsReadScope readScope;
     }
 }

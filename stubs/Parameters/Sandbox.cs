@@ -71,6 +71,7 @@ namespace com.ibm.team.filesystem.client.rest.parameters
     public class ParmsLoad
     {
         public ParmsLoadRule loadRule;
+        public ParmsWorkspaceComponent[] componentsToLoad;
         public ParmsLoadComponentVersionables[] componentVersionablesToLoad;
         public ParmsLoadVersionable[] versionablesToLoad;
         public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
@@ -160,6 +161,8 @@ namespace com.ibm.team.filesystem.client.rest.parameters
     {
         public string sandboxPath;
         public string filePath;
+        public string mimeType;
+        public string lineDelimiter;
     }
 
     public class ParmsResourcePropertyUpdates
