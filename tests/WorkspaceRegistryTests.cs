@@ -96,8 +96,7 @@ namespace FilesystemClient.Tests
             StreamWorkingCopy cached = registry.GetStreamInProjectArea(projectArea, standIn.Stream.ItemId);
             Assert.Equal(new[] { "Component", "Second" }, Names(registry.RefreshComponentsForStream(cached, standIn.Monitor)).OrderBy(n => n));
 
-            RepoWorkspace mine = standIn.Server.CreateWorkspace("Alice's workspace", false, standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
-            mine.AddComponent(standIn.Component);
+            RepoWorkspace mine = standIn.Workspace;
             WorkspaceWorkingCopy workspace = Assert.Single(registry.GetCurrentContributorRepositoryWorkspaces(standIn.Repository, standIn.Monitor));
             Assert.Equal(mine.ItemId, workspace.DTO.ItemId);
             Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForWorkspace(workspace, standIn.Monitor)));

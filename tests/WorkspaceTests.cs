@@ -57,7 +57,7 @@ namespace FilesystemClient.Tests
             client.SaveChangesToWorkspace(s.Repository, copy.Workspace.ItemId, "Shared", "for all", false, null, "public", null, null, null, null, null, s.Monitor);
             client.RenameWorkspace(s.Repository, created.Workspace, "Renamed", s.Monitor);
             List<WorkspaceWorkingCopy> mine = client.GetCurrentContributorWorkspaces(s.Repository, s.Monitor);
-            Assert.Equal(new[] { "Renamed", "Shared" }, mine.Select(w => w.Workspace.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Alice's workspace", "Renamed", "Shared" }, mine.Select(w => w.Workspace.Name).OrderBy(n => n));
             Assert.Equal("for all", mine.Single(w => w.Workspace.Name == "Shared").Workspace.Description);
             Assert.Equal("public", mine.Single(w => w.Workspace.Name == "Shared").WorkspaceVisibility.Visibility);
 

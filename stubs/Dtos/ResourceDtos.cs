@@ -15,6 +15,8 @@ namespace com.ibm.team.filesystem.rest.client.resource
         public string StateId { get; set; }
         /// <summary>The kind of versionable ("file", "folder", "symbolic_link"); null when not shared.</summary>
         public string VersionableItemType { get; set; }
+        public string MimeType { get; set; }
+        public string LineDelimiter { get; set; }
     }
 
     /// <summary>The properties of several sandbox resources.</summary>
@@ -23,9 +25,11 @@ namespace com.ibm.team.filesystem.rest.client.resource
         public ResourcePropertiesDTO[] ResourceProperties { get; set; }
     }
 
-    /// <summary>Result of changing resource properties.</summary>
+    /// <summary>Result of changing resource properties: cancelled when an invalid MIME type was refused.</summary>
     public class ResourcePropertyChangeResultDTO
     {
+        public bool Cancelled { get; set; }
+        public ShareableDTO[] InvalidMimeTypes { get; set; }
     }
 
     /// <summary>The sandbox paths of the requested file system paths (entries may be null).</summary>
