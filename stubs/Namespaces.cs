@@ -2,6 +2,7 @@
 namespace com.ibm.jazz { internal static class NamespaceMarker { } }
 namespace com.ibm.jazz.client { internal static class NamespaceMarker { } }
 namespace com.ibm.jazz.client.core { internal static class NamespaceMarker { } }
+namespace com.ibm.team.filesystem.cli.client.@internal { internal static class NamespaceMarker { } }
 namespace com.ibm.team.files { internal static class NamespaceMarker { } }
 namespace com.ibm.team.files.common { internal static class NamespaceMarker { } }
 namespace com.ibm.team.filesystem.client.copyfileareas { internal static class NamespaceMarker { } }

@@ -137,6 +137,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         public SandboxShare Share;
         /// <summary>The loaded item; null for an addition.</summary>
         public SandboxItem Item;
+        /// <summary>The versionable's item id (for an addition the one it will have once checked in).</summary>
+        public string ItemId;
         public bool IsFolder;
         public LocalChangeKind Kind;
     }
@@ -151,6 +153,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         public Dictionary<string, SandboxItem> Items = new Dictionary<string, SandboxItem>();
         /// <summary>The local changes as last refreshed.</summary>
         public List<LocalChange> LocalChanges = new List<LocalChange>();
+        /// <summary>The item ids given to files and folders added on disk, by sandbox relative path.</summary>
+        public Dictionary<string, string> AddedItemIds = new Dictionary<string, string>();
         /// <summary>Pending patches (e.g. reversed change sets) waiting to be merged.</summary>
         public List<RepoChangeSet> Patches = new List<RepoChangeSet>();
 
@@ -267,6 +271,63 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             }
         }
 
+        /// <summary>Forgets the loaded items at and below a sandbox relative path and deletes them from disk.</summary>
+        public void Forget(string path)
+        {
+            foreach (string loaded in Items.Keys.Where(p => IsUnder(p, path)).ToList())
+            {
+                Items.Remove(loaded);
+            }
+            string full = FullPath(path);
+            if (Directory.Exists(full))
+            {
+                Directory.Delete(full, true);
+            }
+            else if (File.Exists(full))
+            {
+                File.Delete(full);
+            }
+        }
+
+        /// <summary>
+        /// Updates the sandbox to the states the workspace's component now has for those versionables (loading, moving
+        /// and deleting them); versionables outside the loaded shares are left alone.
+        /// </summary>
+        public void Update(RepositoryStandIn server, string workspaceItemId, RepoWorkspaceComponent entry, IEnumerable<string> itemIds)
+        {
+            List<SandboxShare> shares = Shares.Where(s => s.Workspace.WorkspaceItemId == workspaceItemId && s.ComponentItemId == entry.ComponentId).ToList();
+            List<string> ids = itemIds.Distinct().ToList();
+            foreach (string itemId in ids)
+            {
+                SandboxItem item = Items.Values.FirstOrDefault(i => i.ItemId == itemId && shares.Contains(i.Share));
+                RepoVersionable versionable = entry.Find(itemId);
+                if (item != null && (versionable == null || item.Path != PathIn(shares, entry, versionable)))
+                {
+                    Forget(item.Path);
+                }
+            }
+            foreach (RepoVersionable versionable in ids.Select(entry.Find).Where(v => v != null).OrderBy(v => entry.PathOf(v).Length).ToList())
+            {
+                string path = PathIn(shares, entry, versionable);
+                if (path != null)
+                {
+                    Load(server, entry, versionable, path, shares.FirstOrDefault(s => s.RootItemId == versionable.ItemId) ?? Items[path.Substring(0, path.LastIndexOf('/'))].Share);
+                }
+            }
+        }
+
+        /// <summary>The sandbox path a versionable has under the shares (null when it is not below one of them).</summary>
+        private string PathIn(List<SandboxShare> shares, RepoWorkspaceComponent entry, RepoVersionable versionable)
+        {
+            SandboxShare share = shares.FirstOrDefault(s => s.RootItemId == versionable.ItemId);
+            if (share != null)
+            {
+                return share.Path;
+            }
+            SandboxItem parent = Items.Values.FirstOrDefault(i => i.ItemId == versionable.ParentId && shares.Contains(i.Share));
+            return parent == null ? null : parent.Path + "/" + versionable.Name;
+        }
+
         /// <summary>The differences between the disk and the loaded states under the shares.</summary>
         public List<LocalChange> FindLocalChanges(IEnumerable<SandboxShare> shares)
         {
@@ -292,18 +353,22 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     SandboxItem item;
                     if (!Items.TryGetValue(path, out item))
                     {
-                        changes.Add(new LocalChange() { Path = path, Share = share, IsFolder = isFolder, Kind = LocalChangeKind.Add });
+                        if (!AddedItemIds.ContainsKey(path))
+                        {
+                            AddedItemIds[path] = RepositoryStandIn.NewItemId();
+                        }
+                        changes.Add(new LocalChange() { Path = path, Share = share, ItemId = AddedItemIds[path], IsFolder = isFolder, Kind = LocalChangeKind.Add });
                     }
                     else if (!isFolder && !File.ReadAllBytes(file).SequenceEqual(server.GetContent(item.StateId) ?? new byte[0]))
                     {
-                        changes.Add(new LocalChange() { Path = path, Share = share, Item = item, Kind = LocalChangeKind.Modify });
+                        changes.Add(new LocalChange() { Path = path, Share = share, Item = item, ItemId = item.ItemId, Kind = LocalChangeKind.Modify });
                     }
                 }
                 foreach (SandboxItem item in Items.Values.Where(i => i.Share == share).OrderByDescending(i => i.Path, StringComparer.Ordinal))
                 {
                     if (!File.Exists(FullPath(item.Path)) && !Directory.Exists(FullPath(item.Path)))
                     {
-                        changes.Add(new LocalChange() { Path = item.Path, Share = share, Item = item, IsFolder = item.IsFolder, Kind = LocalChangeKind.Delete });
+                        changes.Add(new LocalChange() { Path = item.Path, Share = share, Item = item, ItemId = item.ItemId, IsFolder = item.IsFolder, Kind = LocalChangeKind.Delete });
                     }
                 }
             }
@@ -340,12 +405,13 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                         throw new TeamRepositoryException(String.Format("{0} is not in a loaded folder.", change.Path));
                     }
                     RepoVersionable added = new RepoVersionable() {
-                        ItemId = RepositoryStandIn.NewItemId(), Name = change.Path.Substring(slash + 1), ParentId = parent.ItemId, IsFolder = change.IsFolder
+                        ItemId = change.ItemId, Name = change.Path.Substring(slash + 1), ParentId = parent.ItemId, IsFolder = change.IsFolder
                     };
                     server.CheckIn(entry, changeSet, added.ItemId, added, change.IsFolder ? null : File.ReadAllBytes(full));
                     Items[change.Path] = new SandboxItem() {
                         Path = change.Path, Share = change.Share, ItemId = added.ItemId, StateId = entry.Find(added.ItemId).StateId, IsFolder = change.IsFolder
                     };
+                    AddedItemIds.Remove(change.Path);
                 }
                 LocalChanges.RemoveAll(c => c.Path == change.Path);
             }

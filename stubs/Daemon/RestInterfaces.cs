@@ -2,6 +2,7 @@
 using System;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.filesystem.client.rest.parameters;
+using com.ibm.team.filesystem.rest.client.changeset;
 using com.ibm.team.filesystem.rest.client.conflict;
 using com.ibm.team.filesystem.rest.client.core;
 using com.ibm.team.filesystem.rest.client.lifecycle.core;
@@ -68,6 +69,7 @@ namespace com.ibm.team.filesystem.service.rest
         MoveFoldersInWorkspaceResultDTO postMoveFoldersInWorkspace(ParmsMoveFoldersInWorkspace parms, IProgressMonitor monitor);
         void postMoveResources(ParmsMoveResources parms, IProgressMonitor monitor);
         void postPutComponent(ParmsPutComponent parms, IProgressMonitor monitor);
+        CheckInResultDTO postRelocateChanges(ParmsRelocateChanges parms, IProgressMonitor monitor);
         PutWorkspaceResultDTO postPutWorkspace(ParmsPutWorkspace parms, IProgressMonitor monitor);
         RebuildCopyFileAreaDTO postRebuildCopyFileArea(ParmsRebuildSandbox parms, IProgressMonitor monitor);
         RemoveChangeRequestDTO postRemoveChangeRequest(ParmsPostRemoveChangeRequest parms, IProgressMonitor monitor);

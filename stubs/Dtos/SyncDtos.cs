@@ -23,6 +23,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string TargetRepositoryUrl { get; set; }
         public string TargetWorkspaceItemId { get; set; }
         public ComponentSyncDTO[] Components { get; set; }
+        public ChangeSetSyncDTO[] SuspendedChangeSets { get; set; }
     }
 
     /// <summary>A component of a workspace in the sync view with its pending changes.</summary>
@@ -81,6 +82,9 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string ChangeSetItemId { get; set; }
         public string ChangeSetComment { get; set; }
         public bool IsActive { get; set; }
+        public bool IsCurrent { get; set; }
+        public string ComponentItemId { get; set; }
+        public string RepositoryUrl { get; set; }
         public ChangeFolderSyncDTO[] Changes { get; set; }
         public WorkItemSyncDTO[] WorkItems { get; set; }
     }
@@ -88,6 +92,8 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>The changes of a change set under one folder.</summary>
     public class ChangeFolderSyncDTO
     {
+        /// <summary>The component relative path of the folder, '/' separated.</summary>
+        public string PathHint { get; set; }
         public ChangeSyncDTO[] Changes { get; set; }
     }
 
@@ -102,7 +108,12 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string BeforeParentItemId { get; set; }
         public string AfterParentItemId { get; set; }
         public string BeforeStateId { get; set; }
+        public string AfterStateId { get; set; }
         public string LastMergeState { get; set; }
+        public bool AddType { get; set; }
+        public bool DeleteType { get; set; }
+        public bool ContentType { get; set; }
+        public bool MoveType { get; set; }
     }
 
     /// <summary>A work item linked to a change set.</summary>
@@ -396,39 +407,21 @@ namespace com.ibm.team.filesystem.rest.client.sync
 
     // ---- results of the operations ----
 
-    /// <summary>Result of a check-in.</summary>
-    public class CheckInResultDTO
-    {
-    }
-
-    /// <summary>Result of creating a change set.</summary>
-    public class CreateResultDTO
-    {
-    }
-
     /// <summary>Result of a deliver.</summary>
     public class DeliverResultDTO
     {
     }
 
-    /// <summary>Result of discarding change sets.</summary>
-    public class DiscardResultDTO
-    {
-    }
-
-    /// <summary>Result of suspending change sets.</summary>
+    /// <summary>Result of suspending change sets: cancelled when pending changes were in the way.</summary>
     public class SuspendResultDTO
     {
+        public bool Cancelled { get; set; }
     }
 
-    /// <summary>Result of resuming change sets.</summary>
-    public class ResumeResultDTO
-    {
-    }
-
-    /// <summary>Result of accepting change sets as a patch (or reversing them).</summary>
+    /// <summary>Result of accepting change sets as a patch (or reversing them): the patches made.</summary>
     public class AcceptAsPatchDTO
     {
+        public ChangeSetSyncDTO[] Patches { get; set; }
     }
 
     /// <summary>The pending patches.</summary>
@@ -456,9 +449,10 @@ namespace com.ibm.team.filesystem.rest.client.sync
     {
     }
 
-    /// <summary>Result of undoing checked-in changes.</summary>
+    /// <summary>Result of undoing checked-in changes: cancelled when pending changes were in the way.</summary>
     public class UndoCheckedInChangesResultDTO
     {
+        public bool Cancelled { get; set; }
     }
 
     /// <summary>Result of a workspace update (accept, replace).</summary>

@@ -23,26 +23,48 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsSetCurrentChangeSet
     {
+        public ParmsWorkspace workspace;
+        public string changeSetItemId;
     }
 
     public class ParmsCompleteChangeSets
     {
+        public ParmsWorkspace workspace;
+        public string[] changeSetItemIds;
     }
 
     public class ParmsDiscardChangeSets
     {
+        public ParmsWorkspace workspace;
+        public string[] changeSetItemIds;
+        public ParmsOutOfSyncInstructions outOfSyncInstructions;
+        public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsSuspendChangeSets
     {
+        public ParmsWorkspace workspace;
+        public string[] changeSetItemIds;
+        public ParmsOutOfSyncInstructions outOfSyncInstructions;
+        public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsResumeChangeSets
     {
+        public ParmsWorkspace workspace;
+        public string[] changeSetItemIds;
+        public ParmsOutOfSyncInstructions outOfSyncInstructions;
+        public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
+        public string activeChangeSetsOverlapDirection;
     }
 
     public class ParmsRemoveSuspendedChangeSets
     {
+        public ParmsWorkspace workspace;
+        public string[] changeSetItemIds;
     }
 
     public class ParmsResolveChangeSet
@@ -117,14 +139,39 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsUndoLocalChanges
     {
+        public string sandboxPath;
+        public string[] paths;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsUndoCheckedInChanges
     {
+        public ParmsWorkspace workspace;
+        public string changeSetItemId;
+        public string[] versionableItemIds;
+        public ParmsOutOfSyncInstructions outOfSyncInstructions;
+        public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsAcceptAsPatch
     {
+        public string repositoryUrl;
+        public string[] changeSetItemIds;
+        public bool reverse;
+    }
+
+    public class ParmsChangesToRelocate
+    {
+        public string changeSetItemId;
+        public string versionableItemId;
+    }
+
+    public class ParmsRelocateChanges
+    {
+        public ParmsWorkspace workspace;
+        public string targetChangeSetItemId;
+        public ParmsChangesToRelocate[] changesToRelocate;
     }
 
     public class ParmsPendingPatches

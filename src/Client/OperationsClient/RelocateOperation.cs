@@ -58,7 +58,7 @@ namespace com.ibm.team.filesystem.client.operations
                     changesToRelocateList.Add(parmsChangesToRelocate);
                 }
                 configParms.changesToRelocate = changesToRelocateList.ToArray();
-                server.postRelocateChanges(configParms, new SubProgressMonitor(monitor, 2));
+                Result = server.postRelocateChanges(configParms, new SubProgressMonitor(monitor, 2));
                 return true;
             }
             finally

@@ -1,0 +1,92 @@
+// The stand-in filesystem daemon: the sync view of its sandbox (workspaces, their components with local changes and outgoing and incoming change sets, suspended change sets).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using com.ibm.team.filesystem.rest.client.sync;
+using com.ibm.team.foundation.core.operationrunner;
+using com.ibm.team.repository.service;
+
+namespace com.ibm.team.filesystem.service.fsdaemon
+{
+    public partial class FilesystemDaemon
+    {
+        /// <summary>The workspaces activated in the sandbox; a listening daemon finds the local changes first.</summary>
+        public SyncViewDTO getSyncView(IProgressMonitor monitor)
+        {
+            SandboxState state = State;
+            if (state.Listening)
+            {
+                state.Refresh(null);
+            }
+            return new SyncViewDTO() { Id = state.Root, Workspaces = state.Workspaces.Select(w => ToWorkspaceSyncDTO(state, w)).ToArray() };
+        }
+
+        private WorkspaceSyncDTO ToWorkspaceSyncDTO(SandboxState state, SandboxWorkspace sandboxWorkspace)
+        {
+            RepositoryStandIn server = Server(sandboxWorkspace.RepositoryUrl);
+            lock (server)
+            {
+                RepoWorkspace workspace = Workspace(server, sandboxWorkspace.WorkspaceItemId);
+                RepoWorkspace target = server.FindWorkspace(workspace.CurrentFlowTargetId ?? workspace.DefaultFlowTargetId);
+                List<ComponentSyncDTO> components = new List<ComponentSyncDTO>();
+                foreach (RepoWorkspaceComponent entry in workspace.Components)
+                {
+                    RepoWorkspaceComponent targetEntry = target == null ? null : target.FindComponent(entry.ComponentId);
+                    List<string> targetHistory = targetEntry == null ? new List<string>() : targetEntry.History;
+                    RepoComponent component = server.FindComponent(entry.ComponentId);
+                    components.Add(new ComponentSyncDTO() {
+                        ComponentItemId = entry.ComponentId, ComponentName = component == null ? null : component.Name,
+                        Loaded = sandboxWorkspace.LoadedComponents.Contains(entry.ComponentId) || state.Shares.Any(s => s.Workspace == sandboxWorkspace && s.ComponentItemId == entry.ComponentId),
+                        TargetRepositoryUrl = target == null ? null : server.Url, TargetWorkspaceItemId = target == null ? null : target.ItemId,
+                        TargetWorkspaceName = target == null ? null : target.Name, TargetRepositoryLoggedIn = target != null && AuthorId(server) != null,
+                        Unresolved = state.LocalChanges.Where(c => c.Share.Workspace == sandboxWorkspace && c.Share.ComponentItemId == entry.ComponentId)
+                            .GroupBy(c => c.Path.Contains("/") ? c.Path.Substring(0, c.Path.LastIndexOf('/')) : String.Empty)
+                            .Select(g => new UnresolvedFolderSyncDTO() { LocalChanges = g.Select(c => ToLocalChangeSyncDTO(state, c)).ToArray(), Conflicts = new ConflictSyncDTO[0] }).ToArray(),
+                        OutgoingChangeSetsAfterBasis = entry.History.Where(id => !targetHistory.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
+                        IncomingChangeSetsAfterBasis = targetHistory.Where(id => !entry.History.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
+                        IncomingBaselines = new BaselineSyncDTO[0]
+                    });
+                }
+                return new WorkspaceSyncDTO() {
+                    RepositoryUrl = server.Url, WorkspaceItemId = workspace.ItemId, WorkspaceName = workspace.Name,
+                    TargetRepositoryUrl = target == null ? null : server.Url, TargetWorkspaceItemId = target == null ? null : target.ItemId,
+                    Components = components.ToArray(),
+                    SuspendedChangeSets = workspace.Components.SelectMany(e => e.Suspended.Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), e))).ToArray()
+                };
+            }
+        }
+
+        private static LocalChangeSyncDTO ToLocalChangeSyncDTO(SandboxState state, LocalChange change)
+        {
+            return new LocalChangeSyncDTO() {
+                SandboxPath = state.Root, Path = change.Path, ResultingPath = change.Path, TargetVersionableItemId = change.ItemId,
+                TargetVersionableStateId = change.Item == null ? null : change.Item.StateId, VersionableItemType = change.IsFolder ? "folder" : "file",
+                AdditionType = change.Kind == LocalChangeKind.Add, DeletionType = change.Kind == LocalChangeKind.Delete
+            };
+        }
+
+        /// <summary>A change set with its changes grouped by folder; current when it is the current one of <paramref name="entry"/>.</summary>
+        internal static ChangeSetSyncDTO ToChangeSetSyncDTO(RepositoryStandIn server, RepoChangeSet changeSet, RepoWorkspaceComponent entry)
+        {
+            return new ChangeSetSyncDTO() {
+                ChangeSetItemId = changeSet.ItemId, ChangeSetComment = changeSet.Comment, IsActive = !changeSet.Complete,
+                IsCurrent = entry != null && entry.CurrentChangeSetId == changeSet.ItemId, ComponentItemId = changeSet.ComponentId, RepositoryUrl = server.Url,
+                Changes = changeSet.Changes.GroupBy(c => c.Path.Contains("/") ? c.Path.Substring(0, c.Path.LastIndexOf('/')) : String.Empty)
+                    .Select(g => new ChangeFolderSyncDTO() { PathHint = g.Key, Changes = g.Select(ToChangeSyncDTO).ToArray() }).ToArray(),
+                WorkItems = new WorkItemSyncDTO[0]
+            };
+        }
+
+        private static ChangeSyncDTO ToChangeSyncDTO(RepoChange change)
+        {
+            RepoVersionable state = change.After ?? change.Before;
+            return new ChangeSyncDTO() {
+                VersionableItemId = change.VersionableItemId, VersionableName = state.Name, VersionableItemType = state.IsFolder ? "folder" : "file",
+                PathHint = change.Path, BeforeParentItemId = change.Before == null ? null : change.Before.ParentId,
+                AfterParentItemId = change.After == null ? null : change.After.ParentId, BeforeStateId = change.BeforeStateId, AfterStateId = change.AfterStateId,
+                AddType = change.Kind == RepoChangeKind.Add, DeleteType = change.Kind == RepoChangeKind.Delete,
+                ContentType = change.Kind == RepoChangeKind.Modify, MoveType = change.Kind == RepoChangeKind.Move
+            };
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the Jazz SDK's com.ibm.team.filesystem.rest.client.changeset (the daemon's answers of the change set, check-in, discard and resume calls).
+using com.ibm.team.filesystem.rest.client.core;
+
+namespace com.ibm.team.filesystem.rest.client.changeset
+{
+    /// <summary>Result of creating a change set.</summary>
+    public class CreateResultDTO
+    {
+        public string ChangeSetItemId { get; set; }
+    }
+
+    /// <summary>Result of a check-in (or of relocating changes): the change sets that took changes, or why it was cancelled.</summary>
+    public class CheckInResultDTO
+    {
+        public bool Cancelled { get; set; }
+        public string[] CommittedChangeSetIds { get; set; }
+        public LineDelimiterErrorDTO[] LineDelimiterFailures { get; set; }
+    }
+
+    /// <summary>Result of discarding change sets: cancelled when pending changes were in the way.</summary>
+    public class DiscardResultDTO
+    {
+        public bool Cancelled { get; set; }
+    }
+
+    /// <summary>Result of resuming change sets: cancelled when pending changes or active change sets were in the way.</summary>
+    public class ResumeResultDTO
+    {
+        public bool Cancelled { get; set; }
+        public string[] OverlappingChangeSetIds { get; set; }
+    }
+}
