@@ -55,5 +55,29 @@ namespace FilesystemClient.Tests
             Assert.Equal(standIn.Component.ItemId, item.ComponentItemId);
             Assert.Same(standIn.Repository, item.Repository);
         }
+
+        [Fact]
+        public void TheTrackerActivatesTheTrackedWorkspacesWhenTheSandboxLogsIn()
+        {
+            string sandbox = standIn.Sandbox;
+            FilesystemEventMediator.DefaultInstance.OnTrackWorkspace(this, new TrackedWorkspaceData(sandbox, standIn.Url, workspace.ItemId));
+            WorkspaceTracker tracker = WorkspaceTracker.DefaultInstance;
+            try
+            {
+                var rest = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, standIn.Monitor);
+
+                DateTime until = DateTime.Now.AddSeconds(10);
+                while (!(rest.getSyncView(standIn.Monitor).Workspaces ?? new com.ibm.team.filesystem.rest.client.sync.WorkspaceSyncDTO[0])
+                    .Any(w => w.WorkspaceItemId == workspace.ItemId) && DateTime.Now < until)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Contains(rest.getSyncView(standIn.Monitor).Workspaces, w => w.WorkspaceItemId == workspace.ItemId);
+            }
+            finally
+            {
+                FilesystemEventMediator.DefaultInstance.OnDoNotTrackWorkspace(this, new TrackedWorkspaceData(sandbox, standIn.Url, workspace.ItemId));
+            }
+        }
     }
 }

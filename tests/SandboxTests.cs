@@ -173,5 +173,23 @@ namespace FilesystemClient.Tests
                 Assert.False(FSServiceInterfaceManager.DefaultInstance.IsDaemonRunning(s.Sandbox));
             }
         }
+
+        [Fact]
+        public void SharingToANewWorkspaceCreatesTheWorkspaceAndAComponentHoldingTheFolder()
+        {
+            using (StandIn s = new StandIn())
+            {
+                Directory.CreateDirectory(s.InSandbox("App"));
+                File.WriteAllText(s.InSandbox("App/app.c"), "int app;\n");
+                Workspace seed = ScmClient.DefaultInstance.GetWorkspace(s.Repository, s.Stream.ItemId, s.Monitor).Workspace;
+                string workspaceId = null;
+                Client.DefaultInstance.ShareToNewWorkspace(ref workspaceId, s.Sandbox, s.Repository, "Shared", seed, null, true, new[] { s.InSandbox("App") }, null, s.Monitor);
+                RepoWorkspace created = s.Server.FindWorkspace(workspaceId);
+                Assert.Equal("Shared", created.Name);
+                RepoComponent component = s.Server.Components.Single(c => c.Name == "Shared");
+                Assert.NotNull(created.FindComponent(component.ItemId).FindByPath("App/app.c"));
+                Assert.Equal(new[] { "App" }, Client.DefaultInstance.GetTopLevelFolders(s.Sandbox, s.Monitor));
+            }
+        }
     }
 }
