@@ -142,7 +142,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
     }
 
     /// <summary>What the daemon knows of one sandbox.</summary>
-    public class SandboxState
+    public partial class SandboxState
     {
         public readonly string Root;
         public List<SandboxWorkspace> Workspaces = new List<SandboxWorkspace>();

@@ -9,6 +9,9 @@ using com.ibm.team.filesystem.rest.client.locks;
 using com.ibm.team.filesystem.rest.client.resource;
 using com.ibm.team.filesystem.rest.client.share;
 using com.ibm.team.filesystem.rest.client.sync;
+using com.ibm.team.filesystem.client.workitems.rest.parameters;
+using com.ibm.team.filesystem.workitems.hierarchy;
+using com.ibm.team.filesystem.workitems.rest;
 
 namespace com.ibm.team.filesystem.service.rest
 {
@@ -42,6 +45,7 @@ namespace com.ibm.team.filesystem.service.rest
         GetWorkspaceDetailsResultDTO getWorkspaceDetails(ParmsGetWorkspaceDetails parms, IProgressMonitor monitor);
         AcceptAsPatchDTO postAcceptAsPatch(ParmsAcceptAsPatch parms, IProgressMonitor monitor);
         void postActivate(ParmsActivate parms, IProgressMonitor monitor);
+        AddChangeRequestDTO postAddChangeRequest(ParmsPostAddChangeRequest parms, IProgressMonitor monitor);
         void postAddIgnorePatterns(ParmsIgnoreRuleList parms, IProgressMonitor monitor);
         ResolveAutoMergeResultDTO postAutoResolve(ParmsAutoMerge parms, IProgressMonitor monitor);
         CheckInResultDTO postCheckInChanges(ParmsCheckInChanges parms, IProgressMonitor monitor);
@@ -107,6 +111,19 @@ namespace com.ibm.team.filesystem.service.rest
 
     public interface IFileSystemWorkItemRestClient
     {
+        void postAddWorkItem(ParmsPostChangeSetWorkItem parms, IProgressMonitor monitor);
+        void postRemoveWorkItem(ParmsPostChangeSetWorkItem parms, IProgressMonitor monitor);
+        WorkItemHierarchyRootDTO getWorkItemHierarchy(ParmsWorkItemHierarchy parms, IProgressMonitor monitor);
+        SubmitForReviewResultDTO postSubmitForReview(ParmsPostSubmitForReview parms, IProgressMonitor monitor);
+        DeliverAndResolveResultDTO postDeliverAndResolve(ParmsPostDeliverAndResolve parms, IProgressMonitor monitor);
+    }
+
+    /// <summary>The daemon's compare service: shows states of a file with the external compare tool given.</summary>
+    public interface ICompareRestClient
+    {
+        string postShowFileItemCompare(ParmsShowItemCompare parms, IProgressMonitor monitor);
+        string postShowLocalFileChangeCompare(ParmsShowLocalChangeCompare parms, IProgressMonitor monitor);
+        void postShowConflictCompare(ParmsSyncDescription parms, IProgressMonitor monitor);
     }
 
     public class DebugInformationDTO

@@ -8,6 +8,15 @@ namespace com.ibm.team.scm.rest.dto
         public com.ibm.team.scm.Versionable[] Children { get; set; }
     }
 
+    /// <summary>A change of a file in a change set: its states before and after.</summary>
+    public class ChangeDTO
+    {
+        public string ItemId { get; set; }
+        public string BeforeStateId { get; set; }
+        public string AfterStateId { get; set; }
+        public string Path { get; set; }
+    }
+
     /// <summary>A workspace as the repository returns it.</summary>
     public class WorkspaceDTO
     {

@@ -15,4 +15,23 @@ namespace com.ibm.team.scm.rich.rest.dto
     {
         public ScmProcessArea[] ProcessAreas { get; set; }
     }
+
+    /// <summary>Change sets with their links to change requests.</summary>
+    public class ScmChangeSetList
+    {
+        public ScmChangeSet[] ChangeSets { get; set; }
+    }
+
+    public class ScmChangeSet
+    {
+        public string ItemId { get; set; }
+        public ScmOslcLink[] OslcLinks { get; set; }
+    }
+
+    /// <summary>A link from a change set to an OSLC change request.</summary>
+    public class ScmOslcLink
+    {
+        public string TargetUri { get; set; }
+        public string TargetComment { get; set; }
+    }
 }

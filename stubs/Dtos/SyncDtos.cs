@@ -57,6 +57,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         /// <summary>Path relative to the sandbox, '/' separated.</summary>
         public string Path { get; set; }
         public string ResultingPath { get; set; }
+        public string OriginalPath { get; set; }
         public string TargetVersionableItemId { get; set; }
         public string TargetVersionableStateId { get; set; }
         /// <summary>"file", "folder" or "symbolic_link".</summary>
@@ -73,6 +74,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string VersionableItemType { get; set; }
         public string PathHint { get; set; }
         public string CommonAncestorVersionableStateId { get; set; }
+        public string Id { get; set; }
     }
 
     /// <summary>A change set (incoming, outgoing, suspended or a patch).</summary>
@@ -81,6 +83,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string ChangeSetItemId { get; set; }
         public string ChangeSetComment { get; set; }
         public bool IsActive { get; set; }
+        public string RepositoryUrl { get; set; }
         public ChangeFolderSyncDTO[] Changes { get; set; }
         public WorkItemSyncDTO[] WorkItems { get; set; }
     }
@@ -103,6 +106,9 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string AfterParentItemId { get; set; }
         public string BeforeStateId { get; set; }
         public string LastMergeState { get; set; }
+        public string AfterStateId { get; set; }
+        public string NewPathHint { get; set; }
+        public bool MoveType { get; set; }
     }
 
     /// <summary>A work item linked to a change set.</summary>
@@ -441,6 +447,12 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>Result of removing a change request link.</summary>
     public class RemoveChangeRequestDTO
     {
+    }
+
+    /// <summary>Result of linking a change set to a change request: whether the daemon added the back link itself.</summary>
+    public class AddChangeRequestDTO
+    {
+        public bool BackLinkAdded { get; set; }
     }
 
     /// <summary>Result of undoing local changes.</summary>

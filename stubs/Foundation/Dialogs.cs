@@ -44,6 +44,10 @@ namespace com.ibm.team.foundation.ui {
             return Show(title, message, MessageBoxButton.OKCancel, MessageBoxImage.Question, defaultResult);
         }
 
+        public static MessageBoxResult OkCancel(string title, string message, MessageBoxResult defaultResult) {
+            return Show(title, message, MessageBoxButton.OKCancel, MessageBoxImage.Question, defaultResult);
+        }
+
         public static MessageBoxResult DetailedYesNoCancel(DependencyObject parent, string title, string message, string details, MessageBoxResult defaultResult) {
             return Show(title, WithDetails(message, details), MessageBoxButton.YesNoCancel, MessageBoxImage.Question, defaultResult);
         }

@@ -58,6 +58,18 @@ namespace com.ibm.team.filesystem.client.rest.parameters
         public ParmsResolveChangeSet settings;
     }
 
+    public class ParmsPostAddChangeRequest
+    {
+        public string workspaceId;
+        public string changeSetId;
+        public string repositoryUrl;
+        public string targetOslcResourceUri;
+        public string targetLabel;
+        public bool force;
+        public string targetRepoId;
+        public string targetRepositoryURI;
+    }
+
     public class ParmsPostRemoveChangeRequest
     {
         public string repositoryUrl;

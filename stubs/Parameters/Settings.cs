@@ -39,6 +39,7 @@ namespace com.ibm.team.filesystem.client.rest.parameters
     public class ParmsSyncDescription
     {
         public string id;
+        public string externalCompareTool;
     }
 
     public class ParmsCorruptionListener
@@ -49,5 +50,8 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsGetBlame
     {
+        public string workspaceItemId;
+        public string componentItemId;
+        public string fileItemId;
     }
 }

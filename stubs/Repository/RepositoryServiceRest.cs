@@ -29,6 +29,10 @@ namespace com.ibm.team.repository.service.rest {
         public T GetRemoteContentRestServiceInterface<T>() {
             return RepositoryServiceProxy.Create<T>(RepositoryUrl);
         }
+
+        public IGenericWebService GetGenericContentInterface() {
+            return RepositoryServiceProxy.Create<IGenericWebService>(RepositoryUrl);
+        }
     }
 }
 

@@ -36,6 +36,8 @@ namespace com.ibm.team.repository.service {
         private RepositoryStandIn(string url) {
             Url = url;
             RepositoryId = NewItemId();
+            Services.Add(new RepositoryContentService(this));
+            Services.Add(new RepositoryWebContentService(this));
         }
 
         private static string Key(string url) {

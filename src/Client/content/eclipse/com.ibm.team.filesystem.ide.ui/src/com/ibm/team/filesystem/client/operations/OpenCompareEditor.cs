@@ -56,7 +56,7 @@ namespace com.ibm.team.filesystem.client.operations
             {
                 ChangeArtifact change = toOpen as ChangeArtifact;
 
-                if (change.changeSetArtifact.artifactStatus == PendingChangesArtifact.STATUS.BASELINE
+                if (change.changeSetArtifact.artifactStatus == ArtifactStatus.Outgoing
                         && change.changeSetArtifact.changeSet.IsActive
                         && change.changeSetArtifact.componentArtifact.component.Loaded
                         && !change.change.MoveType)
