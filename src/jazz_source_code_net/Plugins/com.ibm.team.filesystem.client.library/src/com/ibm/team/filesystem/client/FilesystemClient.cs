@@ -180,6 +180,7 @@ namespace com.ibm.team.filesystem.client {
                         }
                     }
                 }
+                repoFileInfo.Refresh();
                 repoFileInfo.Attributes |= System.IO.FileAttributes.ReadOnly;
             }
             finally {
