@@ -58,6 +58,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         /// <summary>Path relative to the sandbox, '/' separated.</summary>
         public string Path { get; set; }
         public string ResultingPath { get; set; }
+        public string OriginalPath { get; set; }
         public string TargetVersionableItemId { get; set; }
         public string TargetVersionableStateId { get; set; }
         /// <summary>"file", "folder" or "symbolic_link".</summary>
@@ -74,6 +75,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string VersionableItemType { get; set; }
         public string PathHint { get; set; }
         public string CommonAncestorVersionableStateId { get; set; }
+        public string Id { get; set; }
     }
 
     /// <summary>A change set (incoming, outgoing, suspended or a patch).</summary>
@@ -113,6 +115,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public bool AddType { get; set; }
         public bool DeleteType { get; set; }
         public bool ContentType { get; set; }
+        public string NewPathHint { get; set; }
         public bool MoveType { get; set; }
     }
 
@@ -434,6 +437,12 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>Result of removing a change request link.</summary>
     public class RemoveChangeRequestDTO
     {
+    }
+
+    /// <summary>Result of linking a change set to a change request: whether the daemon added the back link itself.</summary>
+    public class AddChangeRequestDTO
+    {
+        public bool BackLinkAdded { get; set; }
     }
 
     /// <summary>Result of undoing local changes.</summary>
