@@ -1,4 +1,4 @@
-// The stand-in filesystem daemon: the sync view of its sandbox (workspaces, their components with local changes and outgoing and incoming change sets, suspended change sets).
+// The stand-in filesystem daemon: the sync view of its sandbox (workspaces, their components with local changes, conflicts and outgoing and incoming change sets, suspended change sets).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,8 +40,13 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                         TargetRepositoryUrl = target == null ? null : server.Url, TargetWorkspaceItemId = target == null ? null : target.ItemId,
                         TargetWorkspaceName = target == null ? null : target.Name, TargetRepositoryLoggedIn = target != null && AuthorId(server) != null,
                         Unresolved = state.LocalChanges.Where(c => c.Share.Workspace == sandboxWorkspace && c.Share.ComponentItemId == entry.ComponentId)
+                            .Select(c => new { c.Path, Change = c, Conflict = (RepoConflict)null })
+                            .Concat(entry.Conflicts.Select(c => new { Path = SandboxPathOf(state, sandboxWorkspace, entry, c), Change = (LocalChange)null, Conflict = c }))
                             .GroupBy(c => c.Path.Contains("/") ? c.Path.Substring(0, c.Path.LastIndexOf('/')) : String.Empty)
-                            .Select(g => new UnresolvedFolderSyncDTO() { LocalChanges = g.Select(c => ToLocalChangeSyncDTO(state, c)).ToArray(), Conflicts = new ConflictSyncDTO[0] }).ToArray(),
+                            .Select(g => new UnresolvedFolderSyncDTO() {
+                                LocalChanges = g.Where(c => c.Change != null).Select(c => ToLocalChangeSyncDTO(state, c.Change)).ToArray(),
+                                Conflicts = g.Where(c => c.Conflict != null).Select(c => ToConflictSyncDTO(entry, c.Conflict)).ToArray()
+                            }).ToArray(),
                         OutgoingChangeSetsAfterBasis = entry.History.Where(id => !targetHistory.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
                         IncomingChangeSetsAfterBasis = targetHistory.Where(id => !entry.History.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
                         IncomingBaselines = new BaselineSyncDTO[0]
@@ -54,6 +59,13 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     SuspendedChangeSets = workspace.Components.SelectMany(e => e.Suspended.Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), e))).ToArray()
                 };
             }
+        }
+
+        /// <summary>The sandbox path of a conflicting versionable where it is loaded, else its component path.</summary>
+        private static string SandboxPathOf(SandboxState state, SandboxWorkspace sandboxWorkspace, RepoWorkspaceComponent entry, RepoConflict conflict)
+        {
+            SandboxItem item = state.Items.Values.FirstOrDefault(i => i.ItemId == conflict.VersionableItemId && i.Share.Workspace == sandboxWorkspace && i.Share.ComponentItemId == entry.ComponentId);
+            return item == null ? conflict.Path : item.Path;
         }
 
         private static LocalChangeSyncDTO ToLocalChangeSyncDTO(SandboxState state, LocalChange change)

@@ -1,5 +1,6 @@
-// Stand-in for the Jazz SDK's com.ibm.team.filesystem.rest.client.changeset (the daemon's answers of the change set, check-in, discard and resume calls).
+// Stand-in for the Jazz SDK's com.ibm.team.filesystem.rest.client.changeset (the daemon's answers of the change set, check-in, discard, resume, deliver and workspace update calls).
 using com.ibm.team.filesystem.rest.client.core;
+using com.ibm.team.filesystem.rest.client.sync;
 
 namespace com.ibm.team.filesystem.rest.client.changeset
 {
@@ -28,5 +29,18 @@ namespace com.ibm.team.filesystem.rest.client.changeset
     {
         public bool Cancelled { get; set; }
         public string[] OverlappingChangeSetIds { get; set; }
+    }
+
+    /// <summary>Result of a deliver: cancelled when locks of another user on the target were in the way.</summary>
+    public class DeliverResultDTO
+    {
+        public bool Cancelled { get; set; }
+        public LockEntryDTO[] LocksWereHeld { get; set; }
+    }
+
+    /// <summary>Result of a workspace update (accept, replace): cancelled when pending changes were in the way.</summary>
+    public class WorkspaceUpdateResultDTO
+    {
+        public bool Cancelled { get; set; }
     }
 }

@@ -34,6 +34,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public bool Loaded { get; set; }
         public bool TargetAddedType { get; set; }
         public bool LocalRemovedType { get; set; }
+        public bool LocalAddedType { get; set; }
         public string TargetRepositoryUrl { get; set; }
         public string TargetWorkspaceItemId { get; set; }
         public string TargetWorkspaceName { get; set; }
@@ -42,6 +43,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public ChangeSetSyncDTO[] OutgoingChangeSetsAfterBasis { get; set; }
         public ChangeSetSyncDTO[] IncomingChangeSetsAfterBasis { get; set; }
         public BaselineSyncDTO[] IncomingBaselines { get; set; }
+        public BaselineSyncDTO[] OutgoingBaselines { get; set; }
     }
 
     /// <summary>A folder holding unresolved (not checked-in) changes and conflicts.</summary>
@@ -74,6 +76,14 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string VersionableItemType { get; set; }
         public string PathHint { get; set; }
         public string CommonAncestorVersionableStateId { get; set; }
+        /// <summary>The state the incoming change proposes (null for a deletion).</summary>
+        public string ProposedContributorVersionableStateId { get; set; }
+        /// <summary>The state the workspace has.</summary>
+        public string SelectedContributorVersionableStateId { get; set; }
+        /// <summary>"content", "add" or "delete".</summary>
+        public string Kind { get; set; }
+        /// <summary>"incoming" (from an accept) or "patch".</summary>
+        public string ConflictType { get; set; }
     }
 
     /// <summary>A change set (incoming, outgoing, suspended or a patch).</summary>
@@ -259,6 +269,7 @@ namespace com.ibm.team.filesystem.rest.client.sync
     public class BaselineSetDTO
     {
         public string ItemId { get; set; }
+        public string RepositoryURL { get; set; }
         public string Name { get; set; }
         public string[] BaselineItemIds { get; set; }
     }
@@ -399,11 +410,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
 
     // ---- results of the operations ----
 
-    /// <summary>Result of a deliver.</summary>
-    public class DeliverResultDTO
-    {
-    }
-
     /// <summary>Result of suspending change sets: cancelled when pending changes were in the way.</summary>
     public class SuspendResultDTO
     {
@@ -419,11 +425,13 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>The pending patches.</summary>
     public class PendingPatchesDTO
     {
+        public ChangeSetSyncDTO[] Patches { get; set; }
     }
 
-    /// <summary>Result of merging patches.</summary>
+    /// <summary>Result of merging patches: the patches still pending (those that did not merge cleanly).</summary>
     public class MergePatchDTO
     {
+        public string[] PendingPatchIds { get; set; }
     }
 
     /// <summary>Result of moving folders in a workspace.</summary>
@@ -445,10 +453,5 @@ namespace com.ibm.team.filesystem.rest.client.sync
     public class UndoCheckedInChangesResultDTO
     {
         public bool Cancelled { get; set; }
-    }
-
-    /// <summary>Result of a workspace update (accept, replace).</summary>
-    public class WorkspaceUpdateResultDTO
-    {
     }
 }

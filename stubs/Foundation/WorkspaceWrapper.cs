@@ -1,4 +1,4 @@
-// Stand-in for the Jazz SDK's WorkspaceWrapper (a workspace known by repository URL and item id).
+// Stand-in for the Jazz SDK's WorkspaceWrapper and ComponentWrapper (a workspace known by repository URL and item id, and a component of it).
 namespace com.ibm.team.scm.common.wrappers {
 
     public class WorkspaceWrapper {
@@ -18,5 +18,13 @@ namespace com.ibm.team.scm.common.wrappers {
         public com.ibm.team.scm.Workspace Workspace { get; set; }
         public com.ibm.team.repository.common.Value Value { get; set; }
         public bool IsStream { get; set; }
+        /// <summary>The DTO the wrapper was made from (e.g. a WorkspaceSyncDTO of the sync view), or null.</summary>
+        public object DescribingDTO { get; set; }
+    }
+
+    /// <summary>A component of a wrapped workspace, with the DTO it was made from (e.g. a ComponentSyncDTO).</summary>
+    public class ComponentWrapper {
+        public WorkspaceWrapper WorkspaceWrapper { get; set; }
+        public object DescribingDTO { get; set; }
     }
 }

@@ -180,5 +180,6 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsMergePatch
     {
+        public string[] pendingPatchIds;
     }
 }

@@ -77,6 +77,24 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsWorkspaceUpdateDilemmaHandler
     {
+        public string staleDataDirection;
+        public string disconnectedComponentsDirection;
+        public string componentFlowDirection;
+        public string componentReplacementCandidatesDirection;
+        public string activeChangeSetsDirection;
+        public string activeChangeSetsOverlapDirection;
+        public string gapDirection;
+    }
+
+    public class ParmsMissingStorageMergerDilemmaHandler
+    {
+        public string generalStorageMergerInstruction;
+    }
+
+    public class ParmsUpdateDilemmaHandler
+    {
+        public string inaccessibleForUpdateInstruction;
+        public string siblingSharesToAddInstruction;
     }
 
     public class ParmsInvalidMimeTypeDilemmaHandler

@@ -7,6 +7,12 @@ namespace com.ibm.team.filesystem.client.rest.parameters
         public string workspaceItemId;
     }
 
+    public class ParmsBaselineSet
+    {
+        public string repositoryUrl;
+        public string baselineSetItemId;
+    }
+
     public class ParmsActivate
     {
         public ParmsWorkspace[] workspaces;
