@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using com.ibm.team.filesystem.client;
 using com.ibm.team.filesystem.client.operations;
@@ -94,15 +95,12 @@ namespace FilesystemClient.Tests
         [Fact]
         public void AConflictIsMergedWithTheLocalFileTheIncomingStateAndTheirAncestor()
         {
-            FilesystemDaemon.StateOf(s.Sandbox).Conflicts.Add(new SandboxConflict() {
-                Id = "conflict-1", RepositoryUrl = s.Url, Path = "Project/readme.txt", ItemId = readme.ItemId,
-                AncestorStateId = change.BeforeStateId, IncomingStateId = change.AfterStateId
-            });
+            ConflictArtifact conflict = DeliverTests.Conflicts(s, "Project/src/main.c", "mine\n", "theirs\n").Single();
 
-            Assert.Null(OpenCompareEditor.ToMerge(new ConflictArtifact(component, new ConflictSyncDTO() { Id = "conflict-1" }), s.Monitor));
+            Assert.Null(OpenCompareEditor.ToMerge(conflict, s.Monitor));
             string[] compared = Compared();
-            Assert.Equal(new[] { s.InSandbox("Project/readme.txt"), "hello local" }, new[] { compared[0], compared[1] });
-            Assert.Equal(new[] { "hello again", "hello" }, new[] { compared[3], compared[5] });
+            Assert.Equal(new[] { s.InSandbox("Project/src/main.c"), "mine" }, new[] { compared[0], compared[1] });
+            Assert.Equal(new[] { "theirs", "int main() { return 0; }" }, new[] { compared[3], compared[5] });
         }
     }
 }

@@ -40,16 +40,24 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public void postShowConflictCompare(ParmsSyncDescription parms, IProgressMonitor monitor)
         {
-            SandboxConflict conflict = State.Conflicts.FirstOrDefault(c => c.Id == parms.id);
-            if (conflict == null)
+            foreach (SandboxWorkspace sandboxWorkspace in State.Workspaces)
             {
-                throw new TeamRepositoryException(String.Format("The sandbox {0} has no conflict {1}.", sandbox, parms.id));
+                RepositoryStandIn server = Server(sandboxWorkspace.RepositoryUrl);
+                foreach (RepoWorkspaceComponent entry in Workspace(server, sandboxWorkspace.WorkspaceItemId).Components)
+                {
+                    RepoConflict conflict = entry.Conflicts.FirstOrDefault(c => c.VersionableItemId == parms.id);
+                    if (conflict != null)
+                    {
+                        SandboxItem item = State.Items.Values.FirstOrDefault(i => i.ItemId == conflict.VersionableItemId);
+                        string folder = CompareFolder();
+                        string incoming = WriteState(server, conflict.Proposed == null ? null : conflict.Proposed.StateId, Path.Combine(folder, "incoming"), conflict.Path);
+                        string ancestor = WriteState(server, conflict.Ancestor == null ? null : conflict.Ancestor.StateId, Path.Combine(folder, "ancestor"), conflict.Path);
+                        RunCompareTool(parms.externalCompareTool, State.FullPath(item == null ? conflict.Path : item.Path), incoming, ancestor);
+                        return;
+                    }
+                }
             }
-            RepositoryStandIn server = Server(conflict.RepositoryUrl);
-            string folder = CompareFolder();
-            string incoming = WriteState(server, conflict.IncomingStateId, Path.Combine(folder, "incoming"), conflict.Path);
-            string ancestor = WriteState(server, conflict.AncestorStateId, Path.Combine(folder, "ancestor"), conflict.Path);
-            RunCompareTool(parms.externalCompareTool, State.FullPath(conflict.Path), incoming, ancestor);
+            throw new TeamRepositoryException(String.Format("The sandbox {0} has no conflict {1}.", sandbox, parms.id));
         }
 
         private static string CompareFolder()
@@ -82,23 +90,5 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 tool.WaitForExit();
             }
         }
-    }
-
-    public partial class SandboxState
-    {
-        /// <summary>The conflicts of the sandbox's workspaces waiting to be resolved.</summary>
-        public List<SandboxConflict> Conflicts = new List<SandboxConflict>();
-    }
-
-    /// <summary>A file of the sandbox whose incoming state conflicts with its own, and their common ancestor.</summary>
-    public class SandboxConflict
-    {
-        public string Id;
-        public string RepositoryUrl;
-        /// <summary>Sandbox relative path, '/' separated.</summary>
-        public string Path;
-        public string ItemId;
-        public string AncestorStateId;
-        public string IncomingStateId;
     }
 }

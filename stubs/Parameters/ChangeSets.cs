@@ -192,5 +192,6 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsMergePatch
     {
+        public string[] pendingPatchIds;
     }
 }
