@@ -60,6 +60,7 @@ namespace FilesystemClient.Tests
         public void TheTrackerActivatesTheTrackedWorkspacesWhenTheSandboxLogsIn()
         {
             string sandbox = standIn.Sandbox;
+            SandboxHistoryManager history = SandboxHistoryManager.DefaultInstance;
             FilesystemEventMediator.DefaultInstance.OnTrackWorkspace(this, new TrackedWorkspaceData(sandbox, standIn.Url, workspace.ItemId));
             WorkspaceTracker tracker = WorkspaceTracker.DefaultInstance;
             try
