@@ -119,6 +119,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                         throw new TeamRepositoryException(String.Format("The filesystem daemon has no service {0}.{1}.", call.MethodBase.DeclaringType.Name, call.MethodName));
                     }
                     object result = handler.Invoke(daemon, call.Args);
+                    FilesystemDaemon.NotifyChanges();
                     return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
                 }
                 catch (TargetInvocationException e)

@@ -353,6 +353,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     SandboxItem item;
                     if (!Items.TryGetValue(path, out item))
                     {
+                        if (FilesystemDaemon.IsIgnored(this, path))
+                        {
+                            continue;
+                        }
                         if (!AddedItemIds.ContainsKey(path))
                         {
                             AddedItemIds[path] = RepositoryStandIn.NewItemId();

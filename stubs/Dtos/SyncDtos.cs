@@ -303,6 +303,11 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>An ignore rule.</summary>
     public class IgnoreRuleDTO
     {
+        public string SandboxPath { get; set; }
+        /// <summary>The folder whose ignore file holds the rule.</summary>
+        public PathDTO Path { get; set; }
+        public string Pattern { get; set; }
+        public bool Recursive { get; set; }
     }
 
     /// <summary>Ignore rules.</summary>

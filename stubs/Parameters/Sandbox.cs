@@ -116,6 +116,12 @@ namespace com.ibm.team.filesystem.client.rest.parameters
 
     public class ParmsJazzIgnoreRule
     {
+        public string sandboxPath;
+        /// <summary>The folder whose ignore file holds the rule (sandbox relative, or a full path).</summary>
+        public string path;
+        public string pattern;
+        /// <summary>Whether the rule holds in the subfolders too.</summary>
+        public bool recursive;
     }
 
     public class ParmsShareRequest

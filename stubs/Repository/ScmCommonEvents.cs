@@ -27,7 +27,7 @@ namespace com.ibm.team.scm.common.events {
         public List<ResourceData> Resources { get; private set; }
     }
 
-    public class ScmEventMediator {
+    public partial class ScmEventMediator {
         private static readonly ScmEventMediator instance = new ScmEventMediator();
 
         public static ScmEventMediator DefaultInstance {

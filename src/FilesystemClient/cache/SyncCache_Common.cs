@@ -2356,7 +2356,7 @@ namespace com.ibm.team.filesystem.client
             }
             foreach (string iFolder in igresultfolders)
             {
-                if (resourcePath.StartsWith(iFolder))
+                if (resPath.StartsWith(iFolder))
                 {
                     return true;
                 }
