@@ -103,6 +103,10 @@ namespace FilesystemClient.Tests
                     Assert.True(client.GetPreviousStateId(readme.ItemId, out previous));
                     Assert.Equal(readme.StateId, previous);
 
+                    cache.ResetCurrentCopyFileArea(s.Monitor);
+                    Until(s, () => cache.GetSyncView() != null);
+                    Assert.True(cache.GetSyncStatus(path).Outgoing);
+
                     s.Server.AddFile(s.Workspace.FindComponent(s.Component.ItemId), "Project/other.txt", Encoding.UTF8.GetBytes("other\n"));
                     List<string> outOfSync;
                     Assert.True(client.AreThereOutofSyncWorkspaces(out outOfSync, s.Monitor));
