@@ -36,6 +36,13 @@ namespace FilesystemClient.Tests
             File.WriteAllText(s.InSandbox("Project/readme.txt"), "changed\n");
             Assert.Equal("hello\n", File.ReadAllText(client.GetPreviousInRepositoryFile(s.Sandbox, s.InSandbox("Project/readme.txt"))));
 
+            string targetUrl, targetId, targetName;
+            bool targetLoggedIn;
+            Assert.True(client.GetFlowTargetInfo(s.Repository, s.InSandbox("Project/readme.txt"), s.Sandbox, null, null,
+                out targetUrl, out targetLoggedIn, out targetId, out targetName, s.Monitor));
+            Assert.Equal(new[] { s.Url, s.Stream.ItemId, "Stream" }, new[] { targetUrl, targetId, targetName });
+            Assert.True(targetLoggedIn);
+
             s.Stream.FindComponent(s.Component.ItemId).AddVersionable("Project/new.txt", false);
             VersionableDTO project = client.GetRemoteItemInfo(s.Repository, s.InSandbox("Project/readme.txt"), s.Sandbox, s.Workspace.ItemId,
                 s.Stream.ItemId, s.Url, s.Component.ItemId, "Project", s.Monitor);
