@@ -107,6 +107,16 @@ namespace FilesystemClient.Tests
                     Until(s, () => cache.GetSyncView() != null);
                     Assert.True(cache.GetSyncStatus(path).Outgoing);
 
+                    RepoWorkspaceComponent stream = s.Stream.FindComponent(s.Component.ItemId);
+                    RepoChangeSet incoming = s.Server.CreateChangeSet(s.Stream, s.Component.ItemId, s.Alice.ItemId, "Incoming", false);
+                    RepoVersionable main = stream.FindByPath("Project/src/main.c");
+                    s.Server.CheckIn(stream, incoming, main.ItemId, main, Encoding.UTF8.GetBytes("int main() { return 1; }\n"));
+                    PendingChangesSynchronizer.RaiseSyncCacheEvent();
+                    Until(s, () => cache.GetSyncStatus("Project/src/main.c").Incoming);
+                    IncomingFileSyncInformation[] incomingFiles;
+                    cache.GetChangesetDataForIncomingFilesByPath(new[] { "Project/src/main.c" }, out incomingFiles, s.Monitor);
+                    Assert.Equal(incoming.ItemId, incomingFiles.Single().sourceChangesetId);
+
                     s.Server.AddFile(s.Workspace.FindComponent(s.Component.ItemId), "Project/other.txt", Encoding.UTF8.GetBytes("other\n"));
                     List<string> outOfSync;
                     Assert.True(client.AreThereOutofSyncWorkspaces(out outOfSync, s.Monitor));
