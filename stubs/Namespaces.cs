@@ -53,7 +53,6 @@ namespace com.ibm.team.filesystem.rest.client.request { internal static class Na
 namespace com.ibm.team.filesystem.rest.client.resolve { internal static class NamespaceMarker { } }
 namespace com.ibm.team.filesystem.rest.client.resolve.workspace { internal static class NamespaceMarker { } }
 namespace com.ibm.team.filesystem.rest.client.shareable { internal static class NamespaceMarker { } }
-namespace com.ibm.team.filesystem.rest.client.workspace { internal static class NamespaceMarker { } }
 namespace com.ibm.team.filesystem.rest.common { internal static class NamespaceMarker { } }
 namespace com.ibm.team.filesystem.rest.common.buildsupp { internal static class NamespaceMarker { } }
 namespace com.ibm.team.filesystem.rest.common.workitems { internal static class NamespaceMarker { } }
@@ -74,12 +73,14 @@ namespace com.ibm.team.foundation.core.operationrunner.exceptions { internal sta
 namespace com.ibm.team.foundation.core.os { internal static class NamespaceMarker { } }
 namespace com.ibm.team.foundation.core.variable { internal static class NamespaceMarker { } }
 namespace com.ibm.team.foundation.core.variable.client { internal static class NamespaceMarker { } }
+namespace com.ibm.team.foundation.core.wrappers { internal static class NamespaceMarker { } }
 namespace com.ibm.team.foundation.net { internal static class NamespaceMarker { } }
 namespace com.ibm.team.foundation.net.connectivity { internal static class NamespaceMarker { } }
 namespace com.ibm.team.foundation.ui.dialogs { internal static class NamespaceMarker { } }
 namespace com.ibm.team.foundation.ui.wpf { internal static class NamespaceMarker { } }
 namespace com.ibm.team.process { internal static class NamespaceMarker { } }
 namespace com.ibm.team.process.client { internal static class NamespaceMarker { } }
+namespace com.ibm.team.process.common.advice { internal static class NamespaceMarker { } }
 namespace com.ibm.team.process.dto { internal static class NamespaceMarker { } }
 namespace com.ibm.team.reports { internal static class NamespaceMarker { } }
 namespace com.ibm.team.reports.client { internal static class NamespaceMarker { } }
@@ -88,6 +89,7 @@ namespace com.ibm.team.reports.common.IDataSet2 { internal static class Namespac
 namespace com.ibm.team.repository.client.exception { internal static class NamespaceMarker { } }
 namespace com.ibm.team.repository.client.@internal { internal static class NamespaceMarker { } }
 namespace com.ibm.team.repository.client.internalimpl.util { internal static class NamespaceMarker { } }
+namespace com.ibm.team.repository.client.service { internal static class NamespaceMarker { } }
 namespace com.ibm.team.repository.common.dto { internal static class NamespaceMarker { } }
 namespace com.ibm.team.repository.common.exceptions { internal static class NamespaceMarker { } }
 namespace com.ibm.team.repository.common.json { internal static class NamespaceMarker { } }
@@ -103,11 +105,13 @@ namespace com.ibm.team.repository.transport.client { internal static class Names
 namespace com.ibm.team.scm.Exceptions { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.client.content { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.client.dao { internal static class NamespaceMarker { } }
+namespace com.ibm.team.scm.client.operations { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.configurationelement { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.dto { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.editors { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.@internal { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.preferences { internal static class NamespaceMarker { } }
+namespace com.ibm.team.scm.common.rest.webFileSystem { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.serializer { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.common.wrappers { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.rest { internal static class NamespaceMarker { } }
@@ -115,6 +119,7 @@ namespace com.ibm.team.scm.rest.client { internal static class NamespaceMarker {
 namespace com.ibm.team.scm.rest.client.workspace { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.rich { internal static class NamespaceMarker { } }
 namespace com.ibm.team.scm.rich.rest { internal static class NamespaceMarker { } }
+namespace com.ibm.team.sourcecontrol.rtc.filesystem.updatestatemachine.dilemmahandlers { internal static class NamespaceMarker { } }
 namespace com.ibm.team.vs { internal static class NamespaceMarker { } }
 namespace com.ibm.team.vs.@internal { internal static class NamespaceMarker { } }
 namespace com.ibm.team.vs.@internal.service { internal static class NamespaceMarker { } }

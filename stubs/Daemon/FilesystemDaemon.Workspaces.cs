@@ -448,6 +448,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return new WorkspaceDetailsDTO() {
                 ItemId = workspace.ItemId,
                 RepositoryURL = repositoryUrl,
+                Name = workspace.Name,
+                Stream = workspace.IsStream,
+                FlowEntries = workspace.FlowTargets.Select(t => new WorkspaceFlowEntryDTO() {
+                    WorkspaceItemId = t.WorkspaceItemId, CurrentFlow = t.WorkspaceItemId == workspace.CurrentFlowTargetId
+                }).ToArray(),
                 ReadScope = ReadScope(server, workspace.ReadScope, workspace.ReadScopeDefersToId),
                 Components = includeComponents ? workspace.Components.Select(c => Component(server, c)).ToArray() : null
             };

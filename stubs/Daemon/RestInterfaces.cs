@@ -9,6 +9,7 @@ using com.ibm.team.filesystem.rest.client.locks;
 using com.ibm.team.filesystem.rest.client.resource;
 using com.ibm.team.filesystem.rest.client.share;
 using com.ibm.team.filesystem.rest.client.sync;
+using com.ibm.team.filesystem.rest.client.workspace;
 
 namespace com.ibm.team.filesystem.service.rest
 {
@@ -70,6 +71,7 @@ namespace com.ibm.team.filesystem.service.rest
         void postPutComponent(ParmsPutComponent parms, IProgressMonitor monitor);
         PutWorkspaceResultDTO postPutWorkspace(ParmsPutWorkspace parms, IProgressMonitor monitor);
         RebuildCopyFileAreaDTO postRebuildCopyFileArea(ParmsRebuildSandbox parms, IProgressMonitor monitor);
+        void postRemoveBaselineSet(ParmsRemoveBaselineSet parms, IProgressMonitor monitor);
         RemoveChangeRequestDTO postRemoveChangeRequest(ParmsPostRemoveChangeRequest parms, IProgressMonitor monitor);
         void postRemoveIgnorePatterns(ParmsIgnoreRuleList parms, IProgressMonitor monitor);
         void postRemoveSuspendedChangeSets(ParmsRemoveSuspendedChangeSets parms, IProgressMonitor monitor);

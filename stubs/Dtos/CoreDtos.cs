@@ -6,6 +6,12 @@ namespace com.ibm.team.filesystem.rest.client.core
     public class PathDTO
     {
         public string[] Segments { get; set; }
+
+        /// <summary>The path as a '/' separated string.</summary>
+        public static implicit operator string(PathDTO path)
+        {
+            return path == null || path.Segments == null ? null : string.Join("/", path.Segments);
+        }
     }
 
     /// <summary>A file or folder of a sandbox: the sandbox and the path inside it.</summary>
@@ -69,8 +75,18 @@ namespace com.ibm.team.filesystem.rest.client.core
     {
         public string ItemId { get; set; }
         public string RepositoryURL { get; set; }
+        public string Name { get; set; }
+        public bool Stream { get; set; }
+        public WorkspaceFlowEntryDTO[] FlowEntries { get; set; }
         public WorkspaceComponentDTO[] Components { get; set; }
         public com.ibm.team.filesystem.rest.client.sync.ReadScopeDTO ReadScope { get; set; }
+    }
+
+    /// <summary>A flow target of a workspace.</summary>
+    public class WorkspaceFlowEntryDTO
+    {
+        public string WorkspaceItemId { get; set; }
+        public bool CurrentFlow { get; set; }
     }
 
     /// <summary>A file whose encoding could not be determined or applied.</summary>

@@ -250,22 +250,14 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string ItemId { get; set; }
         public string Name { get; set; }
         public string[] BaselineItemIds { get; set; }
+        public string RepositoryURL { get; set; }
+        public string OwnerWorkspaceItemId { get; set; }
     }
 
     /// <summary>Snapshots of a workspace.</summary>
     public class GetBaselineSetsDTO
     {
         public BaselineSetDTO[] BaselineSets { get; set; }
-    }
-
-    /// <summary>Result of creating baselines.</summary>
-    public class CreateBaselineResultDTO
-    {
-    }
-
-    /// <summary>Result of creating a snapshot.</summary>
-    public class CreateBaselineSetResultDTO
-    {
     }
 
     // ---- sandbox, load, shares ----
@@ -433,9 +425,10 @@ namespace com.ibm.team.filesystem.rest.client.sync
     {
     }
 
-    /// <summary>Result of moving folders in a workspace.</summary>
+    /// <summary>Result of moving folders in a workspace: cancelled when pending changes stopped it.</summary>
     public class MoveFoldersInWorkspaceResultDTO
     {
+        public bool Cancelled { get; set; }
     }
 
     /// <summary>Result of removing a change request link.</summary>

@@ -17,6 +17,11 @@ namespace com.ibm.team.filesystem.client.rest.parameters
         public ParmsDeletedContentDilemmaHandler deletedContentDilemmaHandler;
     }
 
+    public class ParmsCreateBaselineDilemmaHandler
+    {
+        public string conflictedConfigurationsDirection;
+    }
+
     public class ParmsOutOfSyncInstructions
     {
         public string outOfSyncNoPendingChanges;

@@ -134,11 +134,42 @@ namespace com.ibm.team.filesystem.client.rest.parameters
         public int max;
     }
 
+    public class ParmsCreateBaselineRequest
+    {
+        public ParmsWorkspace workspace;
+        public string componentItemId;
+        public string name;
+        public string comment;
+    }
+
     public class ParmsCreateBaselines
     {
+        public ParmsCreateBaselineRequest[] requests;
+        public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
+        public ParmsOutOfSyncInstructions outOfSyncInstructions;
+        public ParmsCreateBaselineDilemmaHandler createBaselineDilemmaHandler;
+        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsCreateBaselineSet
     {
+        public ParmsWorkspace workspace;
+        public string[] excludedComponentItemIds;
+        public string name;
+        public string comment;
+        public bool createNewBaselines;
+        public bool forceBaselineCreation;
+    }
+
+    public class ParmsBaselineSet
+    {
+        public string repositoryUrl;
+        public string baselineSetItemId;
+    }
+
+    public class ParmsRemoveBaselineSet
+    {
+        public ParmsBaselineSet baselineSet;
+        public ParmsWorkspace workspace;
     }
 }

@@ -83,6 +83,7 @@ namespace com.ibm.team.repository.service {
         /// <summary>The baseline's number within its component (1 is the initial baseline).</summary>
         public int Id;
         public string Name;
+        public string Comment;
         public string ComponentId;
         public DateTime CreationDate;
         public List<RepoVersionable> Versionables = new List<RepoVersionable>();
@@ -92,6 +93,9 @@ namespace com.ibm.team.repository.service {
     public class RepoSnapshot {
         public string ItemId;
         public string Name;
+        public string Comment;
+        /// <summary>Item id of the workspace the snapshot was made of (null when none).</summary>
+        public string OwnerWorkspaceId;
         public List<string> BaselineIds = new List<string>();
     }
 

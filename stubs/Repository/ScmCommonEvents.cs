@@ -1,6 +1,7 @@
-// Stand-in for the Jazz SDK's com.ibm.team.scm.common.events (SCM events: resources unlocked).
+// Stand-in for the Jazz SDK's com.ibm.team.scm.common.events (SCM events: resources unlocked, workspaces and streams refreshed).
 using System;
 using System.Collections.Generic;
+using com.ibm.team.repository.common;
 
 namespace com.ibm.team.scm.common.events {
 
@@ -40,6 +41,26 @@ namespace com.ibm.team.scm.common.events {
             EventHandler<ResourceUnlockEventArgs> handler = ResourcesUnlocked;
             if (handler != null) {
                 handler(sender, new ResourceUnlockEventArgs(resources));
+            }
+        }
+
+        /// <summary>A workspace was read again from the repository (e.g. after new baselines).</summary>
+        public event Action<WorkspaceWorkingCopy> WorkspaceRefreshed;
+
+        /// <summary>A stream (repository, item id) was read again from the repository.</summary>
+        public event Action<ITeamRepository, string> StreamRefreshed;
+
+        public void OnWorkspaceRefreshed(WorkspaceWorkingCopy workspace) {
+            Action<WorkspaceWorkingCopy> handler = WorkspaceRefreshed;
+            if (handler != null) {
+                handler(workspace);
+            }
+        }
+
+        public void OnStreamRefreshed(ITeamRepository repository, string streamItemId) {
+            Action<ITeamRepository, string> handler = StreamRefreshed;
+            if (handler != null) {
+                handler(repository, streamItemId);
             }
         }
     }

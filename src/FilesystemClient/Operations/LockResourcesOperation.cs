@@ -83,6 +83,8 @@ namespace com.ibm.team.filesystem.client.operations
                     subMonitor.Done();
                 }
 
+                Array.Resize(ref parmLockArray, nParmLockCount);
+
                 if (parmLockArray.Length == 0)
                 {
                     return false;
@@ -217,6 +219,8 @@ namespace com.ibm.team.filesystem.client.operations
                 {
                     subMonitor.Done();
                 }
+
+                Array.Resize(ref parmLockArray, nParmLockCount);
 
                 if (parmLockArray.Length == 0)
                 {

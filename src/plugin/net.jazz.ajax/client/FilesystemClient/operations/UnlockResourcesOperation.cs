@@ -351,6 +351,7 @@ namespace com.ibm.team.filesystem.client.operations
 				}
 				else
 				{
+					targetRepositoryUrl = wrapper.RepositoryURL;
 					targetId = GetFlowTargetId(wrapper.Name, wrapper.RepositoryURL, wrapper.WorkspaceId, new SubProgressMonitor(monitor, 4));
 				}
 
