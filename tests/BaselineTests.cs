@@ -1,19 +1,22 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using com.ibm.team.filesystem.client.operations;
 using com.ibm.team.filesystem.rest.client.core;
 using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.repository.service;
 using com.ibm.team.scm.client;
 using com.ibm.team.scm.common;
+using com.ibm.team.scm.common.events;
 using com.ibm.team.scm.common.wrappers;
 using Xunit;
 using Client = com.ibm.team.filesystem.client.FilesystemClient;
 
 namespace FilesystemClient.Tests
 {
-    public class BaselineTests : System.IDisposable
+    public class BaselineTests : IDisposable
     {
         private readonly StandIn s = new StandIn();
 
@@ -33,7 +36,18 @@ namespace FilesystemClient.Tests
             var workspace = new WorkspaceArtifact(s.Sandbox, new WorkspaceSyncDTO() { RepositoryUrl = s.Url, WorkspaceItemId = s.Workspace.ItemId });
             var component = new ComponentArtifact(workspace, new ComponentSyncDTO() { ComponentItemId = s.Component.ItemId });
 
-            Assert.True(new CreateBaselineOperation(new List<ComponentArtifact>() { component }, "1.0", "first").Run(s.Monitor));
+            var refreshed = new ManualResetEventSlim();
+            Action<WorkspaceWorkingCopy> listener = w => { if (w.Workspace.ItemId == s.Workspace.ItemId) refreshed.Set(); };
+            ScmEventMediator.DefaultInstance.WorkspaceRefreshed += listener;
+            try
+            {
+                Assert.True(new CreateBaselineOperation(new List<ComponentArtifact>() { component }, "1.0", "first").Run(s.Monitor));
+                Assert.True(refreshed.Wait(5000));
+            }
+            finally
+            {
+                ScmEventMediator.DefaultInstance.WorkspaceRefreshed -= listener;
+            }
             BaselineDTO baseline = Client.DefaultInstance.GetLatestBaselineInWorkspace(s.Repository, s.Workspace.ItemId, s.Component.ItemId, s.Sandbox, s.Monitor);
             Assert.Equal("1.0", baseline.Name);
             Assert.Contains(s.Server.FindBaseline(baseline.ItemId).Versionables, v => v.ItemId == added.ItemId);
