@@ -117,7 +117,7 @@ namespace FilesystemClient.Tests
             {
                 client.LoadWorkspace(s.Sandbox, s.Repository, s.Workspace.ItemId, null, s.Monitor);
                 RepoWorkspaceComponent stream = s.Stream.FindComponent(s.Component.ItemId);
-                stream.Locks[stream.FindByPath("Project/readme.txt").ItemId] = s.Server.CreateContributor("bob", "Bob").ItemId;
+                s.Server.Lock(s.Stream.ItemId, s.Component.ItemId, stream.FindByPath("Project/readme.txt").ItemId, s.Server.CreateContributor("bob", "Bob").ItemId);
                 string changeSet = CheckIn(s, "Project/readme.txt", "changed\n");
                 ComponentArtifact component = Component(s);
                 DeliverOperation deliver = new DeliverOperation(new List<WorkspaceArtifact>(), new List<ComponentArtifact>() { component }, noBaselines, noChangeSets);

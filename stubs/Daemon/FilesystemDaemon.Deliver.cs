@@ -65,7 +65,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             {
                 string me = AuthorId(flow.Server);
                 held.AddRange(flow.ChangeSets.SelectMany(c => c.Changes).Select(c => c.VersionableItemId).Distinct()
-                    .Where(id => flow.TargetEntry.Locks.ContainsKey(id) && flow.TargetEntry.Locks[id] != me)
+                    .Where(id => { RepoLock held = flow.Server.FindLock(flow.Target.ItemId, flow.TargetEntry.ComponentId, id); return held != null && held.ContributorId != me; })
                     .Select(id => new LockEntryDTO() { WorkspaceItemId = flow.Target.ItemId, ComponentItemId = flow.TargetEntry.ComponentId, VersionableItemId = id }));
             }
             if (held.Count > 0)

@@ -13,6 +13,7 @@ using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.filesystem.client.workitems.rest.parameters;
 using com.ibm.team.filesystem.workitems.hierarchy;
 using com.ibm.team.filesystem.workitems.rest;
+using com.ibm.team.filesystem.rest.client.workspace;
 
 namespace com.ibm.team.filesystem.service.rest
 {
@@ -76,6 +77,7 @@ namespace com.ibm.team.filesystem.service.rest
         CheckInResultDTO postRelocateChanges(ParmsRelocateChanges parms, IProgressMonitor monitor);
         PutWorkspaceResultDTO postPutWorkspace(ParmsPutWorkspace parms, IProgressMonitor monitor);
         RebuildCopyFileAreaDTO postRebuildCopyFileArea(ParmsRebuildSandbox parms, IProgressMonitor monitor);
+        void postRemoveBaselineSet(ParmsRemoveBaselineSet parms, IProgressMonitor monitor);
         RemoveChangeRequestDTO postRemoveChangeRequest(ParmsPostRemoveChangeRequest parms, IProgressMonitor monitor);
         void postRemoveIgnorePatterns(ParmsIgnoreRuleList parms, IProgressMonitor monitor);
         void postRemoveSuspendedChangeSets(ParmsRemoveSuspendedChangeSets parms, IProgressMonitor monitor);

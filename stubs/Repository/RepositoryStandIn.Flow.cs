@@ -74,8 +74,6 @@ namespace com.ibm.team.repository.service {
     public partial class RepoWorkspaceComponent {
         /// <summary>The conflicts left by accepting change sets.</summary>
         public List<RepoConflict> Conflicts = new List<RepoConflict>();
-        /// <summary>The locks held on versionables here: the contributor item id holding each, by versionable item id.</summary>
-        public Dictionary<string, string> Locks = new Dictionary<string, string>();
     }
 
     /// <summary>An incoming change that met another change of the same versionable: the common ancestor and the proposed state.</summary>
