@@ -8,6 +8,8 @@ using com.ibm.team.filesystem.client;
 using com.ibm.team.filesystem.client.operations;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.rest.client.sync;
+using com.ibm.team.foundation.core.operationrunner;
+using com.ibm.team.foundation.core.operations;
 using com.ibm.team.repository.service;
 using com.ibm.team.scm.common.events;
 using com.ibm.team.scm.common.wrappers;
@@ -74,6 +76,25 @@ namespace FilesystemClient.Tests
             return component.component.Unresolved.SelectMany(f => f.Conflicts).Select(c => new ConflictArtifact(component, c)).ToList();
         }
 
+        /// <summary>Runs an operation that succeeds and waits until it has refreshed the workspace or stream.</summary>
+        private static void RunAndAwaitRefresh(RepoWorkspace workspace, AbstractOperation operation)
+        {
+            ManualResetEventSlim refreshed = new ManualResetEventSlim();
+            EventHandler<WorkspaceEventArgs> onRefresh = (sender, e) => { if (e.WorkspaceItemId == workspace.ItemId) refreshed.Set(); };
+            ScmEventMediator.DefaultInstance.WorkspaceRefreshed += onRefresh;
+            ScmEventMediator.DefaultInstance.StreamRefreshed += onRefresh;
+            try
+            {
+                Assert.True(operation.Run(new NullProgressMonitor()));
+                Assert.True(refreshed.Wait(5000));
+            }
+            finally
+            {
+                ScmEventMediator.DefaultInstance.WorkspaceRefreshed -= onRefresh;
+                ScmEventMediator.DefaultInstance.StreamRefreshed -= onRefresh;
+            }
+        }
+
         [Fact]
         public void ChangeSetsAndBaselinesAreDeliveredToTheStreamWhichIsRefreshed()
         {
@@ -88,20 +109,8 @@ namespace FilesystemClient.Tests
 
                 string second = CheckIn(s, "Project/src/main.c", "int main() { return 2; }\n");
                 RepoBaseline baseline = s.Server.CreateBaseline(s.Workspace, s.Component.ItemId, "Release");
-                ManualResetEventSlim refreshed = new ManualResetEventSlim();
-                EventHandler<WorkspaceEventArgs> onRefresh = (sender, e) => { if (e.WorkspaceItemId == s.Stream.ItemId) refreshed.Set(); };
-                ScmEventMediator.DefaultInstance.StreamRefreshed += onRefresh;
-                try
-                {
-                    DeliverOperation deliver = new DeliverOperation(new List<WorkspaceArtifact>(), new List<ComponentArtifact>(),
-                        new List<BaselineArtifact>() { new BaselineArtifact(Component(s), new BaselineSyncDTO() { BaselineItemId = baseline.ItemId }, ArtifactStatus.Outgoing) }, noChangeSets);
-                    Assert.True(deliver.Run(s.Monitor));
-                    Assert.True(refreshed.Wait(5000));
-                }
-                finally
-                {
-                    ScmEventMediator.DefaultInstance.StreamRefreshed -= onRefresh;
-                }
+                RunAndAwaitRefresh(s.Stream, new DeliverOperation(new List<WorkspaceArtifact>(), new List<ComponentArtifact>(),
+                    new List<BaselineArtifact>() { new BaselineArtifact(Component(s), new BaselineSyncDTO() { BaselineItemId = baseline.ItemId }, ArtifactStatus.Outgoing) }, noChangeSets));
                 RepoWorkspaceComponent stream = s.Stream.FindComponent(s.Component.ItemId);
                 Assert.Equal(new[] { first, second }, stream.History);
                 Assert.Equal(baseline.ItemId, stream.BaselineId);
@@ -186,18 +195,7 @@ namespace FilesystemClient.Tests
                 }, null).Run(s.Monitor));
                 Assert.Equal("hello\n", File.ReadAllText(s.InSandbox("Project/readme.txt")));
 
-                ManualResetEventSlim refreshed = new ManualResetEventSlim();
-                EventHandler<WorkspaceEventArgs> onRefresh = (sender, e) => { if (e.WorkspaceItemId == s.Workspace.ItemId) refreshed.Set(); };
-                ScmEventMediator.DefaultInstance.WorkspaceRefreshed += onRefresh;
-                try
-                {
-                    Assert.True(new WorkspaceUpdateByReplaceWorkspaceOperation(new List<WorkpaceToReplaceArtifact>() { new WorkpaceToReplaceArtifact(Workspace(s), null, true) }).Run(s.Monitor));
-                    Assert.True(refreshed.Wait(5000));
-                }
-                finally
-                {
-                    ScmEventMediator.DefaultInstance.WorkspaceRefreshed -= onRefresh;
-                }
+                RunAndAwaitRefresh(s.Workspace, new WorkspaceUpdateByReplaceWorkspaceOperation(new List<WorkpaceToReplaceArtifact>() { new WorkpaceToReplaceArtifact(Workspace(s), null, true) }));
                 Assert.Equal("int main() { return 1; }\n", File.ReadAllText(s.InSandbox("Project/src/main.c")));
                 Assert.Empty(Component(s).component.IncomingChangeSetsAfterBasis);
 

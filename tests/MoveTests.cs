@@ -35,6 +35,14 @@ namespace FilesystemClient.Tests
             Assert.True(File.Exists(s.InSandbox(path)) || Directory.Exists(s.InSandbox(path)), path);
         }
 
+        /// <summary>A second component of alice's workspace, as a move's target.</summary>
+        private Component OtherComponent()
+        {
+            RepoComponent other = s.Server.CreateComponent("Other", s.ProjectArea.ItemId, RepositoryStandIn.PROJECT_AREA);
+            s.Workspace.AddComponent(other);
+            return new Component() { ItemId = other.ItemId, Name = other.Name, RootFolder = new FolderHandle() { ItemId = other.RootFolderId } };
+        }
+
         [Fact]
         public void FilesAndFoldersMoveInTheSandboxAndTheWorkspace()
         {
@@ -63,16 +71,14 @@ namespace FilesystemClient.Tests
             client.MoveInRepository(s.Sandbox, Properties("Project/readme.txt"), s.Component.ItemId, s.Component.Name, src, null, null, null, s.Monitor);
             AssertAt("Project/source/readme.txt", readme);
 
-            RepoComponent other = s.Server.CreateComponent("Other", s.ProjectArea.ItemId, RepositoryStandIn.PROJECT_AREA);
-            s.Workspace.AddComponent(other);
-            var target = new Component() { ItemId = other.ItemId, Name = other.Name, RootFolder = new FolderHandle() { ItemId = other.RootFolderId } };
+            Component target = OtherComponent();
             Assert.True(new MoveInRepositoryOperation(Properties("Project"), target).Run(s.Monitor));
             Assert.Null(s.InWorkspace("Project"));
-            Assert.Equal(readme, s.Workspace.FindComponent(other.ItemId).FindByPath("Project/source/readme.txt").ItemId);
-            Assert.Equal(other.ItemId, Properties("Project/source/readme.txt").Share.ComponentItemId);
+            Assert.Equal(readme, s.Workspace.FindComponent(target.ItemId).FindByPath("Project/source/readme.txt").ItemId);
+            Assert.Equal(target.ItemId, Properties("Project/source/readme.txt").Share.ComponentItemId);
 
             client.DeleteInRepository(s.Sandbox, new List<string>() { "Project" }, s.Monitor);
-            Assert.Null(s.Workspace.FindComponent(other.ItemId).FindByPath("Project"));
+            Assert.Null(s.Workspace.FindComponent(target.ItemId).FindByPath("Project"));
             Assert.False(Directory.Exists(s.InSandbox("Project")));
         }
 
@@ -80,10 +86,7 @@ namespace FilesystemClient.Tests
         public void AMoveInTheRepositoryStopsAtPendingChanges()
         {
             File.WriteAllText(s.InSandbox("Project/readme.txt"), "changed");
-            RepoComponent other = s.Server.CreateComponent("Other", s.ProjectArea.ItemId, RepositoryStandIn.PROJECT_AREA);
-            s.Workspace.AddComponent(other);
-            var target = new Component() { ItemId = other.ItemId, Name = other.Name, RootFolder = new FolderHandle() { ItemId = other.RootFolderId } };
-            Assert.False(new MoveInRepositoryOperation(Properties("Project"), target).Run(s.Monitor));
+            Assert.False(new MoveInRepositoryOperation(Properties("Project"), OtherComponent()).Run(s.Monitor));
             Assert.NotNull(s.InWorkspace("Project/readme.txt"));
         }
     }

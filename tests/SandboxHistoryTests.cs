@@ -14,15 +14,6 @@ namespace FilesystemClient.Tests
         private readonly string sandboxA = Path.Combine(Path.GetTempPath(), "fsclient-" + Guid.NewGuid().ToString("N"));
         private readonly string sandboxB = Path.Combine(Path.GetTempPath(), "fsclient-" + Guid.NewGuid().ToString("N"));
 
-        static SandboxHistoryTests()
-        {
-            if (Environment.GetEnvironmentVariable(SandboxHistoryPersistenceManager.HistoryDirVariable) == null)
-            {
-                Environment.SetEnvironmentVariable(SandboxHistoryPersistenceManager.HistoryDirVariable,
-                    Path.Combine(Path.GetTempPath(), "fsclient-history-" + Guid.NewGuid().ToString("N")));
-            }
-        }
-
         public void Dispose()
         {
             Client.DefaultInstance.CurrentSandbox = null;

@@ -6,6 +6,7 @@ using com.ibm.team.filesystem.client;
 using com.ibm.team.filesystem.common;
 using com.ibm.team.filesystem.common.wrappers;
 using Xunit;
+using Client = com.ibm.team.filesystem.client.FilesystemClient;
 
 namespace FilesystemClient.Tests
 {
@@ -64,6 +65,28 @@ namespace FilesystemClient.Tests
             FSServiceInterfaceManager.DefaultInstance.Disconnect(sandbox, standIn.Monitor);
             Assert.Equal(FileSystemConstants.NO_CFA, CopyFileAreaUtils.DefaultInstance.AcquireACopyFileArea(standIn.Monitor));
             Assert.True(FSServiceInterfaceManager.DefaultInstance.IsDaemonRunning(FileSystemConstants.NO_CFA));
+        }
+
+        [Fact]
+        public void ALoadedSandboxAnswersForItsShares()
+        {
+            string sandbox = standIn.Sandbox;
+            string project = Path.Combine(sandbox, "Project");
+            string file = Path.Combine(project, "readme.txt");
+            Client.DefaultInstance.LoadWorkspace(sandbox, standIn.Repository, standIn.Workspace.ItemId,
+                new[] { new Client.FoldersInComponent(standIn.Component.ItemId) }, standIn.Monitor);
+            SyncCache.Instance.SetCurrentCopyFileArea(sandbox, standIn.Monitor);
+
+            Assert.Equal(project, SandboxUtil.GetShareRoot(file));
+            Assert.Equal(project, SandboxUtil.GetShareRoot2(sandbox, file, standIn.Monitor));
+            Assert.True(SandboxUtil.IsTopLevelFolder(project));
+            Assert.False(SandboxUtil.IsTopLevelFile(file));
+
+            SandboxItemWrapper item = new SandboxItemWrapper(new FileInfo(file));
+            SandboxUtil.FillInShareDetails(item, Client.DefaultInstance.GetResourceProperties(sandbox, file, standIn.Monitor));
+            Assert.True(item.IsShared);
+            Assert.Equal(standIn.Component.ItemId, item.ComponentItemId);
+            Assert.Same(standIn.Repository, item.Repository);
         }
     }
 }

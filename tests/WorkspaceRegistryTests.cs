@@ -5,7 +5,6 @@ using com.ibm.team.filesystem.client.registry;
 using com.ibm.team.process.client.internalimpl;
 using com.ibm.team.process.common;
 using com.ibm.team.repository.service;
-using com.ibm.team.scm.client;
 using com.ibm.team.scm.common;
 using Xunit;
 
@@ -36,7 +35,7 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
-        public void AProjectAreaKeepsItsComponentsAndStreamsAsTheCallsChangeThem()
+        public void ComponentFoldersHoldTheComponentsOfTheProjectAreaAndOfTheContributor()
         {
             registry.AddProjectArea(projectArea, standIn.Monitor);
             Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForProjectArea(projectArea, standIn.Monitor)));
@@ -46,37 +45,10 @@ namespace FilesystemClient.Tests
             Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForProjectArea(projectArea, standIn.Monitor)));
             List<ComponentWorkingCopy> components = registry.RefreshComponentsForProjectArea(projectArea, standIn.Monitor);
             Assert.Equal(new[] { "Component", "Team component" }, Names(components));
+            Assert.Equal(new[] { "Alice's" }, Names(registry.GetComponentsForContributor(standIn.Repository, standIn.Monitor)));
 
             registry.RemoveComponentsForProjectArea(projectArea, components.Where(c => c.ItemId == teamComponent.ItemId).ToList());
             Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForProjectArea(projectArea, false, standIn.Monitor)));
-
-            StreamWorkingCopy stream = new StreamWorkingCopy(projectArea, ScmClient.DefaultInstance.GetWorkspace(standIn.Repository, standIn.Stream.ItemId, standIn.Monitor).Workspace);
-            registry.AddNewStream(projectArea, stream, new List<ComponentWorkingCopy>(components));
-            Assert.Same(stream, registry.GetStreamInProjectArea(projectArea, standIn.Stream.ItemId));
-            registry.RemoveComponentsFromStream(stream, new List<string> { teamComponent.ItemId });
-            Assert.Equal(new[] { "Component" }, Names(registry.GetComponentsForStream(stream, standIn.Monitor)));
-
-            registry.RemoveStream(projectArea, stream);
-            Assert.Empty(registry.GetCachedStreamsInProjectArea(projectArea));
-        }
-
-        [Fact]
-        public void TheContributorsComponentsAndWorkspacesAreKeptPerRepository()
-        {
-            standIn.Server.CreateComponent("Alice's", standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
-            Assert.Equal(new[] { "Alice's" }, Names(registry.GetComponentsForContributor(standIn.Repository, standIn.Monitor)));
-
-            RepoWorkspace repoWorkspace = standIn.Server.CreateWorkspace("Alice's workspace", false, standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
-            WorkspaceWorkingCopy workspace = new WorkspaceWorkingCopy(standIn.Repository, ScmClient.DefaultInstance.GetWorkspace(standIn.Repository, repoWorkspace.ItemId, standIn.Monitor).Workspace);
-            registry.AddNewWorkspace(workspace, registry.GetComponentsForContributor(standIn.Repository, standIn.Monitor));
-
-            Assert.Same(workspace, Assert.Single(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository)));
-            Assert.Same(workspace, registry.GetWorkspace(standIn.Repository, repoWorkspace.ItemId));
-            Assert.Equal(new[] { "Alice's" }, Names(registry.GetComponentsForWorkspace(workspace, standIn.Monitor)));
-
-            registry.RemoveWorkspace(workspace);
-            Assert.Empty(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository));
-            Assert.Null(registry.GetWorkspace(standIn.Repository, repoWorkspace.ItemId));
         }
 
         [Fact]

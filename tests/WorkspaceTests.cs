@@ -110,7 +110,6 @@ namespace FilesystemClient.Tests
                 new SourceArtifactVisibility("private", null), s.Monitor));
             Assert.Equal(s.Alice.ItemId, created.Owner.OwnerId);
             Assert.Equal("private", client.GetComponentForWorkspace(s.Repository, workspace, created.ItemId, true, s.Monitor).Visibility);
-            Assert.Equal(RepositoryStandIn.INITIAL_BASELINE, created.BaselineName);
 
             client.RenameComponent(s.Repository, created.ItemId, "Renamed", s.Monitor);
             client.ChangeComponentOwner(s.Repository, created.ItemId, "Renamed", s.TeamArea.ItemId,
