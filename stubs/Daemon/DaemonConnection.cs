@@ -137,7 +137,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
     /// <summary>A source of log files that the host's log collection adds to its archive.</summary>
     public class LogFileProvider
     {
-        public string LogFilePath { get; set; }
     }
 
     public static class LogFileProviders

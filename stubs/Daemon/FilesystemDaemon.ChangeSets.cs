@@ -68,7 +68,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public SuspendResultDTO postSuspendChangeSets(ParmsSuspendChangeSets parms, IProgressMonitor monitor)
         {
-            return new SuspendResultDTO() { Cancelled = !TakeOut(parms.workspace, parms.changeSetItemIds, parms.pendingChangesDilemmaHandler, true) };
+            TakeOut(parms.workspace, parms.changeSetItemIds, parms.pendingChangesDilemmaHandler, true);
+            return new SuspendResultDTO();
         }
 
         public DiscardResultDTO postDiscardChangeSets(ParmsDiscardChangeSets parms, IProgressMonitor monitor)

@@ -129,7 +129,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 var pair = new[] { new KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>(entry, undone) };
                 if (!MayUpdate(server, workspace, pair, parms.pendingChangesDilemmaHandler))
                 {
-                    return new UndoCheckedInChangesResultDTO() { Cancelled = true };
+                    return new UndoCheckedInChangesResultDTO();
                 }
                 entry.Revert(undone);
                 undone.Changes.ForEach(c => changeSet.Changes.Remove(c));

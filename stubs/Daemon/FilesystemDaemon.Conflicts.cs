@@ -135,8 +135,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return new ConflictSyncDTO() {
                 Id = conflict.VersionableItemId, VersionableItemId = conflict.VersionableItemId, VersionableItemType = any != null && any.IsFolder ? "folder" : "file", PathHint = conflict.Path,
                 CommonAncestorVersionableStateId = conflict.Ancestor == null ? null : conflict.Ancestor.StateId,
-                ProposedContributorVersionableStateId = conflict.Proposed == null ? null : conflict.Proposed.StateId,
-                SelectedContributorVersionableStateId = mine == null ? null : mine.StateId,
                 Kind = conflict.Ancestor == null ? "add" : conflict.Proposed == null || mine == null ? "delete" : "content", ConflictType = "incoming"
             };
         }

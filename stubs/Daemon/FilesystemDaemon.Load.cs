@@ -50,26 +50,18 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public LoadEvaluationDTO getLoadCFA(ParmsLoad parms, IProgressMonitor monitor)
         {
-            List<ShareableDTO> collisions = new List<ShareableDTO>();
             List<ShareDTO> shares = new List<ShareDTO>();
             foreach (LoadTarget target in LoadTargets(parms, new List<ParmsWorkspaceComponent>()))
             {
-                string full = target.State.FullPath(target.Path);
-                SandboxShare loaded = target.State.Shares.FirstOrDefault(s => s.Path == target.Path);
-                if ((File.Exists(full) || Directory.Exists(full)) && (loaded == null || loaded.RootItemId != target.Versionable.ItemId))
-                {
-                    collisions.Add(new ShareableDTO() { SandboxPath = target.State.Root, RelativePath = ToPathDTO(target.Path) });
-                }
                 SandboxWorkspace workspace = new SandboxWorkspace() { RepositoryUrl = target.Workspace.repositoryUrl, WorkspaceItemId = target.Workspace.workspaceItemId };
                 shares.Add(ToShareDTO(target.State, NewShare(target, workspace)));
             }
-            return new LoadEvaluationDTO() { SharesToLoad = shares.ToArray(), Collisions = collisions.ToArray() };
+            return new LoadEvaluationDTO() { SharesToLoad = shares.ToArray() };
         }
 
         public LoadResultDTO postLoadCFA(ParmsLoad parms, IProgressMonitor monitor)
         {
             List<ParmsWorkspaceComponent> components = new List<ParmsWorkspaceComponent>();
-            List<ShareDTO> loaded = new List<ShareDTO>();
             List<LoadTarget> targets = LoadTargets(parms, components);
             foreach (ParmsWorkspaceComponent component in components)
             {
@@ -93,9 +85,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 {
                     target.State.Load(server, Entry(Workspace(server, target.Workspace.workspaceItemId), target.ComponentItemId), target.Versionable, target.Path, share);
                 }
-                loaded.Add(ToShareDTO(target.State, share));
             }
-            return new LoadResultDTO() { Shares = loaded.ToArray() };
+            return new LoadResultDTO();
         }
 
         public LoadFileOperationResultDTO postLoadFiles(ParmsLoadFiles parms, IProgressMonitor monitor)
@@ -153,7 +144,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     }
                     root.Add(rule);
                 }
-                rules.Add(new SandboxLoadRuleDTO() { RepositoryUrl = workspace.RepositoryUrl, WorkspaceItemId = workspace.WorkspaceItemId, LoadRule = root.ToString() });
+                rules.Add(new SandboxLoadRuleDTO() { LoadRule = root.ToString() });
             }
             return new SandboxLoadRulesResultDTO() { LoadRules = rules.ToArray() };
         }

@@ -21,7 +21,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public ShareResultDTO postShare(ParmsShare parms, IProgressMonitor monitor)
         {
-            List<ShareDTO> shares = new List<ShareDTO>();
             foreach (ParmsShareRequest request in parms.shareRequests)
             {
                 SandboxState state = StateOf(request.sandboxPath);
@@ -66,11 +65,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                             state.CheckIn(server, entry, changeSet, state.FindLocalChanges(new[] { share }));
                         }
                         state.Refresh(new[] { path });
-                        shares.Add(ToShareDTO(state, share));
                     }
                 }
             }
-            return new ShareResultDTO() { Shares = shares.ToArray() };
+            return new ShareResultDTO();
         }
 
         public ShareDTO[] getShares(ParmsGetShares parms, IProgressMonitor monitor)
@@ -131,7 +129,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                         dto.ItemId = item.ItemId;
                         dto.StateId = item.StateId;
                         dto.MimeType = item.MimeType;
-                        dto.LineDelimiter = item.LineDelimiter;
                     }
                 }
                 properties.Add(dto);
@@ -160,14 +157,14 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             }
             if (invalid.Count > 0 && !"continue".Equals(parms.invalidMimeTypeDilemmaHandler.generalInstruction))
             {
-                return new ResourcePropertyChangeResultDTO() { Cancelled = true, InvalidMimeTypes = invalid.ToArray() };
+                return new ResourcePropertyChangeResultDTO() { Cancelled = true };
             }
             for (int i = 0; i < items.Count; i++)
             {
                 items[i].MimeType = parms.resourcePropertyChanges[i].mimeType ?? items[i].MimeType;
                 items[i].LineDelimiter = parms.resourcePropertyChanges[i].lineDelimiter ?? items[i].LineDelimiter;
             }
-            return new ResourcePropertyChangeResultDTO() { InvalidMimeTypes = invalid.ToArray() };
+            return new ResourcePropertyChangeResultDTO();
         }
 
         /// <summary>The registered sandbox holding the path (the innermost); with unregistered ones, any folder with the metadata folder.</summary>

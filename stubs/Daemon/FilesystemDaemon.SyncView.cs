@@ -82,9 +82,9 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         {
             return new ChangeSetSyncDTO() {
                 ChangeSetItemId = changeSet.ItemId, ChangeSetComment = changeSet.Comment, IsActive = !changeSet.Complete,
-                IsCurrent = entry != null && entry.CurrentChangeSetId == changeSet.ItemId, ComponentItemId = changeSet.ComponentId, RepositoryUrl = server.Url,
+                IsCurrent = entry != null && entry.CurrentChangeSetId == changeSet.ItemId, RepositoryUrl = server.Url,
                 Changes = changeSet.Changes.GroupBy(c => c.Path.Contains("/") ? c.Path.Substring(0, c.Path.LastIndexOf('/')) : String.Empty)
-                    .Select(g => new ChangeFolderSyncDTO() { PathHint = g.Key, Changes = g.Select(ToChangeSyncDTO).ToArray() }).ToArray(),
+                    .Select(g => new ChangeFolderSyncDTO() { Changes = g.Select(ToChangeSyncDTO).ToArray() }).ToArray(),
                 WorkItems = new WorkItemSyncDTO[0]
             };
         }
@@ -96,8 +96,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 VersionableItemId = change.VersionableItemId, VersionableName = state.Name, VersionableItemType = state.IsFolder ? "folder" : "file",
                 PathHint = change.Path, BeforeParentItemId = change.Before == null ? null : change.Before.ParentId,
                 AfterParentItemId = change.After == null ? null : change.After.ParentId, BeforeStateId = change.BeforeStateId, AfterStateId = change.AfterStateId,
-                AddType = change.Kind == RepoChangeKind.Add, DeleteType = change.Kind == RepoChangeKind.Delete,
-                ContentType = change.Kind == RepoChangeKind.Modify, MoveType = change.Kind == RepoChangeKind.Move
+                MoveType = change.Kind == RepoChangeKind.Move
             };
         }
     }

@@ -74,19 +74,17 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     }
                     return reviewer.ItemId;
                 }).ToArray();
-                List<string> completed = new List<string>();
                 foreach (string changeSetId in parms.changeSetItemIds)
                 {
                     RepoChangeSet changeSet = ChangeSetOf(server, changeSetId);
                     Complete(workspace, changeSet);
-                    completed.Add(changeSet.ItemId);
                     if (!workItem.ChangeSetIds.Contains(changeSet.ItemId))
                     {
                         workItem.ChangeSetIds.Add(changeSet.ItemId);
                     }
                 }
                 workItem.ReviewerIds.AddRange(reviewers.Except(workItem.ReviewerIds).ToList());
-                return new SubmitForReviewResultDTO() { CompletedChangeSetItemIds = completed.ToArray(), ReviewerIds = reviewers };
+                return new SubmitForReviewResultDTO();
             }
         }
 
@@ -127,11 +125,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 {
                     workItem.State = "Resolved";
                 }
-                return new DeliverAndResolveResultDTO() {
-                    TargetWorkspaceItemId = target.ItemId,
-                    DeliveredChangeSetItemIds = changeSets.Select(c => c.ItemId).ToArray(),
-                    ResolvedWorkItemItemIds = workItems.Select(w => w.ItemId).ToArray()
-                };
+                return new DeliverAndResolveResultDTO();
             }
         }
 
@@ -148,7 +142,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         private static WorkItemHierarchyNodeDTO Node(RepositoryStandIn server, RepoWorkItem workItem, int depth)
         {
             return new WorkItemHierarchyNodeDTO() {
-                WorkItemItemId = workItem.ItemId, Id = workItem.Id, Summary = workItem.Summary, ChangeSetItemIds = workItem.ChangeSetIds.ToArray(),
+                WorkItemItemId = workItem.ItemId, ChangeSetItemIds = workItem.ChangeSetIds.ToArray(),
                 Children = depth == 0 ? new WorkItemHierarchyNodeDTO[0]
                     : server.WorkItems.Where(w => w.ParentItemId == workItem.ItemId).Select(w => Node(server, w, depth - 1)).ToArray()
             };

@@ -335,7 +335,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         RepoComponent component = server.CreateComponent(change.name, workspace.OwnerId, workspace.OwnerType);
                         workspace.AddComponent(component);
-                        return new ComponentDTO() { ItemId = component.ItemId, Name = component.Name };
+                        return new ComponentDTO() { ItemId = component.ItemId };
                     }
                     if (present)
                     {
@@ -464,7 +464,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return new WorkspaceComponentDTO() {
                 ItemId = component.ItemId,
                 Name = component.Name,
-                Owner = new OwnerDTO() { ItemId = component.OwnerId, Name = Name(server, component.OwnerId) },
+                Owner = new OwnerDTO() { ItemId = component.OwnerId },
                 RootFolder = component.RootFolderId,
                 Baseline = Baseline(server.CurrentBaseline(entry)),
                 ReadScope = ReadScope(server, component.ReadScope, component.ReadScopeDefersToId)
@@ -480,25 +480,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         {
             return new ReadScopeDTO() {
                 ReadScope = scope,
-                DefersTo = defersToId == null ? null : new ProcessAreaDTO() { ItemId = defersToId, Name = Name(server, defersToId) }
+                DefersTo = defersToId == null ? null : new ProcessAreaDTO() { ItemId = defersToId }
             };
-        }
-
-        /// <summary>The name of a contributor, project area or team area (null when the repository has none with that id).</summary>
-        private static string Name(RepositoryStandIn server, string itemId)
-        {
-            RepoContributor contributor = server.FindContributor(itemId);
-            if (contributor != null)
-            {
-                return contributor.Name;
-            }
-            RepoProjectArea projectArea = server.FindProjectArea(itemId);
-            if (projectArea != null)
-            {
-                return projectArea.Name;
-            }
-            RepoTeamArea teamArea = server.FindTeamArea(itemId);
-            return teamArea == null ? null : teamArea.Name;
         }
     }
 }

@@ -40,14 +40,12 @@ namespace com.ibm.team.filesystem.rest.client.core
     public class ComponentDTO
     {
         public string ItemId { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>The owner of a component (a contributor or a process area).</summary>
     public class OwnerDTO
     {
         public string ItemId { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>A baseline.</summary>

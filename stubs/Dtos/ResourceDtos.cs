@@ -16,7 +16,6 @@ namespace com.ibm.team.filesystem.rest.client.resource
         /// <summary>The kind of versionable ("file", "folder", "symbolic_link"); null when not shared.</summary>
         public string VersionableItemType { get; set; }
         public string MimeType { get; set; }
-        public string LineDelimiter { get; set; }
     }
 
     /// <summary>The properties of several sandbox resources.</summary>
@@ -29,7 +28,6 @@ namespace com.ibm.team.filesystem.rest.client.resource
     public class ResourcePropertyChangeResultDTO
     {
         public bool Cancelled { get; set; }
-        public ShareableDTO[] InvalidMimeTypes { get; set; }
     }
 
     /// <summary>The sandbox paths of the requested file system paths (entries may be null).</summary>

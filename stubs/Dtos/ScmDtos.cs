@@ -18,7 +18,6 @@ namespace com.ibm.team.scm.dto
     /// <summary>An entry of a folder: the file or folder it names.</summary>
     public class FolderEntry
     {
-        public string Name { get; set; }
         public com.ibm.team.scm.Versionable Value { get; set; }
     }
 }

@@ -6,6 +6,5 @@ namespace com.ibm.team.filesystem.rest.client.share
     /// <summary>Result of sharing folders into a component: the shares made.</summary>
     public class ShareResultDTO
     {
-        public ShareDTO[] Shares { get; set; }
     }
 }

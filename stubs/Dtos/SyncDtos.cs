@@ -78,10 +78,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string PathHint { get; set; }
         public string CommonAncestorVersionableStateId { get; set; }
         public string Id { get; set; }
-        /// <summary>The state the incoming change proposes (null for a deletion).</summary>
-        public string ProposedContributorVersionableStateId { get; set; }
-        /// <summary>The state the workspace has.</summary>
-        public string SelectedContributorVersionableStateId { get; set; }
         /// <summary>"content", "add" or "delete".</summary>
         public string Kind { get; set; }
         /// <summary>"incoming" (from an accept) or "patch".</summary>
@@ -95,7 +91,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string ChangeSetComment { get; set; }
         public bool IsActive { get; set; }
         public bool IsCurrent { get; set; }
-        public string ComponentItemId { get; set; }
         public string RepositoryUrl { get; set; }
         public ChangeFolderSyncDTO[] Changes { get; set; }
         public WorkItemSyncDTO[] WorkItems { get; set; }
@@ -104,8 +99,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>The changes of a change set under one folder.</summary>
     public class ChangeFolderSyncDTO
     {
-        /// <summary>The component relative path of the folder, '/' separated.</summary>
-        public string PathHint { get; set; }
         public ChangeSyncDTO[] Changes { get; set; }
     }
 
@@ -122,9 +115,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
         public string BeforeStateId { get; set; }
         public string AfterStateId { get; set; }
         public string LastMergeState { get; set; }
-        public bool AddType { get; set; }
-        public bool DeleteType { get; set; }
-        public bool ContentType { get; set; }
         public string NewPathHint { get; set; }
         public bool MoveType { get; set; }
     }
@@ -244,7 +234,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
     public class ProcessAreaDTO
     {
         public string ItemId { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>A repository item (e.g. the DTO of a project area).</summary>
@@ -325,13 +314,11 @@ namespace com.ibm.team.filesystem.rest.client.sync
     public class LoadEvaluationDTO
     {
         public ShareDTO[] SharesToLoad { get; set; }
-        public ShareableDTO[] Collisions { get; set; }
     }
 
     /// <summary>Result of a load: the shares loaded.</summary>
     public class LoadResultDTO
     {
-        public ShareDTO[] Shares { get; set; }
     }
 
     /// <summary>Result of an unload.</summary>
@@ -360,8 +347,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>The load rule (its file contents) of a workspace loaded in a sandbox.</summary>
     public class SandboxLoadRuleDTO
     {
-        public string RepositoryUrl { get; set; }
-        public string WorkspaceItemId { get; set; }
         public string LoadRule { get; set; }
     }
 
@@ -412,7 +397,6 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>Result of suspending change sets: cancelled when pending changes were in the way.</summary>
     public class SuspendResultDTO
     {
-        public bool Cancelled { get; set; }
     }
 
     /// <summary>Result of accepting change sets as a patch (or reversing them): the patches made.</summary>
@@ -458,6 +442,5 @@ namespace com.ibm.team.filesystem.rest.client.sync
     /// <summary>Result of undoing checked-in changes: cancelled when pending changes were in the way.</summary>
     public class UndoCheckedInChangesResultDTO
     {
-        public bool Cancelled { get; set; }
     }
 }

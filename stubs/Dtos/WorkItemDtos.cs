@@ -4,16 +4,11 @@ namespace com.ibm.team.filesystem.workitems.rest
     /// <summary>Result of submitting change sets for review.</summary>
     public class SubmitForReviewResultDTO
     {
-        public string[] CompletedChangeSetItemIds { get; set; }
-        public string[] ReviewerIds { get; set; }
     }
 
     /// <summary>Result of delivering change sets and resolving work items.</summary>
     public class DeliverAndResolveResultDTO
     {
-        public string TargetWorkspaceItemId { get; set; }
-        public string[] DeliveredChangeSetItemIds { get; set; }
-        public string[] ResolvedWorkItemItemIds { get; set; }
     }
 }
 
@@ -28,8 +23,6 @@ namespace com.ibm.team.filesystem.workitems.hierarchy
     public class WorkItemHierarchyNodeDTO
     {
         public string WorkItemItemId { get; set; }
-        public int Id { get; set; }
-        public string Summary { get; set; }
         public string[] ChangeSetItemIds { get; set; }
         public WorkItemHierarchyNodeDTO[] Children { get; set; }
     }

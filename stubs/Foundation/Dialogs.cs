@@ -101,13 +101,11 @@ namespace com.ibm.team.foundation.ui {
     /// <summary>A dialog shown modally through WPFUtil.ShowModalDialog; Result is the user's answer.</summary>
     public abstract class ModalDialog {
         protected ModalDialog(DependencyObject parent, string title, MessageBoxResult defaultResult) {
-            Parent = parent;
             Title = title;
             DefaultResult = defaultResult;
             Result = defaultResult;
         }
 
-        public DependencyObject Parent { get; private set; }
         public string Title { get; private set; }
         public MessageBoxResult DefaultResult { get; private set; }
         public MessageBoxResult Result { get; protected set; }
@@ -151,16 +149,12 @@ namespace com.ibm.team.foundation.ui {
             Details = details;
             Icon = icon;
             ButtonLabels = buttonLabels;
-            ShowDetailsLabel = showDetailsLabel;
-            HideDetailsLabel = hideDetailsLabel;
         }
 
         public string Message { get; private set; }
         public List<string> Details { get; private set; }
         public Icon Icon { get; private set; }
         public string[] ButtonLabels { get; private set; }
-        public string ShowDetailsLabel { get; private set; }
-        public string HideDetailsLabel { get; private set; }
 
         public override bool? ShowDialog() {
             string details = Details != null ? string.Join("\n", Details.ToArray()) : null;

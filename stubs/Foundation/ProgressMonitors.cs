@@ -19,18 +19,14 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
     /// <summary>A monitor that shows nothing; it only keeps its state.</summary>
     public class NullProgressMonitor : IProgressMonitor {
-        public string TaskName { get; private set; }
         public int TotalWork { get; private set; }
         public int WorkDone { get; private set; }
-        public bool IsDone { get; private set; }
         public string Subtask { get; set; }
         public bool IsCanceled { get; set; }
 
         public void BeginWork(string name, int totalWork) {
-            TaskName = name;
             TotalWork = totalWork;
             WorkDone = 0;
-            IsDone = false;
         }
 
         public void Worked(int work) {
@@ -39,7 +35,6 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
         public void Done() {
             WorkDone = TotalWork;
-            IsDone = true;
         }
     }
 

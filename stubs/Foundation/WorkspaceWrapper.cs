@@ -6,18 +6,12 @@ namespace com.ibm.team.scm.common.wrappers {
                 com.ibm.team.scm.Workspace workspace, com.ibm.team.repository.common.Value value, bool isStream) {
             RepositoryURL = repositoryURL;
             ItemId = itemId;
-            Name = name;
-            Workspace = workspace;
             Value = value;
-            IsStream = isStream;
         }
 
         public string RepositoryURL { get; set; }
         public string ItemId { get; set; }
-        public string Name { get; set; }
-        public com.ibm.team.scm.Workspace Workspace { get; set; }
         public com.ibm.team.repository.common.Value Value { get; set; }
-        public bool IsStream { get; set; }
         /// <summary>The DTO the wrapper was made from (e.g. a WorkspaceSyncDTO of the sync view), or null.</summary>
         public object DescribingDTO { get; set; }
     }

@@ -46,9 +46,7 @@ namespace com.ibm.team.filesystem.client.rest.parameters
     {
         public ParmsWorkspace workspace;
         public string[] changeSetItemIds;
-        public ParmsOutOfSyncInstructions outOfSyncInstructions;
         public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
-        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsResumeChangeSets
@@ -153,7 +151,6 @@ namespace com.ibm.team.filesystem.client.rest.parameters
     {
         public string sandboxPath;
         public string[] paths;
-        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsUndoCheckedInChanges
@@ -161,9 +158,7 @@ namespace com.ibm.team.filesystem.client.rest.parameters
         public ParmsWorkspace workspace;
         public string changeSetItemId;
         public string[] versionableItemIds;
-        public ParmsOutOfSyncInstructions outOfSyncInstructions;
         public ParmsPendingChangesDilemmaHandler pendingChangesDilemmaHandler;
-        public ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler;
     }
 
     public class ParmsAcceptAsPatch

@@ -3,7 +3,5 @@ namespace com.ibm.team.repository {
 
     public class Contributor {
         public string ItemId { get; set; }
-        public string UserId { get; set; }
-        public string Name { get; set; }
     }
 }

@@ -28,7 +28,6 @@ namespace com.ibm.team.process.client.internalimpl {
             return new ProjectAreaWorkingCopy {
                 Parent = repository,
                 DTO = new RepoItemDTO { ItemId = projectArea.ItemId, Name = projectArea.Name },
-                Name = projectArea.Name,
                 State = projectArea.Archived ? ProjectAreaState.ARCHIVED : ProjectAreaState.STARTED
             };
         }

@@ -9,7 +9,6 @@ namespace com.ibm.team.process.common {
         public ITeamRepository Parent { get; set; }
         /// <summary>The project area item (its ItemId is the project area's id).</summary>
         public RepoItemDTO DTO { get; set; }
-        public string Name { get; set; }
         public ProjectAreaState State { get; set; }
     }
 
@@ -26,7 +25,5 @@ namespace com.ibm.team.process.common {
 
     public class ContributorWorkingCopy {
         public string ItemId { get; set; }
-        public string UserId { get; set; }
-        public string Name { get; set; }
     }
 }

@@ -92,7 +92,7 @@ namespace com.ibm.team.repository.client.internalimpl {
             if (contributor == null) {
                 return null;
             }
-            return new Contributor { ItemId = contributor.ItemId, UserId = contributor.UserId, Name = contributor.Name };
+            return new Contributor { ItemId = contributor.ItemId };
         }
     }
 

@@ -18,8 +18,6 @@ namespace com.ibm.team.repository.common.events {
     public interface ITeamRepositoryEventMediator {
         event EventHandler<RepositoryOperationEventArgs> RepositoryLogInPhase1;
         event EventHandler<RepositoryOperationEventArgs> RepositoryLoggedOut;
-        void RaiseRepositoryLogInPhase1(ITeamRepository repository, IProgressMonitor monitor);
-        void RaiseRepositoryLoggedOut(ITeamRepository repository, IProgressMonitor monitor);
     }
 
     public class TeamRepositoryEventMediator : ITeamRepositoryEventMediator {
@@ -31,20 +29,6 @@ namespace com.ibm.team.repository.common.events {
 
         public event EventHandler<RepositoryOperationEventArgs> RepositoryLogInPhase1;
         public event EventHandler<RepositoryOperationEventArgs> RepositoryLoggedOut;
-
-        public void RaiseRepositoryLogInPhase1(ITeamRepository repository, IProgressMonitor monitor) {
-            EventHandler<RepositoryOperationEventArgs> handler = RepositoryLogInPhase1;
-            if (handler != null) {
-                handler(this, new RepositoryOperationEventArgs(repository, monitor));
-            }
-        }
-
-        public void RaiseRepositoryLoggedOut(ITeamRepository repository, IProgressMonitor monitor) {
-            EventHandler<RepositoryOperationEventArgs> handler = RepositoryLoggedOut;
-            if (handler != null) {
-                handler(this, new RepositoryOperationEventArgs(repository, monitor));
-            }
-        }
     }
 
     public class DomainUpdateEventArgs : EventArgs {
@@ -64,13 +48,6 @@ namespace com.ibm.team.repository.common.events {
         }
 
         public event EventHandler<DomainUpdateEventArgs> DomainRemoved;
-
-        public void RaiseDomainRemoved(string domainName) {
-            EventHandler<DomainUpdateEventArgs> handler = DomainRemoved;
-            if (handler != null) {
-                handler(this, new DomainUpdateEventArgs(domainName));
-            }
-        }
     }
 
     public class ScmLoginErrorEventArgs : EventArgs {

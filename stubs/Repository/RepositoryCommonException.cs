@@ -12,7 +12,6 @@ namespace com.ibm.team.repository.common.exception {
                 knownRepositories == null || knownRepositories.Length == 0 ? "none"
                     : String.Join(", ", knownRepositories.Select(r => r.ConnectionInfo.RepositoryURI)))) {
             RepositoryId = repositoryId;
-            KnownRepositories = knownRepositories;
         }
 
         protected UnknownRepositoryException(SerializationInfo info, StreamingContext context) : base(info, context) {
@@ -20,9 +19,6 @@ namespace com.ibm.team.repository.common.exception {
         }
 
         public string RepositoryId { get; private set; }
-        /// <summary>The repositories known when the id was asked for (not serialized).</summary>
-        [field: NonSerialized]
-        public ITeamRepository[] KnownRepositories { get; private set; }
 
         public override void GetObjectData(SerializationInfo info, StreamingContext context) {
             base.GetObjectData(info, context);

@@ -190,7 +190,6 @@ namespace com.ibm.team.repository.service {
     public class RepoProjectArea {
         public string ItemId;
         public string Name;
-        public string Description;
         public bool Archived;
     }
 
@@ -204,7 +203,6 @@ namespace com.ibm.team.repository.service {
         public string ItemId;
         public string UserId;
         public string Name;
-        public string EmailAddress;
     }
 
     public partial class RepoComponent {

@@ -31,8 +31,6 @@ namespace com.ibm.team.scm {
     /// <summary>A file or folder of a component.</summary>
     public class Versionable {
         public string ItemId { get; set; }
-        public string StateId { get; set; }
         public string Name { get; set; }
-        public bool IsFolder { get; set; }
     }
 }

@@ -131,7 +131,7 @@ namespace com.ibm.team.scm.client {
                 foreach (RepoWorkspaceComponent entry in workspace.Components) {
                     RepoVersionable root = entry.Root;
                     FolderEntry[] entries = root == null ? new FolderEntry[0]
-                        : entry.GetChildren(root.ItemId).Select(v => new FolderEntry { Name = v.Name, Value = ToVersionable(v) }).ToArray();
+                        : entry.GetChildren(root.ItemId).Select(v => new FolderEntry { Value = ToVersionable(v) }).ToArray();
                     reports.Add(new ComponentizedFolderEntryReport {
                         Component = ToComponent(server, entry.ComponentId),
                         Report = new FolderEntryReport { Entries = entries }
@@ -189,7 +189,7 @@ namespace com.ibm.team.scm.client {
 
         private static Versionable ToVersionable(RepoVersionable versionable) {
             return new Versionable {
-                ItemId = versionable.ItemId, StateId = versionable.StateId, Name = versionable.Name, IsFolder = versionable.IsFolder
+                ItemId = versionable.ItemId, Name = versionable.Name
             };
         }
     }

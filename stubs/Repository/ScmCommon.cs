@@ -111,15 +111,11 @@ namespace com.ibm.team.scm.common {
         public BaselineSetWorkingCopy(string itemId, string name, Workspace owner, ITeamRepository repository) {
             ItemId = itemId;
             Name = name;
-            Owner = owner;
-            Repository = repository;
             Baselines = new List<BaselineWorkingCopy>();
         }
 
         public string ItemId { get; private set; }
         public string Name { get; private set; }
-        public Workspace Owner { get; private set; }
-        public ITeamRepository Repository { get; private set; }
         public List<BaselineWorkingCopy> Baselines { get; private set; }
     }
 
