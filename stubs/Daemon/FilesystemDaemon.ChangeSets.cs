@@ -39,11 +39,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             RepositoryStandIn server = Server(parms.changeSet.repositoryUrl);
             lock (server)
             {
-                RepoChangeSet changeSet = server.FindChangeSet(parms.changeSet.changeSetItemId);
-                if (changeSet == null)
-                {
-                    throw new TeamRepositoryException(String.Format("The repository has no change set {0}.", parms.changeSet.changeSetItemId));
-                }
+                RepoChangeSet changeSet = ChangeSetOf(server, parms.changeSet.changeSetItemId);
                 changeSet.Comment = parms.comment ?? String.Empty;
             }
         }
@@ -105,7 +101,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     r.Key.Suspended.Remove(r.Value.ItemId);
                     r.Key.History.Add(r.Value.ItemId);
                     r.Key.Apply(r.Value);
-                    UpdateSandboxes(server, workspace, r.Key, r.Value);
+                    UpdateSandboxes(server, workspace, r.Key, r.Value.Changes.Select(c => c.VersionableItemId));
                 }
                 return new ResumeResultDTO() { OverlappingChangeSetIds = overlapping };
             }
@@ -136,11 +132,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             {
                 foreach (string id in parms.changeSetItemIds)
                 {
-                    RepoChangeSet changeSet = server.FindChangeSet(id);
-                    if (changeSet == null)
-                    {
-                        throw new TeamRepositoryException(String.Format("The repository has no change set {0}.", id));
-                    }
+                    RepoChangeSet changeSet = ChangeSetOf(server, id);
                     RepoChangeSet patch = new RepoChangeSet() {
                         ItemId = RepositoryStandIn.NewItemId(), ComponentId = changeSet.ComponentId, AuthorId = AuthorId(server), Comment = changeSet.Comment,
                         Changes = changeSet.Changes.Select(c => new RepoChange() {
@@ -193,11 +185,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 List<ChangeSetSyncDTO> changeSets = new List<ChangeSetSyncDTO>();
                 foreach (string id in parms.changeSetItemIds)
                 {
-                    RepoChangeSet changeSet = server.FindChangeSet(id);
-                    if (changeSet == null)
-                    {
-                        throw new TeamRepositoryException(String.Format("The repository has no change set {0}.", id));
-                    }
+                    RepoChangeSet changeSet = ChangeSetOf(server, id);
                     ChangeSetSyncDTO dto = ToChangeSetSyncDTO(server, changeSet, context == null ? null : context.FindComponent(changeSet.ComponentId));
                     dto.Changes = includeChanges ? dto.Changes : null;
                     changeSets.Add(dto);
@@ -248,7 +236,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         t.Key.CurrentChangeSetId = null;
                     }
-                    UpdateSandboxes(server, workspace, t.Key, t.Value);
+                    UpdateSandboxes(server, workspace, t.Key, t.Value.Changes.Select(c => c.VersionableItemId));
                 }
                 return true;
             }
@@ -275,12 +263,13 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return true;
         }
 
-        /// <summary>Brings the sandboxes that have the workspace loaded to the states it now has for the change set's versionables.</summary>
-        private static void UpdateSandboxes(RepositoryStandIn server, RepoWorkspace workspace, RepoWorkspaceComponent entry, RepoChangeSet changeSet)
+        /// <summary>Brings the sandboxes that have the workspace loaded to the states it now has for those versionables.</summary>
+        private static void UpdateSandboxes(RepositoryStandIn server, RepoWorkspace workspace, RepoWorkspaceComponent entry, IEnumerable<string> itemIds)
         {
+            List<string> ids = itemIds.ToList();
             foreach (SandboxState state in SandboxesOf(workspace.ItemId))
             {
-                state.Update(server, workspace.ItemId, entry, changeSet.Changes.Select(c => c.VersionableItemId));
+                state.Update(server, workspace.ItemId, entry, ids);
             }
         }
 

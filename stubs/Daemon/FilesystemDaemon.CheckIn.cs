@@ -133,7 +133,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 }
                 entry.Revert(undone);
                 undone.Changes.ForEach(c => changeSet.Changes.Remove(c));
-                UpdateSandboxes(server, workspace, entry, undone);
+                UpdateSandboxes(server, workspace, entry, undone.Changes.Select(c => c.VersionableItemId));
                 return new UndoCheckedInChangesResultDTO();
             }
         }

@@ -112,7 +112,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 lock (server)
                 {
                     RepoWorkspace workspace = Workspace(server, a.workspace.workspaceItemId);
-                    flows.AddRange(a.changeSetItemIds.Select(id => KnownChangeSet(server, id)).Select(c => new Flow() {
+                    flows.AddRange(a.changeSetItemIds.Select(id => ChangeSetOf(server, id)).Select(c => new Flow() {
                         Server = server, Target = workspace, TargetEntry = Entry(workspace, c.ComponentId), ChangeSets = new List<RepoChangeSet>() { c }
                     }));
                 }
@@ -270,16 +270,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             };
         }
 
-        private static RepoChangeSet KnownChangeSet(RepositoryStandIn server, string changeSetItemId)
-        {
-            RepoChangeSet changeSet = server.FindChangeSet(changeSetItemId);
-            if (changeSet == null)
-            {
-                throw new TeamRepositoryException(String.Format("The repository has no change set {0}.", changeSetItemId));
-            }
-            return changeSet;
-        }
-
         /// <summary>The local changes in the sandboxes of the workspace's component (of those versionables only, when named).</summary>
         private static List<KeyValuePair<SandboxState, LocalChange>> PendingChanges(RepoWorkspace workspace, string componentItemId, ICollection<string> itemIds)
         {
@@ -311,16 +301,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             RepoChangeSet changeSet = server.FindChangeSet(entry.CurrentChangeSetId);
             return changeSet != null && !changeSet.Complete && entry.History.Contains(changeSet.ItemId) ? changeSet
                 : server.CreateChangeSet(workspace, entry.ComponentId, AuthorId(server), null, true);
-        }
-
-        /// <summary>Brings the sandboxes that have the workspace loaded to the states it now has for those versionables.</summary>
-        private static void UpdateSandboxes(RepositoryStandIn server, RepoWorkspace workspace, RepoWorkspaceComponent entry, IEnumerable<string> itemIds)
-        {
-            List<string> ids = itemIds.ToList();
-            foreach (SandboxState state in SandboxesOf(workspace.ItemId))
-            {
-                state.Update(server, workspace.ItemId, entry, ids);
-            }
         }
     }
 }

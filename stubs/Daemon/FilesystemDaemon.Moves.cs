@@ -19,8 +19,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             foreach (ParmsMoveResource move in parms.moves)
             {
                 SandboxState state = StateOf(move.sandboxPath ?? sandbox);
-                string source = SandboxRelative(state, move.source);
-                string dest = SandboxRelative(state, move.dest);
+                string source = InSandbox(state, move.source);
+                string dest = InSandbox(state, move.dest);
                 string from = state.FullPath(source);
                 string to = state.FullPath(dest);
                 if (!File.Exists(from) && !Directory.Exists(from))
@@ -53,8 +53,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         public void postCombineDeleteAdd(ParmsCombineDeleteAdd parms, IProgressMonitor monitor)
         {
             SandboxState state = StateOf(parms.sandboxPath ?? sandbox);
-            string deletion = SandboxRelative(state, parms.deletion);
-            string addition = SandboxRelative(state, parms.addition);
+            string deletion = InSandbox(state, parms.deletion);
+            string addition = InSandbox(state, parms.addition);
             SandboxItem item;
             if (!state.Items.TryGetValue(deletion, out item) || File.Exists(state.FullPath(deletion)) || Directory.Exists(state.FullPath(deletion)))
             {
@@ -109,7 +109,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             List<SandboxShare> shares = new List<SandboxShare>();
             foreach (string path in parms.projectsToDelete)
             {
-                SandboxShare share = state.Shares.FirstOrDefault(s => s.Path == SandboxRelative(state, path));
+                SandboxShare share = state.Shares.FirstOrDefault(s => s.Path == InSandbox(state, path));
                 if (share == null)
                 {
                     throw new TeamRepositoryException(String.Format("{0} is not a top-level folder of the sandbox {1}.", path, state.Root));
@@ -134,16 +134,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         }
 
         /// <summary>A sandbox relative path ('/' separated) of a path given relative or full.</summary>
-        private static string SandboxRelative(SandboxState state, string path)
-        {
-            string relative = Path.IsPathRooted(path) ? state.RelativePath(path) : path.Replace('\\', '/').Trim('/');
-            if (relative == null)
-            {
-                throw new TeamRepositoryException(String.Format("{0} is not in the sandbox {1}.", path, state.Root));
-            }
-            return relative;
-        }
-
         /// <summary>Moves a loaded item to another sandbox path in its workspace: into a loaded folder of its component, or a share root to another name.</summary>
         private void MoveInWorkspace(SandboxState state, SandboxItem item, string dest)
         {

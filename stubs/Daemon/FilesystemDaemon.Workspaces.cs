@@ -16,7 +16,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Creates a workspace owned by the logged in contributor, or a stream owned by a process area; a seed's components are copied.</summary>
         public WorkspaceDetailsDTO postWorkspace(ParmsPostWorkspace parms, IProgressMonitor monitor)
         {
-            RepositoryStandIn server = RepositoryWorkspaces.Repository(parms.repositoryUrl);
+            RepositoryStandIn server = Server(parms.repositoryUrl);
             string ownerId = parms.processAreaId;
             string ownerType = parms.processAreaType;
             if (!parms.isStream)
@@ -49,7 +49,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 }
                 if (parms.seed != null)
                 {
-                    RepoWorkspace seed = RepositoryWorkspaces.Workspace(RepositoryWorkspaces.Repository(parms.seed.repositoryUrl), parms.seed.workspaceItemId);
+                    RepoWorkspace seed = Workspace(Server(parms.seed.repositoryUrl), parms.seed.workspaceItemId);
                     foreach (RepoWorkspaceComponent entry in seed.Components)
                     {
                         ParmsComponentSeed componentSeed = new ParmsComponentSeed() {
@@ -65,11 +65,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Changes a workspace: name, description, owner, visibility, components and flow targets.</summary>
         public PutWorkspaceResultDTO postPutWorkspace(ParmsPutWorkspace parms, IProgressMonitor monitor)
         {
-            RepositoryStandIn server = RepositoryWorkspaces.Repository(parms.workspace.repositoryUrl);
+            RepositoryStandIn server = Server(parms.workspace.repositoryUrl);
             List<ComponentDTO> created = new List<ComponentDTO>();
             lock (server)
             {
-                RepoWorkspace workspace = RepositoryWorkspaces.Workspace(server, parms.workspace.workspaceItemId);
+                RepoWorkspace workspace = Workspace(server, parms.workspace.workspaceItemId);
                 if (parms.name != null)
                 {
                     workspace.Name = parms.name;
@@ -155,7 +155,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Changes a component: name, owner, visibility.</summary>
         public void postPutComponent(ParmsPutComponent parms, IProgressMonitor monitor)
         {
-            RepositoryStandIn server = RepositoryWorkspaces.Repository(parms.repositoryUrl);
+            RepositoryStandIn server = Server(parms.repositoryUrl);
             lock (server)
             {
                 RepoComponent component = server.FindComponent(parms.componentItemId);
@@ -183,10 +183,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Makes the target workspace the flow target of the given components of the active workspace.</summary>
         public void postSetComponentTarget(ParmsComponentTarget parms, IProgressMonitor monitor)
         {
-            RepositoryStandIn server = RepositoryWorkspaces.Repository(parms.activeWorkspace.repositoryUrl);
+            RepositoryStandIn server = Server(parms.activeWorkspace.repositoryUrl);
             lock (server)
             {
-                RepoWorkspace workspace = RepositoryWorkspaces.Workspace(server, parms.activeWorkspace.workspaceItemId);
+                RepoWorkspace workspace = Workspace(server, parms.activeWorkspace.workspaceItemId);
                 foreach (string componentId in parms.activeComponentItemIds)
                 {
                     if (workspace.FindComponent(componentId) == null)
@@ -210,10 +210,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Deletes a workspace or stream; a peer workspace no longer flows to it.</summary>
         public void postDeleteWorkspace(ParmsDeleteWorkspace parms, IProgressMonitor monitor)
         {
-            RepositoryStandIn server = RepositoryWorkspaces.Repository(parms.workspace.repositoryUrl);
+            RepositoryStandIn server = Server(parms.workspace.repositoryUrl);
             lock (server)
             {
-                RepoWorkspace workspace = RepositoryWorkspaces.Workspace(server, parms.workspace.workspaceItemId);
+                RepoWorkspace workspace = Workspace(server, parms.workspace.workspaceItemId);
                 server.Workspaces.Remove(workspace);
                 if (parms.peerWorkspace != null)
                 {
@@ -232,7 +232,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// </summary>
         public GetBaselinesDTO getBaselines(ParmsGetBaselines parms, IProgressMonitor monitor)
         {
-            RepositoryStandIn server = RepositoryWorkspaces.Repository(parms.repositoryUrl);
+            RepositoryStandIn server = Server(parms.repositoryUrl);
             lock (server)
             {
                 if (parms.baselineItemIds != null)
@@ -251,7 +251,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 }
                 if (parms.workspaceItemId != null)
                 {
-                    RepoWorkspaceComponent entry = RepositoryWorkspaces.Workspace(server, parms.workspaceItemId).FindComponent(parms.componentItemId);
+                    RepoWorkspaceComponent entry = Workspace(server, parms.workspaceItemId).FindComponent(parms.componentItemId);
                     if (entry == null)
                     {
                         throw new TeamRepositoryException(String.Format("The workspace {0} has no component {1}.", parms.workspaceItemId, parms.componentItemId));
@@ -285,26 +285,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         public const string REMOVE_COMPONENT = "removeComponent";
         public const string WORKSPACE = "workspace";
         public const string BASELINE = "baseline";
-
-        public static RepositoryStandIn Repository(string url)
-        {
-            RepositoryStandIn server = RepositoryStandIn.Find(url);
-            if (server == null)
-            {
-                throw new TeamRepositoryException(String.Format("No repository is at {0}.", url));
-            }
-            return server;
-        }
-
-        public static RepoWorkspace Workspace(RepositoryStandIn server, string workspaceItemId)
-        {
-            RepoWorkspace workspace = server.FindWorkspace(workspaceItemId);
-            if (workspace == null)
-            {
-                throw new TeamRepositoryException(String.Format("The workspace {0} is not in the repository {1}.", workspaceItemId, server.Url));
-            }
-            return workspace;
-        }
 
         /// <summary>The type of an owner (a contributor, project area or team area) that the repository holds; the type is found when not given.</summary>
         public static string OwnerType(RepositoryStandIn server, string ownerId, string ownerType)
@@ -366,7 +346,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Puts a component into the workspace as the seed (a workspace or a baseline) has it, or empty without a seed.</summary>
         public static void SetComponent(RepositoryStandIn server, RepoWorkspace workspace, string componentId, ParmsComponentSeed seed)
         {
-            RepositoryStandIn source = seed == null ? server : Repository(seed.repositoryUrl);
+            RepositoryStandIn source = seed == null ? server : FilesystemDaemon.Server(seed.repositoryUrl);
             RepoComponent component = source.FindComponent(componentId);
             if (component == null)
             {
@@ -398,7 +378,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             }
             else
             {
-                RepoWorkspaceComponent from = Workspace(source, seed.itemId).FindComponent(componentId);
+                RepoWorkspaceComponent from = FilesystemDaemon.Workspace(source, seed.itemId).FindComponent(componentId);
                 if (from == null)
                 {
                     throw new TeamRepositoryException(String.Format("The workspace {0} has no component {1}.", seed.itemId, componentId));
@@ -423,7 +403,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             RepoFlowTarget flowTarget = workspace.FlowTargets.FirstOrDefault(t => t.WorkspaceItemId == target.workspaceItemId);
             if (flowTarget == null)
             {
-                Workspace(Repository(target.repositoryUrl), target.workspaceItemId);
+                FilesystemDaemon.Workspace(FilesystemDaemon.Server(target.repositoryUrl), target.workspaceItemId);
                 flowTarget = new RepoFlowTarget() { WorkspaceItemId = target.workspaceItemId, RepositoryUrl = target.repositoryUrl };
                 workspace.FlowTargets.Add(flowTarget);
             }

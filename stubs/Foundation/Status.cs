@@ -42,10 +42,6 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
         public Exception Exception { get; private set; }
 
-        public bool IsOK {
-            get { return Severity == Severity.OK; }
-        }
-
         public override string ToString() {
             string s = Severity + ": " + Message;
             if (Exception != null) {

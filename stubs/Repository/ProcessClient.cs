@@ -19,7 +19,7 @@ namespace com.ibm.team.process.client.internalimpl {
         }
 
         public ProjectAreaWorkingCopy GetProjectAreaByUUID(ITeamRepository repository, string projectAreaId, IProgressMonitor monitor) {
-            RepositoryStandIn server = Server(repository);
+            RepositoryStandIn server = com.ibm.team.scm.client.ScmClient.Server(repository);
             RepoProjectArea projectArea = server.FindProjectArea(projectAreaId);
             if (projectArea == null) {
                 throw new com.ibm.team.repository.TeamRepositoryException(String.Format("The project area {0} is not in the repository {1}.",
@@ -33,7 +33,7 @@ namespace com.ibm.team.process.client.internalimpl {
         }
 
         public List<TeamAreaWorkingCopy> GetTeamAreasForProjectArea(ProjectAreaWorkingCopy projectArea, IProgressMonitor monitor) {
-            RepositoryStandIn server = Server(projectArea.Parent);
+            RepositoryStandIn server = com.ibm.team.scm.client.ScmClient.Server(projectArea.Parent);
             string projectAreaId = projectArea.DTO.ItemId;
             lock (server) {
                 return server.TeamAreas
@@ -41,14 +41,6 @@ namespace com.ibm.team.process.client.internalimpl {
                     .Select(t => new TeamAreaWorkingCopy { ItemId = t.ItemId, Name = t.Name, ProjectArea = projectArea })
                     .ToList();
             }
-        }
-
-        private static RepositoryStandIn Server(ITeamRepository repository) {
-            RepositoryStandIn server = RepositoryStandIn.Find(repository.ConnectionInfo.RepositoryURI);
-            if (server == null) {
-                throw new com.ibm.team.repository.TeamRepositoryException(String.Format("No repository is at {0}.", repository.ConnectionInfo.RepositoryURI));
-            }
-            return server;
         }
     }
 }

@@ -141,7 +141,7 @@ namespace com.ibm.team.scm.client {
             }
         }
 
-        private static RepositoryStandIn Server(ITeamRepository repository) {
+        internal static RepositoryStandIn Server(ITeamRepository repository) {
             RepositoryStandIn server = RepositoryStandIn.Find(repository.ConnectionInfo.RepositoryURI);
             if (server == null) {
                 throw new TeamRepositoryException(String.Format("No repository is at {0}.", repository.ConnectionInfo.RepositoryURI));
