@@ -34,13 +34,5 @@ namespace com.ibm.team.foundation.dtos {
 
     /// <summary>Thrown when the content of a versioned item was deleted from the repository.</summary>
     public class VersionedContentDeletedException : Exception {
-        public VersionedContentDeletedException() : base("The content of this version has been deleted.") {
-        }
-
-        public VersionedContentDeletedException(string message) : base(message) {
-        }
-
-        public VersionedContentDeletedException(string message, Exception innerException) : base(message, innerException) {
-        }
     }
 }

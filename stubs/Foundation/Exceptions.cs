@@ -5,23 +5,10 @@ namespace com.ibm.team.foundation.core.exception {
 
     /// <summary>One detail of a CoreException, e.g. the description of a remote exception.</summary>
     public class ExceptionDetail {
-        public ExceptionDetail() {
-        }
-
-        public ExceptionDetail(string description) {
-            Description = description;
-        }
-
         public string Description { get; set; }
     }
 
     public class CoreException : Exception {
-        public CoreException(string message) : this(message, null, null) {
-        }
-
-        public CoreException(string message, ExceptionDetail[] details) : this(message, details, null) {
-        }
-
         public CoreException(string message, ExceptionDetail[] details, Exception innerException) : base(message, innerException) {
             Details = details;
         }

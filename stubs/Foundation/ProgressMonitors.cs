@@ -5,11 +5,11 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
     /// <summary>Progress of a running operation, in ticks of work.</summary>
     public interface IProgressMonitor {
-        /// <summary>Starts the task: its name and its total number of ticks.</summary>
+        /// <summary>Starts the work: its name and its total number of ticks.</summary>
         void BeginWork(string name, int totalWork);
         /// <summary>Reports that <paramref name="work"/> more ticks are done.</summary>
         void Worked(int work);
-        /// <summary>The task is finished.</summary>
+        /// <summary>The work is finished.</summary>
         void Done();
         /// <summary>The name of the step being done now.</summary>
         string Subtask { get; set; }
@@ -98,7 +98,7 @@ namespace com.ibm.team.foundation.core.operationrunner {
         }
     }
 
-    /// <summary>Helpers that accept a null monitor.</summary>
+    /// <summary>Monitor operations that accept a null monitor.</summary>
     public static class ProgressMonitorUtil {
         /// <summary>Begins the work on the monitor (a NullProgressMonitor if null) and returns it.</summary>
         public static IProgressMonitor BeginWork(IProgressMonitor monitor, string name, int totalWork) {

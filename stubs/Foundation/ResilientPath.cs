@@ -1,4 +1,4 @@
-// Stand-in for the Jazz SDK's com.ibm.team.foundation.core.io.ResilientPath (path helpers tolerant of separators and case).
+// Stand-in for the Jazz SDK's com.ibm.team.foundation.core.io.ResilientPath (path operations tolerant of separators and case).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +7,7 @@ using System.Text;
 namespace com.ibm.team.foundation.core.io {
 
     /// <summary>
-    /// Path helpers: both '\' and '/' count as separators, duplicate and trailing separators are ignored,
+    /// Path operations: both '\' and '/' count as separators, duplicate and trailing separators are ignored,
     /// paths compare without case.
     /// </summary>
     public static class ResilientPath {
