@@ -369,7 +369,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             RepoComponent component = server.FindComponent(share.ComponentItemId);
             return new ShareDTO() {
                 SandboxPath = state.Root, Path = ToPathDTO(share.Path), RepositoryId = server.RepositoryId,
-                ContextItemId = share.Workspace.WorkspaceItemId, ComponentItemId = share.ComponentItemId,
+                ContextItemId = share.Workspace.WorkspaceItemId, ContextName = workspace == null ? null : workspace.Name,
+                IsWorkspaceContext = workspace != null && !workspace.IsStream, ComponentItemId = share.ComponentItemId,
                 ComponentName = component == null ? null : component.Name, RootVersionableItemId = share.RootItemId,
                 IsLoadedWithAnotherName = root != null && root.Name != share.Path.Substring(share.Path.LastIndexOf('/') + 1)
             };

@@ -123,11 +123,13 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     state.Items.TryGetValue(relative, out item);
                     dto.Path = new ShareableDTO() { SandboxPath = state.Root, RelativePath = ToPathDTO(relative) };
                     dto.Shared = share != null;
+                    dto.Ignored = IsIgnored(state, relative);
                     dto.Share = share == null ? null : ToShareDTO(state, share);
                     if (item != null)
                     {
                         dto.ItemId = item.ItemId;
                         dto.StateId = item.StateId;
+                        dto.VersionableItemType = item.IsFolder ? "folder" : "file";
                         dto.MimeType = item.MimeType;
                     }
                 }

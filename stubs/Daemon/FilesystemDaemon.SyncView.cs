@@ -85,7 +85,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 IsCurrent = entry != null && entry.CurrentChangeSetId == changeSet.ItemId, RepositoryUrl = server.Url,
                 Changes = changeSet.Changes.GroupBy(c => c.Path.Contains("/") ? c.Path.Substring(0, c.Path.LastIndexOf('/')) : String.Empty)
                     .Select(g => new ChangeFolderSyncDTO() { Changes = g.Select(ToChangeSyncDTO).ToArray() }).ToArray(),
-                WorkItems = new WorkItemSyncDTO[0]
+                WorkItems = server.WorkItems.Where(w => w.ChangeSetIds.Contains(changeSet.ItemId))
+                    .Select(w => new WorkItemSyncDTO() { WorkItemItemId = w.ItemId, Label = w.Id + ": " + w.Summary }).ToArray()
             };
         }
 
