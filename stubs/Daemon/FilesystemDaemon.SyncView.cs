@@ -34,8 +34,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     RepoWorkspaceComponent targetEntry = target == null ? null : target.FindComponent(entry.ComponentId);
                     List<string> targetHistory = targetEntry == null ? new List<string>() : targetEntry.History;
                     RepoComponent component = server.FindComponent(entry.ComponentId);
+                    RepoBaseline baseline = server.CurrentBaseline(entry);
+                    RepoBaseline targetBaseline = targetEntry == null ? null : server.CurrentBaseline(targetEntry);
                     components.Add(new ComponentSyncDTO() {
                         ComponentItemId = entry.ComponentId, ComponentName = component == null ? null : component.Name,
+                        LocalAddedType = target != null && targetEntry == null,
                         Loaded = sandboxWorkspace.LoadedComponents.Contains(entry.ComponentId) || state.Shares.Any(s => s.Workspace == sandboxWorkspace && s.ComponentItemId == entry.ComponentId),
                         TargetRepositoryUrl = target == null ? null : server.Url, TargetWorkspaceItemId = target == null ? null : target.ItemId,
                         TargetWorkspaceName = target == null ? null : target.Name, TargetRepositoryLoggedIn = target != null && AuthorId(server) != null,
@@ -49,7 +52,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                             }).ToArray(),
                         OutgoingChangeSetsAfterBasis = entry.History.Where(id => !targetHistory.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
                         IncomingChangeSetsAfterBasis = targetHistory.Where(id => !entry.History.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
-                        IncomingBaselines = new BaselineSyncDTO[0]
+                        IncomingBaselines = targetBaseline != null && targetBaseline.Id > baseline.Id
+                            ? new[] { new BaselineSyncDTO() { BaselineItemId = targetBaseline.ItemId } } : new BaselineSyncDTO[0],
+                        OutgoingBaselines = targetBaseline != null && baseline.Id > targetBaseline.Id
+                            ? new[] { new BaselineSyncDTO() { BaselineItemId = baseline.ItemId } } : new BaselineSyncDTO[0]
                     });
                 }
                 return new WorkspaceSyncDTO() {
