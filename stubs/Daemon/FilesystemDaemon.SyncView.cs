@@ -34,8 +34,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     RepoWorkspaceComponent targetEntry = target == null ? null : target.FindComponent(entry.ComponentId);
                     List<string> targetHistory = targetEntry == null ? new List<string>() : targetEntry.History;
                     RepoComponent component = server.FindComponent(entry.ComponentId);
+                    RepoBaseline baseline = server.CurrentBaseline(entry);
+                    RepoBaseline targetBaseline = targetEntry == null ? null : server.CurrentBaseline(targetEntry);
                     components.Add(new ComponentSyncDTO() {
                         ComponentItemId = entry.ComponentId, ComponentName = component == null ? null : component.Name,
+                        LocalAddedType = target != null && targetEntry == null,
                         Loaded = sandboxWorkspace.LoadedComponents.Contains(entry.ComponentId) || state.Shares.Any(s => s.Workspace == sandboxWorkspace && s.ComponentItemId == entry.ComponentId),
                         TargetRepositoryUrl = target == null ? null : server.Url, TargetWorkspaceItemId = target == null ? null : target.ItemId,
                         TargetWorkspaceName = target == null ? null : target.Name, TargetRepositoryLoggedIn = target != null && AuthorId(server) != null,
@@ -49,7 +52,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                             }).ToArray(),
                         OutgoingChangeSetsAfterBasis = entry.History.Where(id => !targetHistory.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
                         IncomingChangeSetsAfterBasis = targetHistory.Where(id => !entry.History.Contains(id)).Select(id => ToChangeSetSyncDTO(server, server.FindChangeSet(id), entry)).ToArray(),
-                        IncomingBaselines = new BaselineSyncDTO[0]
+                        IncomingBaselines = targetBaseline != null && targetBaseline.Id > baseline.Id
+                            ? new[] { new BaselineSyncDTO() { BaselineItemId = targetBaseline.ItemId } } : new BaselineSyncDTO[0],
+                        OutgoingBaselines = targetBaseline != null && baseline.Id > targetBaseline.Id
+                            ? new[] { new BaselineSyncDTO() { BaselineItemId = baseline.ItemId } } : new BaselineSyncDTO[0]
                     });
                 }
                 return new WorkspaceSyncDTO() {
@@ -82,10 +88,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         {
             return new ChangeSetSyncDTO() {
                 ChangeSetItemId = changeSet.ItemId, ChangeSetComment = changeSet.Comment, IsActive = !changeSet.Complete,
-                IsCurrent = entry != null && entry.CurrentChangeSetId == changeSet.ItemId, ComponentItemId = changeSet.ComponentId, RepositoryUrl = server.Url,
+                IsCurrent = entry != null && entry.CurrentChangeSetId == changeSet.ItemId, RepositoryUrl = server.Url,
                 Changes = changeSet.Changes.GroupBy(c => c.Path.Contains("/") ? c.Path.Substring(0, c.Path.LastIndexOf('/')) : String.Empty)
-                    .Select(g => new ChangeFolderSyncDTO() { PathHint = g.Key, Changes = g.Select(ToChangeSyncDTO).ToArray() }).ToArray(),
-                WorkItems = new WorkItemSyncDTO[0]
+                    .Select(g => new ChangeFolderSyncDTO() { Changes = g.Select(ToChangeSyncDTO).ToArray() }).ToArray(),
+                WorkItems = server.WorkItems.Where(w => w.ChangeSetIds.Contains(changeSet.ItemId))
+                    .Select(w => new WorkItemSyncDTO() { WorkItemItemId = w.ItemId, Label = w.Id + ": " + w.Summary }).ToArray()
             };
         }
 
@@ -96,8 +103,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 VersionableItemId = change.VersionableItemId, VersionableName = state.Name, VersionableItemType = state.IsFolder ? "folder" : "file",
                 PathHint = change.Path, BeforeParentItemId = change.Before == null ? null : change.Before.ParentId,
                 AfterParentItemId = change.After == null ? null : change.After.ParentId, BeforeStateId = change.BeforeStateId, AfterStateId = change.AfterStateId,
-                AddType = change.Kind == RepoChangeKind.Add, DeleteType = change.Kind == RepoChangeKind.Delete,
-                ContentType = change.Kind == RepoChangeKind.Modify, MoveType = change.Kind == RepoChangeKind.Move
+                MoveType = change.Kind == RepoChangeKind.Move
             };
         }
     }

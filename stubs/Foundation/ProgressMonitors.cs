@@ -5,11 +5,11 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
     /// <summary>Progress of a running operation, in ticks of work.</summary>
     public interface IProgressMonitor {
-        /// <summary>Starts the task: its name and its total number of ticks.</summary>
+        /// <summary>Starts the work: its name and its total number of ticks.</summary>
         void BeginWork(string name, int totalWork);
         /// <summary>Reports that <paramref name="work"/> more ticks are done.</summary>
         void Worked(int work);
-        /// <summary>The task is finished.</summary>
+        /// <summary>The work is finished.</summary>
         void Done();
         /// <summary>The name of the step being done now.</summary>
         string Subtask { get; set; }
@@ -19,18 +19,14 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
     /// <summary>A monitor that shows nothing; it only keeps its state.</summary>
     public class NullProgressMonitor : IProgressMonitor {
-        public string TaskName { get; private set; }
         public int TotalWork { get; private set; }
         public int WorkDone { get; private set; }
-        public bool IsDone { get; private set; }
         public string Subtask { get; set; }
         public bool IsCanceled { get; set; }
 
         public void BeginWork(string name, int totalWork) {
-            TaskName = name;
             TotalWork = totalWork;
             WorkDone = 0;
-            IsDone = false;
         }
 
         public void Worked(int work) {
@@ -39,7 +35,6 @@ namespace com.ibm.team.foundation.core.operationrunner {
 
         public void Done() {
             WorkDone = TotalWork;
-            IsDone = true;
         }
     }
 
@@ -103,7 +98,7 @@ namespace com.ibm.team.foundation.core.operationrunner {
         }
     }
 
-    /// <summary>Helpers that accept a null monitor.</summary>
+    /// <summary>Monitor operations that accept a null monitor.</summary>
     public static class ProgressMonitorUtil {
         /// <summary>Begins the work on the monitor (a NullProgressMonitor if null) and returns it.</summary>
         public static IProgressMonitor BeginWork(IProgressMonitor monitor, string name, int totalWork) {
