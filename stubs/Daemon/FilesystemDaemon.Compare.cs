@@ -1,4 +1,4 @@
-// The stand-in filesystem daemon: compare handlers (write the states of a file to files and show them with the external compare tool given) and the conflicts it holds for a sandbox.
+// The stand-in filesystem daemon: compare handlers (write the states of a file to files and show them with the external compare tool given).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
