@@ -100,6 +100,12 @@ namespace FilesystemClient.Tests
                 bool otherName;
                 Assert.True(client.IsTopLevelFolder(s.Sandbox, s.InSandbox("Lib"), out otherName, s.Monitor));
                 Assert.Equal("Lib/lib.c", client.FindShareableInSandbox(s.Sandbox, s.Url, s.Workspace.ItemId, s.Component.ItemId, file.ItemId, "file", s.Monitor));
+                Client.VersionableFullPath[] found = client.FindShareablesInSandbox(s.Sandbox, new[] {
+                    new Client.VersionableSearchTuple(s.Url, s.Workspace.ItemId, s.Component.ItemId, RepositoryStandIn.NewItemId(), "file"),
+                    new Client.VersionableSearchTuple(s.Url, s.Workspace.ItemId, s.Component.ItemId, file.ItemId, "file") }, s.Monitor);
+                Assert.Null(found[0]);
+                Assert.Equal(file.ItemId, found[1].VersionableId);
+                Assert.Equal(s.InSandbox("Lib/lib.c"), found[1].FullPath);
                 Assert.Equal("Lib/lib.c", client.GetSandboxPath(s.Sandbox, s.InSandbox("Lib/lib.c"), s.Monitor));
                 Assert.Equal(s.Sandbox, client.GetCopyFileArea(s.InSandbox("Lib/lib.c")));
 

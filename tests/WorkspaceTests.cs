@@ -138,15 +138,18 @@ namespace FilesystemClient.Tests
             List<QueryWorkspace> queries = new List<QueryWorkspace> {
                 new QueryWorkspace(s.Url, s.Stream.ItemId, true, false),
                 new QueryWorkspace(s.Url, RepositoryStandIn.NewItemId(), false, false),
+                new QueryWorkspace(s.Url, RepositoryStandIn.NewItemId(), false, false),
+                new QueryWorkspace(s.Url, RepositoryStandIn.NewItemId(), false, false),
                 new QueryWorkspace(s.Url, s.Stream.ItemId, false, false)
             };
 
+            // chunks of two: the second holds only unknown ids
             List<WorkspaceDetailsDTO> details = client.GetWorkspaceDetails(queries, true, 2, s.Monitor);
 
-            Assert.Equal(3, details.Count);
+            Assert.Equal(5, details.Count);
             Assert.Equal(s.Component.ItemId, Assert.Single(details[0].Components).ItemId);
-            Assert.Null(details[1]);
-            Assert.Equal(s.Stream.ItemId, details[2].ItemId);
+            Assert.Equal(new WorkspaceDetailsDTO[3], details.GetRange(1, 3));
+            Assert.Equal(s.Stream.ItemId, details[4].ItemId);
         }
     }
 }

@@ -326,10 +326,10 @@ namespace com.ibm.team.filesystem.client
                                     localVersionableFullPaths[index] = new VersionableFullPath();
                                     localVersionableFullPaths[index].FullPath = ResilientPath.Combine(sandbox, PathUtil.GetResourcePath(shareableDTO.RelativePath));
                                     localVersionableFullPaths[index].VersionableId = searchTuplesList[index].VersionableId;
-                                    index++;
                                 }
                             }
                         }
+                        index++;
                     }
                     versionableFullPaths.AddRange(localVersionableFullPaths);
                     monitor.Worked(progressPerSmallList);

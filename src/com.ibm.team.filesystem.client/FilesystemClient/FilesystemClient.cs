@@ -69,7 +69,7 @@ namespace com.ibm.team.filesystem.client
                         }
                         IFilesystemRestClient filesystemClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(new SubProgressMonitor(monitor, 2));
                         GetWorkspaceDetailsResultDTO getWorkspaceDetailsResult = filesystemClient.getWorkspaceDetails(parmsGetWorkspaceDetails, new SubProgressMonitor(monitor, 8));
-                        if (getWorkspaceDetailsResult.WorkspaceDetails != null && getWorkspaceDetailsResult.WorkspaceDetails.Length > 0)
+                        if ((getWorkspaceDetailsResult.WorkspaceDetails != null && getWorkspaceDetailsResult.WorkspaceDetails.Length > 0) || (getWorkspaceDetailsResult.Errors != null && getWorkspaceDetailsResult.Errors.Length > 0))
                         {
                             if (getWorkspaceDetailsResult.Errors != null && getWorkspaceDetailsResult.Errors.Length > 0)
                             {
