@@ -168,6 +168,26 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
+        public void BytesNotValidUtf8CancelACheckInUnlessTheCommitDilemmaSaysContinue()
+        {
+            using (StandIn s = new StandIn())
+            {
+                client.LoadWorkspace(s.Sandbox, s.Repository, s.Workspace.ItemId, null, s.Monitor);
+                RepoVersionable readme = s.InWorkspace("Project/readme.txt");
+                File.WriteAllBytes(s.InSandbox("Project/readme.txt"), new byte[] { (byte)'h', 0xff, 0xfe, (byte)'\n' });
+                CheckInOperation checkIn = new CheckInOperation(null, new List<ComponentArtifact>() { Component(s) }, null, "Bytes");
+
+                Assert.False(checkIn.Run(s.Monitor));
+                Assert.Equal(new[] { "Project", "readme.txt" }, checkIn.Result.EncodingFailures.Single().Shareable.RelativePath.Segments);
+                Assert.Equal(readme.StateId, s.InWorkspace("Project/readme.txt").StateId);
+
+                checkIn.CommitDilemma.Instruction.encodingDilemmaHandler.generalEncodingErrorInstruction = "continue";
+                Assert.True(checkIn.Run(s.Monitor));
+                Assert.NotEqual(readme.StateId, s.InWorkspace("Project/readme.txt").StateId);
+            }
+        }
+
+        [Fact]
         public void MixedLineDelimitersCancelACheckInUnlessTheCommitDilemmaSaysContinue()
         {
             using (StandIn s = new StandIn())

@@ -181,6 +181,47 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
+        public void AnAcceptedBaselineBringsItsChangeSetsAndNotALaterOne()
+        {
+            using (StandIn s = new StandIn())
+            {
+                client.LoadWorkspace(s.Sandbox, s.Repository, s.Workspace.ItemId, null, s.Monitor);
+                RepoChangeSet first = Incoming(s, "Project/readme.txt", "first\n");
+                RepoBaseline baseline = s.Server.CreateBaseline(s.Stream, s.Component.ItemId, "M2");
+                Incoming(s, "Project/readme.txt", "later\n");
+                Assert.True(new WorkspaceUpdateByContentAcceptOperation(new List<ParmsWorkspaceAcceptDetailed>() {
+                    new ParmsWorkspaceAcceptDetailed() { workspace = Parms(s, s.Workspace), sourceWorkspace = Parms(s, s.Stream), baselineItemIds = new[] { baseline.ItemId } }
+                }, null).Run(s.Monitor));
+                Assert.Equal(new[] { first.ItemId }, s.Workspace.FindComponent(s.Component.ItemId).History);
+                Assert.Equal(baseline.ItemId, s.Workspace.FindComponent(s.Component.ItemId).BaselineId);
+                Assert.Equal("first\n", File.ReadAllText(s.InSandbox("Project/readme.txt")));
+            }
+        }
+
+        [Fact]
+        public void PendingChangesAreLeftOnDiskOnNoAndCheckedInFirstOnContinue()
+        {
+            using (StandIn s = new StandIn())
+            {
+                client.LoadWorkspace(s.Sandbox, s.Repository, s.Workspace.ItemId, null, s.Monitor);
+                RepoChangeSet incoming = Incoming(s, "Project/readme.txt", "first\n");
+                File.WriteAllText(s.InSandbox("Project/readme.txt"), "pending\n");
+                WorkspaceUpdateByContentAcceptOperation accept = new WorkspaceUpdateByContentAcceptOperation(null,
+                    new List<ParmsAcceptChangeSets>() { new ParmsAcceptChangeSets() { workspace = Parms(s, s.Workspace), changeSetItemIds = new[] { incoming.ItemId } } });
+                accept.PendingChangesDilemma.Instruction.pendingChangesInstruction = "no";
+                Assert.True(accept.Run(s.Monitor));
+                Assert.Contains(incoming.ItemId, s.Workspace.FindComponent(s.Component.ItemId).History);
+                Assert.Equal("pending\n", File.ReadAllText(s.InSandbox("Project/readme.txt")));
+
+                CreateBaselineOperation baseline = new CreateBaselineOperation(new List<ComponentArtifact>() { Component(s) }, "1.0", null);
+                baseline.PendingChangesDilemma.Instruction.pendingChangesInstruction = "continue";
+                RunAndAwaitRefresh(s.Workspace, baseline);
+                RepoBaseline made = s.Server.FindBaseline(s.Workspace.FindComponent(s.Component.ItemId).BaselineId);
+                Assert.Equal("pending\n", Encoding.UTF8.GetString(s.Server.GetContent(made.Versionables.Single(v => v.Name == "readme.txt").StateId)));
+            }
+        }
+
+        [Fact]
         public void ComponentsAndWorkspacesAreReplacedAndTheSandboxFollows()
         {
             using (StandIn s = new StandIn())

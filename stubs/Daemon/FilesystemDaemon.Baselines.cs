@@ -13,12 +13,25 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 {
     public partial class FilesystemDaemon
     {
-        /// <summary>Makes a baseline of each requested component of its workspace; the component's active change sets are completed.</summary>
+        /// <summary>
+        /// Makes a baseline of each requested component of its workspace; the component's active change sets are completed.
+        /// Pending changes of the components are dealt with as the instruction says (FollowPendingChanges).
+        /// </summary>
         public CreateBaselineResultDTO postCreateBaselines(ParmsCreateBaselines parms, IProgressMonitor monitor)
         {
             foreach (ParmsCreateBaselineRequest request in parms.requests)
             {
                 Entry(Workspace(Server(request.workspace.repositoryUrl), request.workspace.workspaceItemId), request.componentItemId);
+            }
+            foreach (ParmsCreateBaselineRequest request in parms.requests)
+            {
+                RepositoryStandIn server = Server(request.workspace.repositoryUrl);
+                RepoWorkspace workspace = Workspace(server, request.workspace.workspaceItemId);
+                var touched = new[] { new KeyValuePair<RepoWorkspaceComponent, ICollection<string>>(Entry(workspace, request.componentItemId), null) };
+                if (!FollowPendingChanges(server, workspace, touched, parms.pendingChangesDilemmaHandler, new List<string>()))
+                {
+                    return new CreateBaselineResultDTO() { Cancelled = true };
+                }
             }
             foreach (ParmsCreateBaselineRequest request in parms.requests)
             {

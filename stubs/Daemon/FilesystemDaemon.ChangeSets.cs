@@ -89,10 +89,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     }
                     resumed.Add(new KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>(entry, server.FindChangeSet(id)));
                 }
+                List<string> kept = new List<string>();
                 string[] overlapping = resumed.SelectMany(r => server.ActiveChangeSets(r.Key)
                     .Where(active => active.Changes.Any(c => r.Value.FindChange(c.VersionableItemId) != null)).Select(active => active.ItemId)).Distinct().ToArray();
                 if ((overlapping.Length > 0 && !"continue".Equals(parms.activeChangeSetsOverlapDirection))
-                    || !MayUpdate(server, workspace, resumed, parms.pendingChangesDilemmaHandler))
+                    || !MayUpdate(server, workspace, resumed, parms.pendingChangesDilemmaHandler, kept))
                 {
                     return new ResumeResultDTO() { Cancelled = true, OverlappingChangeSetIds = overlapping };
                 }
@@ -101,7 +102,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     r.Key.Suspended.Remove(r.Value.ItemId);
                     r.Key.History.Add(r.Value.ItemId);
                     r.Key.Apply(r.Value);
-                    UpdateSandboxes(server, workspace, r.Key, r.Value.Changes.Select(c => c.VersionableItemId));
+                    UpdateSandboxes(server, workspace, r.Key, r.Value.Changes.Select(c => c.VersionableItemId).Except(kept));
                 }
                 return new ResumeResultDTO() { OverlappingChangeSetIds = overlapping };
             }
@@ -220,7 +221,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     RepoChangeSet changeSet = InHistory(server, workspace, id, false, out entry);
                     taken.Add(new KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>(entry, changeSet));
                 }
-                if (!MayUpdate(server, workspace, taken, pendingChanges))
+                List<string> kept = new List<string>();
+                if (!MayUpdate(server, workspace, taken, pendingChanges, kept))
                 {
                     return false;
                 }
@@ -236,31 +238,16 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         t.Key.CurrentChangeSetId = null;
                     }
-                    UpdateSandboxes(server, workspace, t.Key, t.Value.Changes.Select(c => c.VersionableItemId));
+                    UpdateSandboxes(server, workspace, t.Key, t.Value.Changes.Select(c => c.VersionableItemId).Except(kept));
                 }
                 return true;
             }
         }
 
-        /// <summary>Whether the sandboxes may be updated for the change sets: they have no local changes there, or the instruction is to continue.</summary>
-        private static bool MayUpdate(RepositoryStandIn server, RepoWorkspace workspace, IEnumerable<KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>> changeSets, ParmsPendingChangesDilemmaHandler pendingChanges)
+        /// <summary>Follows the pending changes instruction for the local changes of what the change sets change; false when the update stops.</summary>
+        private bool MayUpdate(RepositoryStandIn server, RepoWorkspace workspace, IEnumerable<KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>> changeSets, ParmsPendingChangesDilemmaHandler pendingChanges, ICollection<string> kept)
         {
-            if (pendingChanges != null && "continue".Equals(pendingChanges.pendingChangesInstruction))
-            {
-                return true;
-            }
-            foreach (var c in changeSets)
-            {
-                foreach (SandboxState state in SandboxesOf(workspace.ItemId))
-                {
-                    var shares = state.Shares.Where(s => s.Workspace.WorkspaceItemId == workspace.ItemId && s.ComponentItemId == c.Key.ComponentId);
-                    if (state.FindLocalChanges(shares).Any(l => c.Value.FindChange(l.ItemId) != null))
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
+            return FollowPendingChanges(server, workspace, changeSets.Select(c => new KeyValuePair<RepoWorkspaceComponent, ICollection<string>>(c.Key, c.Value.Changes.Select(x => x.VersionableItemId).ToList())), pendingChanges, kept);
         }
 
         /// <summary>Brings the sandboxes that have the workspace loaded to the states it now has for those versionables.</summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.rest.client.changeset;
 using com.ibm.team.filesystem.rest.client.core;
@@ -52,9 +53,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 batches.AddRange(Batches(State, State.FindLocalChanges(SharesOf(State, request.workspace, request.componentItemId)), request.changeSetItemId, request.newChangeSetComment));
             }
             LineDelimiterErrorDTO[] failures = LineDelimiterFailures(batches, parms.commitDilemmaHandler);
-            if (failures.Length > 0)
+            EncodingErrorDTO[] encodingFailures = EncodingFailures(batches, parms.commitDilemmaHandler);
+            if (failures.Length > 0 || encodingFailures.Length > 0)
             {
-                return new CheckInResultDTO() { Cancelled = true, LineDelimiterFailures = failures, CommittedChangeSetIds = new string[0] };
+                return new CheckInResultDTO() { Cancelled = true, LineDelimiterFailures = failures, EncodingFailures = encodingFailures, CommittedChangeSetIds = new string[0] };
             }
             List<string> committed = new List<string>();
             foreach (CheckInBatch batch in batches)
@@ -77,7 +79,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     committed.Add(changeSet.ItemId);
                 }
             }
-            return new CheckInResultDTO() { CommittedChangeSetIds = committed.Distinct().ToArray(), LineDelimiterFailures = failures };
+            return new CheckInResultDTO() { CommittedChangeSetIds = committed.Distinct().ToArray(), LineDelimiterFailures = failures, EncodingFailures = encodingFailures };
         }
 
         /// <summary>Puts the loaded state back on disk for the local changes under the paths (all of the sandbox when none are named).</summary>
@@ -127,13 +129,14 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     undone.Changes.Add(change);
                 }
                 var pair = new[] { new KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>(entry, undone) };
-                if (!MayUpdate(server, workspace, pair, parms.pendingChangesDilemmaHandler))
+                List<string> kept = new List<string>();
+                if (!MayUpdate(server, workspace, pair, parms.pendingChangesDilemmaHandler, kept))
                 {
                     return new UndoCheckedInChangesResultDTO();
                 }
                 entry.Revert(undone);
                 undone.Changes.ForEach(c => changeSet.Changes.Remove(c));
-                UpdateSandboxes(server, workspace, entry, undone.Changes.Select(c => c.VersionableItemId));
+                UpdateSandboxes(server, workspace, entry, undone.Changes.Select(c => c.VersionableItemId).Except(kept));
                 return new UndoCheckedInChangesResultDTO();
             }
         }
@@ -183,6 +186,47 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 }
             }
             return failures.ToArray();
+        }
+
+        /// <summary>
+        /// The files to check in whose bytes are not valid in their encoding and that no instruction lets through: an instruction for
+        /// the file ignores the encoding; otherwise the general instruction continues or cancels.
+        /// </summary>
+        private static EncodingErrorDTO[] EncodingFailures(List<CheckInBatch> batches, ParmsCommitDilemmaHandler handler)
+        {
+            ParmsEncodingDilemmaHandler encoding = handler == null ? null : handler.encodingDilemmaHandler;
+            List<EncodingErrorDTO> failures = new List<EncodingErrorDTO>();
+            foreach (CheckInBatch batch in batches)
+            {
+                foreach (LocalChange change in batch.Changes.Where(c => c.Kind != LocalChangeKind.Delete && !c.IsFolder && !InEncoding(batch.State.FullPath(c.Path), c.Item == null ? null : c.Item.MimeType)))
+                {
+                    ParmsEncodingErrorInstructions instruction = encoding == null || encoding.encodingErrorInstructions == null ? null
+                        : encoding.encodingErrorInstructions.FirstOrDefault(i => SameSandbox(i.sandboxPath, batch.State.Root) && i.filePath.Replace('\\', '/').Trim('/') == change.Path);
+                    if ((instruction == null || !instruction.ignoreEncoding) && (encoding == null || !"continue".Equals(encoding.generalEncodingErrorInstruction)))
+                    {
+                        failures.Add(new EncodingErrorDTO() { Shareable = new ShareableDTO() { SandboxPath = batch.State.Root, RelativePath = ToPathDTO(change.Path) }, DirectionProvided = instruction != null });
+                    }
+                }
+            }
+            return failures.ToArray();
+        }
+
+        /// <summary>Whether a file's bytes are valid in its encoding (the content type's charset, else UTF-8); those of a binary content type (not text/*) are.</summary>
+        private static bool InEncoding(string full, string mimeType)
+        {
+            Match charset = Regex.Match(mimeType ?? String.Empty, @"charset=([\w.:-]+)", RegexOptions.IgnoreCase);
+            try
+            {
+                if (mimeType == null || mimeType.StartsWith("text/"))
+                {
+                    Encoding.GetEncoding(charset.Success ? charset.Groups[1].Value : "utf-8", EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetString(File.ReadAllBytes(full));
+                }
+                return true;
+            }
+            catch (DecoderFallbackException)
+            {
+                return false;
+            }
         }
     }
 }

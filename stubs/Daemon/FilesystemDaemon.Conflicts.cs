@@ -18,7 +18,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>
         /// Merges the workspace's content of each conflicting file with the proposed one (line based, from their common
         /// ancestor); a clean merge is checked in and resolves the conflict, the others are left. Pending changes of the
-        /// files are checked in first when the instruction is to continue, else the resolve is cancelled.
+        /// files are dealt with as the instruction says (FollowPendingChanges).
         /// </summary>
         public ResolveAutoMergeResultDTO postAutoResolve(ParmsAutoMerge parms, IProgressMonitor monitor)
         {
@@ -27,7 +27,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             {
                 RepoWorkspace workspace = Workspace(server, parms.workspace.workspaceItemId);
                 var conflicts = FindConflicts(workspace, parms.conflictsToResolve.Select(c => new KeyValuePair<string, string>(c.componentItemId, c.versionableItemId)));
-                if (!CheckInConflictingChanges(server, workspace, conflicts, parms.pendingChangesDilemmaHandler))
+                List<string> kept = new List<string>();
+                if (!CheckInConflictingChanges(server, workspace, conflicts, parms.pendingChangesDilemmaHandler, kept))
                 {
                     return new ResolveAutoMergeResultDTO() { Cancelled = true };
                 }
@@ -41,7 +42,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         server.CheckIn(c.Key, ChangeSetFor(server, workspace, c.Key), mine.ItemId, mine, merged);
                         c.Key.Conflicts.Remove(c.Value);
-                        UpdateSandboxes(server, workspace, c.Key, new[] { mine.ItemId });
+                        UpdateSandboxes(server, workspace, c.Key, new[] { mine.ItemId }.Except(kept));
                         resolved++;
                     }
                 }
@@ -57,7 +58,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             {
                 RepoWorkspace workspace = Workspace(server, parms.workspace.workspaceItemId);
                 var conflicts = FindConflicts(workspace, parms.conflictsToResolve.Select(c => new KeyValuePair<string, string>(c.componentItemId, c.versionableItemId)));
-                if (!CheckInConflictingChanges(server, workspace, conflicts, parms.pendingChangesDilemmaHandler))
+                if (!CheckInConflictingChanges(server, workspace, conflicts, parms.pendingChangesDilemmaHandler, new List<string>()))
                 {
                     return new ResolveAsMergedResultDTO() { Cancelled = true };
                 }
@@ -116,16 +117,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return conflicts;
         }
 
-        /// <summary>Checks in the local changes of the conflicting files when the instruction is to continue; false when there are some and it is not.</summary>
-        private bool CheckInConflictingChanges(RepositoryStandIn server, RepoWorkspace workspace, List<KeyValuePair<RepoWorkspaceComponent, RepoConflict>> conflicts, ParmsPendingChangesDilemmaHandler pendingChanges)
+        /// <summary>Follows the pending changes instruction for the local changes of the conflicting files; false when the resolve stops.</summary>
+        private bool CheckInConflictingChanges(RepositoryStandIn server, RepoWorkspace workspace, List<KeyValuePair<RepoWorkspaceComponent, RepoConflict>> conflicts, ParmsPendingChangesDilemmaHandler pendingChanges, ICollection<string> kept)
         {
-            var touched = conflicts.GroupBy(c => c.Key).Select(g => new KeyValuePair<RepoWorkspaceComponent, ICollection<string>>(g.Key, g.Select(c => c.Value.VersionableItemId).ToList())).ToList();
-            if ((pendingChanges == null || !"continue".Equals(pendingChanges.pendingChangesInstruction)) && touched.Any(t => PendingChanges(workspace, t.Key.ComponentId, t.Value).Count > 0))
-            {
-                return false;
-            }
-            touched.ForEach(t => CheckInPendingChanges(server, workspace, t.Key, t.Value));
-            return true;
+            return FollowPendingChanges(server, workspace, conflicts.Select(c => new KeyValuePair<RepoWorkspaceComponent, ICollection<string>>(c.Key, new[] { c.Value.VersionableItemId })), pendingChanges, kept);
         }
 
         internal static ConflictSyncDTO ToConflictSyncDTO(RepoWorkspaceComponent entry, RepoConflict conflict)

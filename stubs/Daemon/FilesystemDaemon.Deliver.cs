@@ -37,7 +37,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>
         /// Delivers change sets, baselines, components or whole workspaces to their targets; cancelled when another user holds
         /// locks there on what would change, when components would have to flow and the instruction is not to continue, or
-        /// when pending changes of the target's sandboxes are in the way.
+        /// when the pending changes instruction stops it.
         /// </summary>
         public DeliverResultDTO postDeliver(ParmsDeliver parms, IProgressMonitor monitor)
         {
@@ -72,7 +72,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             {
                 return new DeliverResultDTO() { Cancelled = true, LocksWereHeld = held.ToArray() };
             }
-            if (flows.Any(f => !MayUpdate(f.Server, f.Target, f.ChangeSets.Select(c => new KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>(f.TargetEntry, c)), parms.pendingChangesDilemmaHandler)))
+            List<string> kept = new List<string>();
+            if (flows.Any(f => !MayUpdate(f.Server, f.Target, f.ChangeSets.Select(c => new KeyValuePair<RepoWorkspaceComponent, RepoChangeSet>(f.TargetEntry, c)), parms.pendingChangesDilemmaHandler, kept)))
             {
                 return new DeliverResultDTO() { Cancelled = true, LocksWereHeld = new LockEntryDTO[0] };
             }
@@ -86,7 +87,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         entry.CurrentChangeSetId = flow.ChangeSets.Any(c => c.ItemId == entry.CurrentChangeSetId) ? null : entry.CurrentChangeSetId;
                     }
-                    UpdateSandboxes(flow.Server, flow.Target, flow.TargetEntry, flow.ChangeSets.SelectMany(c => c.Changes).Select(c => c.VersionableItemId));
+                    UpdateSandboxes(flow.Server, flow.Target, flow.TargetEntry, flow.ChangeSets.SelectMany(c => c.Changes).Select(c => c.VersionableItemId).Except(kept));
                 }
             }
             return new DeliverResultDTO() { LocksWereHeld = new LockEntryDTO[0] };
@@ -95,7 +96,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>
         /// Accepts change sets and baselines into workspaces (incoming changes of versionables changed there leave conflicts) and
         /// replaces components with baselines, snapshots or other workspaces' configurations; the sandboxes follow. Pending
-        /// changes in the way are checked in first when the instruction is to continue, else the update is cancelled.
+        /// changes in the way are dealt with as the instruction says (FollowPendingChanges).
         /// </summary>
         public WorkspaceUpdateResultDTO postWorkspaceUpdate(ParmsWorkspaceUpdate parms, IProgressMonitor monitor)
         {
@@ -125,18 +126,16 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             var touched = flows.Select(f => new KeyValuePair<Flow, ICollection<string>>(f, f.ChangeSets.SelectMany(c => c.Changes).Select(c => c.VersionableItemId).ToList()))
                 .Concat(replacements.Where(r => r.Workspace.FindComponent(r.ComponentItemId) != null).Select(r => new KeyValuePair<Flow, ICollection<string>>(
                     new Flow() { Server = r.Server, Target = r.Workspace, TargetEntry = r.Workspace.FindComponent(r.ComponentItemId) }, null))).ToList();
-            bool proceed = parms.pendingChangesDilemmaHandler != null && "continue".Equals(parms.pendingChangesDilemmaHandler.pendingChangesInstruction);
-            if (!proceed && touched.Any(t => PendingChanges(t.Key.Target, t.Key.TargetEntry.ComponentId, t.Value).Count > 0))
-            {
-                return new WorkspaceUpdateResultDTO() { Cancelled = true };
-            }
             if (parms.evaluateRequestOnly == true)
             {
-                return new WorkspaceUpdateResultDTO();
+                return new WorkspaceUpdateResultDTO() { Cancelled = (parms.pendingChangesDilemmaHandler == null || "cancel".Equals(parms.pendingChangesDilemmaHandler.pendingChangesInstruction))
+                    && touched.Any(t => PendingChanges(t.Key.Target, t.Key.TargetEntry.ComponentId, t.Value).Count > 0) };
             }
-            foreach (var t in touched)
+            List<string> kept = new List<string>();
+            if (touched.GroupBy(t => t.Key.Target).Any(g => !FollowPendingChanges(g.First().Key.Server, g.Key,
+                g.Select(t => new KeyValuePair<RepoWorkspaceComponent, ICollection<string>>(t.Key.TargetEntry, t.Value)), parms.pendingChangesDilemmaHandler, kept)))
             {
-                CheckInPendingChanges(t.Key.Server, t.Key.Target, t.Key.TargetEntry, t.Value);
+                return new WorkspaceUpdateResultDTO() { Cancelled = true };
             }
             foreach (Flow flow in flows)
             {
@@ -144,7 +143,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 {
                     flow.ChangeSets.ForEach(c => flow.Server.Accept(flow.TargetEntry, c));
                     flow.TargetEntry.BaselineId = flow.BaselineId ?? flow.TargetEntry.BaselineId;
-                    UpdateSandboxes(flow.Server, flow.Target, flow.TargetEntry, flow.ChangeSets.SelectMany(c => c.Changes).Select(c => c.VersionableItemId));
+                    UpdateSandboxes(flow.Server, flow.Target, flow.TargetEntry, flow.ChangeSets.SelectMany(c => c.Changes).Select(c => c.VersionableItemId).Except(kept));
                 }
             }
             foreach (Replacement r in replacements)
@@ -158,7 +157,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     }
                     List<string> before = entry.Versionables.Select(v => v.ItemId).ToList();
                     r.Server.Replace(entry, r.Versionables, r.History ?? entry.History, r.BaselineId);
-                    UpdateSandboxes(r.Server, r.Workspace, entry, before.Concat(entry.Versionables.Select(v => v.ItemId)));
+                    UpdateSandboxes(r.Server, r.Workspace, entry, before.Concat(entry.Versionables.Select(v => v.ItemId)).Except(kept));
                 }
             }
             return new WorkspaceUpdateResultDTO();
@@ -166,8 +165,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         /// <summary>
         /// What goes from the source to the target workspace: the change sets named, the baselines named (with the change sets
-        /// of their components the target lacks), or else all the change sets the target lacks of the components named (all when
-        /// none are). Components the target lacks are added to it when asked, else noted as components to flow.
+        /// of their history the target lacks), or else all the change sets the target lacks of the components named (all when
+        /// none are) with their newer baselines. Components the target lacks are added to it when asked, else noted as components to flow.
         /// </summary>
         private static List<Flow> Flows(ParmsWorkspace sourceWorkspace, ParmsWorkspace targetWorkspace, string[] componentItemIds, string[] changeSetItemIds, string[] baselineItemIds, bool addComponents, List<string> componentsToFlow)
         {
@@ -195,9 +194,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     }
                     return flow;
                 };
-                Action<RepoWorkspaceComponent> allOf = entry => {
+                Func<RepoWorkspaceComponent, IEnumerable<string>, Flow> take = (entry, history) => {
                     Flow flow = flowOf(entry);
-                    flow.ChangeSets.AddRange(entry.History.Where(id => flow.TargetEntry != null && !flow.TargetEntry.History.Contains(id) && !flow.ChangeSets.Any(c => c.ItemId == id)).Select(server.FindChangeSet));
+                    flow.ChangeSets.AddRange(history.Where(id => flow.TargetEntry != null && !flow.TargetEntry.History.Contains(id) && !flow.ChangeSets.Any(c => c.ItemId == id)).Select(server.FindChangeSet));
+                    return flow;
                 };
                 foreach (string id in changeSetItemIds ?? new string[0])
                 {
@@ -212,13 +212,18 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         throw new TeamRepositoryException(String.Format("The repository has no baseline {0}.", id));
                     }
-                    RepoWorkspaceComponent entry = Entry(source, baseline.ComponentId);
-                    allOf(entry);
-                    flowOf(entry).BaselineId = baseline.ItemId;
+                    take(Entry(source, baseline.ComponentId), baseline.History).BaselineId = baseline.ItemId;
                 }
                 if (changeSetItemIds == null && baselineItemIds == null)
                 {
-                    source.Components.Where(e => componentItemIds == null || componentItemIds.Contains(e.ComponentId)).ToList().ForEach(allOf);
+                    foreach (RepoWorkspaceComponent entry in source.Components.Where(e => componentItemIds == null || componentItemIds.Contains(e.ComponentId)).ToList())
+                    {
+                        Flow flow = take(entry, entry.History);
+                        if (flow.TargetEntry != null && server.CurrentBaseline(entry).Id > server.CurrentBaseline(flow.TargetEntry).Id)
+                        {
+                            flow.BaselineId = entry.BaselineId;
+                        }
+                    }
                 }
                 return flows.Values.ToList();
             }
@@ -278,20 +283,33 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 .Where(l => itemIds == null || itemIds.Contains(l.ItemId)).Select(l => new KeyValuePair<SandboxState, LocalChange>(state, l))).ToList();
         }
 
-        /// <summary>Checks the local changes of the workspace's component (of those versionables, when named) into its current change set (a new one when none).</summary>
-        private void CheckInPendingChanges(RepositoryStandIn server, RepoWorkspace workspace, RepoWorkspaceComponent entry, ICollection<string> itemIds)
+        /// <summary>
+        /// Follows the pending changes instruction for the local changes of the workspace's components (of those versionables, when
+        /// named): "continue" checks them in first (into the component's current change set, under the commit instruction sent), "no"
+        /// leaves them on disk (their item ids go to <paramref name="kept"/>); false when they stop the work ("cancel", or a check-in the commit instruction cancels).
+        /// </summary>
+        private bool FollowPendingChanges(RepositoryStandIn server, RepoWorkspace workspace, IEnumerable<KeyValuePair<RepoWorkspaceComponent, ICollection<string>>> touched, ParmsPendingChangesDilemmaHandler handler, ICollection<string> kept)
         {
             lock (server)
             {
-                List<KeyValuePair<SandboxState, LocalChange>> pending = PendingChanges(workspace, entry.ComponentId, itemIds);
-                if (pending.Count > 0)
+                var pending = touched.GroupBy(t => t.Key).SelectMany(g => PendingChanges(workspace, g.Key.ComponentId, g.Any(t => t.Value == null) ? null : g.SelectMany(t => t.Value).ToList())
+                    .Select(p => new { Entry = g.Key, State = p.Key, Change = p.Value })).ToList();
+                string instruction = handler == null ? "cancel" : handler.pendingChangesInstruction;
+                if (pending.Count == 0 || "no".Equals(instruction))
                 {
-                    RepoChangeSet changeSet = ChangeSetFor(server, workspace, entry);
-                    foreach (var g in pending.GroupBy(p => p.Key))
-                    {
-                        g.Key.CheckIn(server, entry, changeSet, g.Select(p => p.Value).ToList());
-                    }
+                    pending.ForEach(p => kept.Add(p.Change.ItemId));
+                    return true;
                 }
+                List<CheckInBatch> batches = pending.GroupBy(p => p.State).Select(g => new CheckInBatch() { State = g.Key, Changes = g.Select(p => p.Change).ToList() }).ToList();
+                if (!"continue".Equals(instruction) || LineDelimiterFailures(batches, handler.commitDilemmaHandler).Length > 0 || EncodingFailures(batches, handler.commitDilemmaHandler).Length > 0)
+                {
+                    return false;
+                }
+                foreach (var g in pending.GroupBy(p => new { p.Entry, p.State }))
+                {
+                    g.Key.State.CheckIn(server, g.Key.Entry, ChangeSetFor(server, workspace, g.Key.Entry), g.Select(p => p.Change).ToList());
+                }
+                return true;
             }
         }
 

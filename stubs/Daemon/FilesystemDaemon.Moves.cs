@@ -70,8 +70,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         /// <summary>
         /// Renames and moves folders and files of workspaces (within a component or to another one), each request in a new change set
-        /// with its comment; the sandbox follows where they are loaded. Local changes there stop it when the pending changes
-        /// instruction is "cancel", are checked in first when it is "continue".
+        /// with its comment; the sandbox follows where they are loaded. Local changes there are dealt with as the pending changes
+        /// instruction says (FollowPendingChanges).
         /// </summary>
         public MoveFoldersInWorkspaceResultDTO postMoveFoldersInWorkspace(ParmsMoveFoldersInWorkspace parms, IProgressMonitor monitor)
         {
@@ -82,7 +82,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 .Concat(withins.Select(r => Tuple.Create(r.workspace, r.componentItemId)))
                 .Concat(acrosses.Select(r => Tuple.Create(r.workspace, r.sourceComponentItemId)))
                 .Concat(acrosses.Select(r => Tuple.Create(r.workspace, r.targetComponentItemId))).ToList();
-            if (!CheckInPendingChanges(State, touched, parms.pendingChangesDilemmaHandler))
+            if (!CheckInPendingChanges(touched, parms.pendingChangesDilemmaHandler))
             {
                 return new MoveFoldersInWorkspaceResultDTO() { Cancelled = true };
             }
@@ -235,33 +235,14 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return folder;
         }
 
-        /// <summary>
-        /// The local changes of the sandbox in the touched components of workspaces: false when they stop the work ("cancel");
-        /// checked into the current change sets when the instruction is "continue".
-        /// </summary>
-        private bool CheckInPendingChanges(SandboxState state, IEnumerable<Tuple<ParmsWorkspace, string>> touched, ParmsPendingChangesDilemmaHandler handler)
+        /// <summary>Follows the pending changes instruction for the local changes of the touched components of workspaces; false when the work stops.</summary>
+        private bool CheckInPendingChanges(IEnumerable<Tuple<ParmsWorkspace, string>> touched, ParmsPendingChangesDilemmaHandler handler)
         {
-            List<SandboxShare> shares = state.Shares.Where(s => touched.Any(t => t.Item1.workspaceItemId == s.Workspace.WorkspaceItemId && t.Item2 == s.ComponentItemId)).ToList();
-            List<LocalChange> changes = shares.Count == 0 || handler == null ? new List<LocalChange>() : state.FindLocalChanges(shares);
-            if (changes.Count > 0 && "cancel".Equals(handler.pendingChangesInstruction))
-            {
-                return false;
-            }
-            if (changes.Count > 0 && "continue".Equals(handler.pendingChangesInstruction))
-            {
-                foreach (var group in changes.GroupBy(c => c.Share.Workspace).SelectMany(w => w.GroupBy(c => c.Share.ComponentItemId)))
-                {
-                    SandboxWorkspace sandboxWorkspace = group.First().Share.Workspace;
-                    RepositoryStandIn server = Server(sandboxWorkspace.RepositoryUrl);
-                    lock (server)
-                    {
-                        RepoWorkspace workspace = Workspace(server, sandboxWorkspace.WorkspaceItemId);
-                        RepoWorkspaceComponent entry = Entry(workspace, group.Key);
-                        state.CheckIn(server, entry, CurrentChangeSet(server, workspace, entry), group);
-                    }
-                }
-            }
-            return true;
+            return touched.GroupBy(t => t.Item1.workspaceItemId).All(g => {
+                RepositoryStandIn server = Server(g.First().Item1.repositoryUrl);
+                RepoWorkspace workspace = Workspace(server, g.Key);
+                return FollowPendingChanges(server, workspace, g.Select(t => new KeyValuePair<RepoWorkspaceComponent, ICollection<string>>(Entry(workspace, t.Item2), null)), handler, new List<string>());
+            });
         }
 
         /// <summary>

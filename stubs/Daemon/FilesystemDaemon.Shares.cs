@@ -17,7 +17,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 {
     public partial class FilesystemDaemon
     {
-        private static readonly Regex MimeType = new Regex(@"^[\w.+-]+/[\w.+-]+$");
+        private static readonly Regex MimeType = new Regex(@"^[\w.+-]+/[\w.+-]+(;\s*[\w.+-]+=[\w.+-]+)*$");
 
         public ShareResultDTO postShare(ParmsShare parms, IProgressMonitor monitor)
         {

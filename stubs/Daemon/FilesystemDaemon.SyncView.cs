@@ -1,4 +1,4 @@
-// The stand-in filesystem daemon: the sync view of its sandbox (workspaces, their components with local changes, conflicts and outgoing and incoming change sets, suspended change sets).
+// The stand-in filesystem daemon: the sync view of its sandbox (workspaces, their components with local changes, conflicts and outgoing and incoming change sets, suspended change sets, the flow target's components they lack).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,6 +56,17 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                             ? new[] { new BaselineSyncDTO() { BaselineItemId = targetBaseline.ItemId } } : new BaselineSyncDTO[0],
                         OutgoingBaselines = targetBaseline != null && baseline.Id > targetBaseline.Id
                             ? new[] { new BaselineSyncDTO() { BaselineItemId = baseline.ItemId } } : new BaselineSyncDTO[0]
+                    });
+                }
+                foreach (RepoWorkspaceComponent targetEntry in target == null ? new List<RepoWorkspaceComponent>() : target.Components.Where(e => workspace.FindComponent(e.ComponentId) == null).ToList())
+                {
+                    RepoComponent component = server.FindComponent(targetEntry.ComponentId);
+                    components.Add(new ComponentSyncDTO() {
+                        ComponentItemId = targetEntry.ComponentId, ComponentName = component == null ? null : component.Name,
+                        LocalRemovedType = workspace.RemovedComponentIds.Contains(targetEntry.ComponentId), TargetAddedType = !workspace.RemovedComponentIds.Contains(targetEntry.ComponentId),
+                        TargetRepositoryUrl = server.Url, TargetWorkspaceItemId = target.ItemId, TargetWorkspaceName = target.Name, TargetRepositoryLoggedIn = AuthorId(server) != null,
+                        Unresolved = new UnresolvedFolderSyncDTO[0], OutgoingChangeSetsAfterBasis = new ChangeSetSyncDTO[0], IncomingChangeSetsAfterBasis = new ChangeSetSyncDTO[0],
+                        IncomingBaselines = new BaselineSyncDTO[0], OutgoingBaselines = new BaselineSyncDTO[0]
                     });
                 }
                 return new WorkspaceSyncDTO() {

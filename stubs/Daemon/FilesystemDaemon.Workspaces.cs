@@ -332,6 +332,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     if (change.cmd == REMOVE_COMPONENT)
                     {
                         workspace.Components.RemoveAll(c => c.ComponentId == change.componentItemId);
+                        workspace.RemovedComponentIds.Add(change.componentItemId);
                     }
                     else
                     {

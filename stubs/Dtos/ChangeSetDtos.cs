@@ -16,6 +16,7 @@ namespace com.ibm.team.filesystem.rest.client.changeset
         public bool Cancelled { get; set; }
         public string[] CommittedChangeSetIds { get; set; }
         public LineDelimiterErrorDTO[] LineDelimiterFailures { get; set; }
+        public EncodingErrorDTO[] EncodingFailures { get; set; }
     }
 
     /// <summary>Result of discarding change sets: cancelled when pending changes were in the way.</summary>

@@ -60,7 +60,7 @@ namespace com.ibm.team.repository.service {
                 var baseline = new RepoBaseline {
                     ItemId = NewItemId(), Name = name, ComponentId = componentId, CreationDate = DateTime.UtcNow,
                     Id = Baselines.Where(b => b.ComponentId == componentId).Max(b => b.Id) + 1,
-                    Versionables = entry.Versionables.Select(v => v.Copy()).ToList()
+                    Versionables = entry.Versionables.Select(v => v.Copy()).ToList(), History = new List<string>(entry.History)
                 };
                 Baselines.Add(baseline);
                 entry.BaselineId = baseline.ItemId;
@@ -77,7 +77,7 @@ namespace com.ibm.team.repository.service {
         }
     }
 
-    /// <summary>A baseline: the states of a component's files and folders, kept as they were.</summary>
+    /// <summary>A baseline: the states of a component's files and folders and its change set history, kept as they were.</summary>
     public class RepoBaseline {
         public string ItemId;
         /// <summary>The baseline's number within its component (1 is the initial baseline).</summary>
@@ -87,6 +87,7 @@ namespace com.ibm.team.repository.service {
         public string ComponentId;
         public DateTime CreationDate;
         public List<RepoVersionable> Versionables = new List<RepoVersionable>();
+        public List<string> History = new List<string>();
     }
 
     /// <summary>A snapshot (baseline set): a name and baselines.</summary>

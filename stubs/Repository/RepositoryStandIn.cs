@@ -233,6 +233,8 @@ namespace com.ibm.team.repository.service {
         public string DefaultFlowTargetId;
         /// <summary>Item id of the current flow target workspace (null when none).</summary>
         public string CurrentFlowTargetId;
+        /// <summary>Item ids of the components removed from the workspace.</summary>
+        public List<string> RemovedComponentIds = new List<string>();
 
         public RepoWorkspaceComponent FindComponent(string componentId) {
             return Components.FirstOrDefault(c => c.ComponentId == componentId);
