@@ -70,6 +70,21 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
+        public void ARepositoryLoggedInAfterTheSandboxConnectedIsLoggedInOnItsDaemonAndOutAgain()
+        {
+            live.State = TeamRepositoryState.Offline;
+            FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, new NullProgressMonitor());
+            FilesystemDaemon daemon = FilesystemDaemon.Find(sandbox);
+            Assert.False(daemon.LoggedIn.ContainsKey(url));
+
+            live.Login(new NullProgressMonitor());
+            Assert.Equal("alice", daemon.LoggedIn[url]);
+
+            live.Logout();
+            Assert.False(daemon.LoggedIn.ContainsKey(url));
+        }
+
+        [Fact]
         public void ARefusedLoginMarksOnlyThatRepository()
         {
             string unknownUrl = "https://nowhere-" + Guid.NewGuid().ToString("N") + "/ccm";

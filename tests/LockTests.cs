@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using com.ibm.team.filesystem.client;
 using com.ibm.team.filesystem.client.operations;
 using com.ibm.team.filesystem.client.registry;
 using com.ibm.team.filesystem.common.exceptions;
@@ -63,6 +64,25 @@ namespace FilesystemClient.Tests
             var file = new FileItemWrapper() { Name = "readme.txt", FileItemId = fileId, ComponentId = s.Component.ItemId, WorkspaceId = s.Workspace.ItemId, RepositoryURL = s.Url };
             Assert.True(new UnlockResourcesOperation(null, new List<FileItemWrapper>() { file }).Run(s.Monitor));
             Assert.Null(LockOf("Project/readme.txt"));
+        }
+
+        [Fact]
+        public void ALockMadeWhileTheSandboxIsCurrentShowsOnceTheCacheIsTold()
+        {
+            s.Server.Lock(s.Stream.ItemId, s.Component.ItemId, s.InWorkspace("Project/src/main.c").ItemId, s.Server.CreateContributor("bob", "Bob").ItemId);
+            SyncCache.Instance.SetCurrentCopyFileArea(s.Sandbox, s.Monitor);
+            try
+            {
+                SyncCacheTests.Until(s, () => SandboxUtil.IsLocked(main));
+                Assert.False(SandboxUtil.IsLocked(readme));
+
+                Assert.True(LockResourcesOperation.Run(new List<string>() { readme }, s.Monitor));
+                SyncCacheTests.Until(s, () => SandboxUtil.IsLocked(readme));
+            }
+            finally
+            {
+                SyncCache.Instance.UnsetCurrentCopyFileArea(s.Monitor);
+            }
         }
 
         [Fact]

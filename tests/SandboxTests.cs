@@ -157,7 +157,8 @@ namespace FilesystemClient.Tests
                 Assert.Equal(7, client.GetMaximumThreads(s.Monitor));
                 Assert.True(hideEmptyBaselines && allFlowTargets);
                 Assert.Equal(30, client.GetMaxChangesInChangesets(s.Monitor));
-                Assert.True(FilesystemDaemon.StateOf(s.Sandbox).Listening);
+                Assert.True(FilesystemDaemon.Listening);
+                client.DisableSandboxListening(s.Monitor);
                 Assert.Equal(s.Repository, Assert.Single(client.GetKnownRepositories(s.Monitor)));
                 Assert.Empty(client.GetRepositoriesToLogoutFrom(s.Monitor));
 

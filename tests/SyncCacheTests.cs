@@ -36,7 +36,7 @@ namespace FilesystemClient.Tests
         }
 
         /// <summary>Waits, update after update of the cache (its scheduled-updates event with nothing left to do), until the condition holds.</summary>
-        private static void Until(StandIn s, Func<bool> condition)
+        internal static void Until(StandIn s, Func<bool> condition)
         {
             using (AutoResetEvent updated = new AutoResetEvent(false))
             {

@@ -183,7 +183,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>The sandbox relative path ('/' separated) of a full or relative path.</summary>
         private static string InSandbox(SandboxState state, string path)
         {
-            string relative = path == null ? String.Empty : Path.IsPathRooted(path) ? state.RelativePath(path) : path.Replace('\\', '/').Trim('/');
+            string relative = path == null ? String.Empty : state.RelativePath(Path.IsPathRooted(path) ? path : state.FullPath(path.Replace('\\', '/').Trim('/')));
             if (relative == null)
             {
                 throw new TeamRepositoryException(String.Format("{0} is not in the sandbox {1}.", path, state.Root));

@@ -14,6 +14,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 {
     public partial class FilesystemDaemon
     {
+        public const string LOCKED_RESOURCES_NOTIFICATION = "LockedResourcesDTORefreshNotification";
+
         /// <summary>Locks files of streams for the contributor logged in; nothing is locked when one of them cannot be.</summary>
         public void postLockResources(ParmsLockResources parms, IProgressMonitor monitor)
         {
@@ -36,6 +38,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 RepositoryStandIn server = Server(request.workspace.repositoryUrl);
                 server.Lock(request.workspace.workspaceItemId, request.componentItemId, request.versionable.itemId, LoggedInContributor(server));
             }
+            NotifyLocks(parms.locks.Select(r => r.workspace.workspaceItemId));
         }
 
         /// <summary>
@@ -75,6 +78,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     entry.Key.Locks.Remove(entry.Value);
                 }
             }
+            NotifyLocks(release.Select(e => e.Value.StreamId));
             return new UnlockResourcesResultDTO() { CurrentUserDoesntOwnLocks = kept.ToArray() };
         }
 
@@ -100,8 +104,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 }
                 lock (server)
                 {
-                    RepoWorkspace stream = workspace.IsStream ? workspace : server.FindWorkspace(workspace.CurrentFlowTargetId ?? workspace.DefaultFlowTargetId ?? String.Empty);
-                    if (stream == null || !stream.IsStream)
+                    RepoWorkspace stream = FlowStream(server, workspace);
+                    if (stream == null)
                     {
                         continue;
                     }
@@ -131,6 +135,40 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             return new LockedResourcesDTO() {
                 Owners = owners.ToArray(), LockedShareables = lockedShareables.ToArray(), UserLocks = userLocks.ToArray(), TeamLocks = teamLocks.ToArray()
             };
+        }
+
+        /// <summary>The stream a workspace flows to (itself when it is a stream), or null.</summary>
+        private static RepoWorkspace FlowStream(RepositoryStandIn server, RepoWorkspace workspace)
+        {
+            RepoWorkspace stream = workspace.IsStream ? workspace : server.FindWorkspace(workspace.CurrentFlowTargetId ?? workspace.DefaultFlowTargetId ?? String.Empty);
+            return stream != null && stream.IsStream ? stream : null;
+        }
+
+        /// <summary>Tells the clients of the sandboxes whose workspaces flow to one of those streams that its locks changed.</summary>
+        private static void NotifyLocks(IEnumerable<string> streamIds)
+        {
+            FilesystemDaemon[] daemons;
+            lock (running)
+            {
+                daemons = running.Values.Distinct().ToArray();
+            }
+            foreach (FilesystemDaemon daemon in daemons)
+            {
+                SandboxState state;
+                lock (sandboxStates)
+                {
+                    sandboxStates.TryGetValue(SandboxKey(daemon.sandbox), out state);
+                }
+                if (state != null && state.Workspaces.ToList().Any(w => {
+                    RepositoryStandIn server = RepositoryStandIn.Find(w.RepositoryUrl);
+                    RepoWorkspace workspace = server == null ? null : server.FindWorkspace(w.WorkspaceItemId);
+                    RepoWorkspace stream = workspace == null ? null : FlowStream(server, workspace);
+                    return stream != null && streamIds.Contains(stream.ItemId);
+                }))
+                {
+                    daemon.channel.Notify(LOCKED_RESOURCES_NOTIFICATION, null);
+                }
+            }
         }
 
         private static void AddLockReport(List<StreamLockReportDTO> reports, RepoWorkspace stream, IEnumerable<RepoLock> locks)

@@ -16,6 +16,15 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Moves files and folders of a sandbox on disk; loaded ones move in their workspace too (checked into its current change set).</summary>
         public void postMoveResources(ParmsMoveResources parms, IProgressMonitor monitor)
         {
+            // a path the client could not place in the sandbox comes as null (or is the sandbox itself): nothing moves then
+            foreach (ParmsMoveResource move in parms.moves)
+            {
+                SandboxState state = StateOf(move.sandboxPath ?? sandbox);
+                if (move.source == null || move.dest == null || InSandbox(state, move.source).Length == 0 || InSandbox(state, move.dest).Length == 0)
+                {
+                    throw new TeamRepositoryException(String.Format("{0} -> {1} is not a move within the sandbox {2}.", move.source, move.dest, state.Root));
+                }
+            }
             foreach (ParmsMoveResource move in parms.moves)
             {
                 SandboxState state = StateOf(move.sandboxPath ?? sandbox);
@@ -78,6 +87,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             var renames = parms.renameFolderRequests ?? new ParmsRenameFolderRequest[0];
             var withins = parms.moveWithinComponentRequests ?? new ParmsMoveWithinComponentRequest[0];
             var acrosses = parms.moveAcrossComponentRequests ?? new ParmsMoveAcrossComponentRequest[0];
+            if (renames.Any(r => r.newNames.Any(String.IsNullOrWhiteSpace)))
+            {
+                throw new TeamRepositoryException("A file or folder cannot be renamed to an empty name.");
+            }
             var touched = renames.Select(r => Tuple.Create(r.workspace, r.componentItemId))
                 .Concat(withins.Select(r => Tuple.Create(r.workspace, r.componentItemId)))
                 .Concat(acrosses.Select(r => Tuple.Create(r.workspace, r.sourceComponentItemId)))

@@ -160,11 +160,6 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public bool AutoCheckin;
         public int MaxThreads = 4;
-        public bool ShowAllBaselines = true;
-        public int MaxNumberChangesShownInChangeSet = 100;
-        public bool AllFlowTargets;
-        /// <summary>When listening, the daemon sees changes on disk without a refresh.</summary>
-        public bool Listening;
         public HashSet<string> CorruptionListeners = new HashSet<string>();
 
         public SandboxState(string root)

@@ -13,6 +13,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 {
     public partial class FilesystemDaemon
     {
+        /// <summary>When listening, the daemons see changes on disk without a refresh (one setting for all of them, as the sync view filters).</summary>
+        public static bool Listening;
+        private static ParmsSyncViewFilters syncViewFilters = new ParmsSyncViewFilters() { showAllBaselines = true, maxNumberChangesShownInChangeSet = 100 };
+
         /// <summary>Recreates the metadata folder; shares whose root is gone from disk are dropped (the errors ignored).</summary>
         public RebuildCopyFileAreaDTO postRebuildCopyFileArea(ParmsRebuildSandbox parms, IProgressMonitor monitor)
         {
@@ -37,7 +41,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public void postSandboxListeningEnablement(ParmsSandboxListening parms, IProgressMonitor monitor)
         {
-            State.Listening = parms.enable;
+            Listening = parms.enable;
         }
 
         public CheckinPolicyDTO getCheckinPolicy(IProgressMonitor monitor)
@@ -66,18 +70,17 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public SyncViewFiltersDTO getSyncViewFilters(IProgressMonitor monitor)
         {
-            SandboxState state = State;
+            ParmsSyncViewFilters filters = syncViewFilters;
             return new SyncViewFiltersDTO() {
-                ShowAllBaselines = state.ShowAllBaselines, MaxNumberChangesShownInChangeSet = state.MaxNumberChangesShownInChangeSet, AllFlowTargets = state.AllFlowTargets
+                ShowAllBaselines = filters.showAllBaselines, MaxNumberChangesShownInChangeSet = filters.maxNumberChangesShownInChangeSet, AllFlowTargets = filters.allFlowTargets
             };
         }
 
         public void postSyncViewFilters(ParmsSyncViewFilters parms, IProgressMonitor monitor)
         {
-            SandboxState state = State;
-            state.ShowAllBaselines = parms.showAllBaselines;
-            state.MaxNumberChangesShownInChangeSet = parms.maxNumberChangesShownInChangeSet;
-            state.AllFlowTargets = parms.allFlowTargets;
+            syncViewFilters = new ParmsSyncViewFilters() {
+                showAllBaselines = parms.showAllBaselines, maxNumberChangesShownInChangeSet = parms.maxNumberChangesShownInChangeSet, allFlowTargets = parms.allFlowTargets
+            };
         }
 
         public void postSetVersionablePermissions(ParmsSetVersionablePermissionsRequest parms, IProgressMonitor monitor)

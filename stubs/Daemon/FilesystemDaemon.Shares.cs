@@ -21,6 +21,11 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         public ShareResultDTO postShare(ParmsShare parms, IProgressMonitor monitor)
         {
+            // a folder outside the sandbox is refused before anything is shared
+            foreach (ParmsShareRequest request in parms.shareRequests)
+            {
+                request.itemsToShare.ToList().ForEach(i => InSandbox(StateOf(request.sandboxPath), i));
+            }
             foreach (ParmsShareRequest request in parms.shareRequests)
             {
                 SandboxState state = StateOf(request.sandboxPath);

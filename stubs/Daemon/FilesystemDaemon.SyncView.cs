@@ -14,7 +14,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         public SyncViewDTO getSyncView(IProgressMonitor monitor)
         {
             SandboxState state = State;
-            if (state.Listening)
+            if (Listening)
             {
                 state.Refresh(null);
             }
@@ -77,7 +77,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         private static LocalChangeSyncDTO ToLocalChangeSyncDTO(SandboxState state, LocalChange change)
         {
             return new LocalChangeSyncDTO() {
-                SandboxPath = state.Root, Path = change.Path, ResultingPath = change.Path, TargetVersionableItemId = change.ItemId,
+                SandboxPath = state.Root.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar,
+                Path = change.Path, ResultingPath = change.Path, TargetVersionableItemId = change.ItemId,
                 TargetVersionableStateId = change.Item == null ? null : change.Item.StateId, VersionableItemType = change.IsFolder ? "folder" : "file",
                 AdditionType = change.Kind == LocalChangeKind.Add, DeletionType = change.Kind == LocalChangeKind.Delete
             };

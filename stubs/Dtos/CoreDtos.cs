@@ -12,6 +12,11 @@ namespace com.ibm.team.filesystem.rest.client.core
         {
             return path == null || path.Segments == null ? null : string.Join("/", path.Segments);
         }
+
+        public override string ToString()
+        {
+            return this;
+        }
     }
 
     /// <summary>A file or folder of a sandbox: the sandbox and the path inside it.</summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using com.ibm.team.repository.client.internalimpl;
 using com.ibm.team.repository.common;
+using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.repository.common.events;
 using com.ibm.team.repository.service;
 
@@ -123,6 +124,18 @@ namespace com.ibm.team.repository.client.internalimpl {
         public TeamRepositoryState State { get; set; }
         public TeamRepositoryErrorState ErrorState { get; set; }
         public string ErrorMessage { get; set; }
+
+        /// <summary>Logs in: the repository is live and the client is told (RepositoryLogInPhase1).</summary>
+        public void Login(IProgressMonitor monitor) {
+            State = TeamRepositoryState.Live;
+            TeamRepositoryEventMediator.DefaultInstance.Raise(true, this, monitor);
+        }
+
+        /// <summary>Logs out: the repository is offline and the client is told (RepositoryLoggedOut).</summary>
+        public void Logout() {
+            State = TeamRepositoryState.Offline;
+            TeamRepositoryEventMediator.DefaultInstance.Raise(false, this, new NullProgressMonitor());
+        }
 
         public override string ToString() {
             return ConnectionInfo.DisplayName ?? ConnectionInfo.RepositoryURI;

@@ -29,6 +29,14 @@ namespace com.ibm.team.repository.common.events {
 
         public event EventHandler<RepositoryOperationEventArgs> RepositoryLogInPhase1;
         public event EventHandler<RepositoryOperationEventArgs> RepositoryLoggedOut;
+
+        /// <summary>Raises RepositoryLogInPhase1 (loggedIn) or RepositoryLoggedOut for the repository.</summary>
+        public void Raise(bool loggedIn, ITeamRepository repository, IProgressMonitor monitor) {
+            EventHandler<RepositoryOperationEventArgs> handler = loggedIn ? RepositoryLogInPhase1 : RepositoryLoggedOut;
+            if (handler != null) {
+                handler(this, new RepositoryOperationEventArgs(repository, monitor));
+            }
+        }
     }
 
     public class DomainUpdateEventArgs : EventArgs {
