@@ -174,6 +174,12 @@ namespace FilesystemClient.Tests
                 Assert.False(accept.Run(s.Monitor));
                 Assert.Equal("pending\n", File.ReadAllText(s.InSandbox("Project/readme.txt")));
                 Assert.DoesNotContain(incoming.ItemId, s.Workspace.FindComponent(s.Component.ItemId).History);
+
+                // "no": the update goes on and the pending change stays on disk
+                accept.PendingChangesDilemma.Instruction.pendingChangesInstruction = "no";
+                Assert.True(accept.Run(s.Monitor));
+                Assert.Contains(incoming.ItemId, s.Workspace.FindComponent(s.Component.ItemId).History);
+                Assert.Equal("pending\n", File.ReadAllText(s.InSandbox("Project/readme.txt")));
                 Assert.False(new WorkspaceUpdateByContentAcceptOperation(null, null).Run(s.Monitor));
                 Assert.False(new WorkspaceUpdateByReplaceComponentOperation(null, null).Run(s.Monitor));
                 Assert.False(new WorkspaceUpdateByReplaceInFlowTargetOperation(null, null).Run(s.Monitor));
@@ -199,20 +205,12 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
-        public void PendingChangesAreLeftOnDiskOnNoAndCheckedInFirstOnContinue()
+        public void PendingChangesAreCheckedInFirstOnContinue()
         {
             using (StandIn s = new StandIn())
             {
                 client.LoadWorkspace(s.Sandbox, s.Repository, s.Workspace.ItemId, null, s.Monitor);
-                RepoChangeSet incoming = Incoming(s, "Project/readme.txt", "first\n");
                 File.WriteAllText(s.InSandbox("Project/readme.txt"), "pending\n");
-                WorkspaceUpdateByContentAcceptOperation accept = new WorkspaceUpdateByContentAcceptOperation(null,
-                    new List<ParmsAcceptChangeSets>() { new ParmsAcceptChangeSets() { workspace = Parms(s, s.Workspace), changeSetItemIds = new[] { incoming.ItemId } } });
-                accept.PendingChangesDilemma.Instruction.pendingChangesInstruction = "no";
-                Assert.True(accept.Run(s.Monitor));
-                Assert.Contains(incoming.ItemId, s.Workspace.FindComponent(s.Component.ItemId).History);
-                Assert.Equal("pending\n", File.ReadAllText(s.InSandbox("Project/readme.txt")));
-
                 CreateBaselineOperation baseline = new CreateBaselineOperation(new List<ComponentArtifact>() { Component(s) }, "1.0", null);
                 baseline.PendingChangesDilemma.Instruction.pendingChangesInstruction = "continue";
                 RunAndAwaitRefresh(s.Workspace, baseline);
