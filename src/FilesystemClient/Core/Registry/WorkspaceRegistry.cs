@@ -278,6 +278,7 @@ namespace com.ibm.team.filesystem.client.registry {
 			myworkspaceData.RemoveWorkspace(workspaceWorkingCopy);
 		}
 		public void UpdateWorkspace(com.ibm.team.scm.common.WorkspaceWorkingCopy workspace) {
+			InitializeWorkspaces(null);
 			myworkspaceData.UpdateWorkspace(workspace);
 		}
 		public void AddNewWorkspace(com.ibm.team.scm.common.WorkspaceWorkingCopy workspaceWorkingCopy, List<com.ibm.team.scm.common.ComponentWorkingCopy> components) {
