@@ -76,5 +76,18 @@ namespace FilesystemClient.Tests
             registry.RemoveWorkspacesForRepository(standIn.Repository);
             Assert.Empty(registry.GetCachedWorkspacesForCurrentContributor(standIn.Repository));
         }
+
+        [Fact]
+        public void WorkspacesMissingFromTheCacheAreAddedWhenRefreshed()
+        {
+            com.ibm.team.filesystem.client.FilesystemClient client = com.ibm.team.filesystem.client.FilesystemClient.DefaultInstance;
+            // a registry that has read no workspaces yet
+            WorkspaceRegistry fresh = (WorkspaceRegistry)Activator.CreateInstance(typeof(WorkspaceRegistry), true);
+            fresh.UpdateWorkspace(client.GetWorkspace(standIn.Repository, standIn.Workspace.ItemId, true, standIn.Monitor));
+            Assert.Equal(standIn.Workspace.ItemId, Assert.Single(fresh.GetCurrentContributorRepositoryWorkspaces(standIn.Repository, standIn.Monitor)).DTO.ItemId);
+            RepoWorkspace other = standIn.Server.CreateWorkspace("Other", false, standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
+            WorkspaceWorkingCopy workspace = fresh.RefreshWorkspace(client.GetWorkspace(standIn.Repository, other.ItemId, true, standIn.Monitor), standIn.Monitor);
+            Assert.Same(workspace, fresh.GetWorkspace(standIn.Repository, other.ItemId));
+        }
     }
 }

@@ -521,6 +521,17 @@ namespace com.ibm.team.filesystem.client.registry
         public com.ibm.team.scm.common.WorkspaceWorkingCopy UpdateWorkspace(com.ibm.team.scm.common.WorkspaceWorkingCopy workspace)
         {
             com.ibm.team.scm.common.WorkspaceWorkingCopy workspaceCopy = GetWorkspaceWorkingCopy(workspace.Parent, workspace.DTO);
+            if (workspaceCopy == null)
+            {
+                lock (instanceLock)
+                {
+                    if (workspaceListByRepository.ContainsKey(workspace.Parent.ConnectionInfo.RepositoryURI))
+                    {
+                        workspaceListByRepository[workspace.Parent.ConnectionInfo.RepositoryURI].Add(workspace);
+                    }
+                }
+                return workspace;
+            }
             workspaceCopy.DTO = workspace.DTO;
             workspaceCopy.WorkspaceVisibility = workspace.WorkspaceVisibility;
             return workspaceCopy;
