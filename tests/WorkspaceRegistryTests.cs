@@ -78,7 +78,7 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
-        public void WorkspacesMissingFromTheCacheAreAddedWhenRefreshed()
+        public void WorkspacesAndStreamsMissingFromTheCacheAreAddedWhenRefreshed()
         {
             com.ibm.team.filesystem.client.FilesystemClient client = com.ibm.team.filesystem.client.FilesystemClient.DefaultInstance;
             // a registry that has read no workspaces yet
@@ -88,6 +88,12 @@ namespace FilesystemClient.Tests
             RepoWorkspace other = standIn.Server.CreateWorkspace("Other", false, standIn.Alice.ItemId, RepositoryStandIn.CONTRIBUTOR);
             WorkspaceWorkingCopy workspace = fresh.RefreshWorkspace(client.GetWorkspace(standIn.Repository, other.ItemId, true, standIn.Monitor), standIn.Monitor);
             Assert.Same(workspace, fresh.GetWorkspace(standIn.Repository, other.ItemId));
+
+            registry.AddProjectArea(projectArea, standIn.Monitor);
+            Assert.Single(registry.GetStreamsInProjectArea(projectArea, standIn.Monitor));
+            RepoWorkspace teamStream = standIn.Server.CreateWorkspace("Team stream", true, standIn.TeamArea.ItemId, RepositoryStandIn.TEAM_AREA);
+            StreamWorkingCopy stream = registry.RefreshSteam(projectArea, teamStream.ItemId, standIn.Monitor);
+            Assert.Same(stream, registry.GetStreamInProjectArea(projectArea, teamStream.ItemId));
         }
     }
 }

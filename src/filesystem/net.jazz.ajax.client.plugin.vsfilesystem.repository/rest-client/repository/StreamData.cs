@@ -149,6 +149,12 @@ namespace com.ibm.team.filesystem.client.registry
         public StreamWorkingCopy UpdateStream(StreamWorkingCopy stream)
         {
             StreamWorkingCopy cachedStreamWC = GetStreamWorkingCopy(stream.DTO.ItemId);
+            if (cachedStreamWC == null) {
+                lock(instanceLock){
+                    streamList.Add(stream);
+                }
+                cachedStreamWC = stream;
+            }
             cachedStreamWC.DTO = stream.DTO;
 	        cachedStreamWC.StreamVisibility = stream.StreamVisibility;
 	        cachedStreamWC.ParentProjectArea = stream.ParentProjectArea;
