@@ -237,8 +237,15 @@ namespace com.ibm.team.filesystem.client {
             monitor = ProgressMonitorUtil.BeginWork(monitor, op, fileAreas.Count);
 
             try {
-                foreach (CopyFileArea cfa in fileAreas.Values) {
-                    cfa.NotifyLoginStateChange(repository, new SubProgressMonitor(monitor, 1));
+                while (true) {
+                    using (TimedLock<object> slock = new TimedLock<object>(this, 5000)) {
+                        if (slock.HasLock) {
+                            foreach (CopyFileArea cfa in fileAreas.Values) {
+                                cfa.NotifyLoginStateChange(repository, new SubProgressMonitor(monitor, 1));
+                            }
+                            break;
+                        }
+                    }
                 }
             } finally {
                 monitor.Done();
