@@ -78,12 +78,14 @@ namespace FilesystemClient.Tests
                     Assert.Equal(s.Workspace.ItemId, cache.GetLoadedWorkspaces().Single().ItemId);
                     Assert.True(cache.IsLoadedComponent(s.Url, s.Workspace.ItemId, s.Component.ItemId));
                     Assert.Equal("Component", cache.GetComponentName(s.Component.ItemId));
+                    client.RenameComponent(s.Repository, s.Component.ItemId, "Renamed", s.Monitor);
                     Assert.Equal("Alice's workspace -> Stream", cache.GetSyncViewDescription());
                     Assert.Equal("No pending changes", cache.GetSandboxSyncStatus());
 
                     File.WriteAllText(path, "changed\n");
                     PendingChangesSynchronizer.RaiseSyncCacheEvent();
                     Until(s, () => cache.GetSyncStatus(path).Unresolved);
+                    Assert.Equal("Renamed", cache.GetComponentName(s.Component.ItemId));
                     Assert.Equal(Client.SyncStatus.Unresolved, client.GetSyncStatus(s.Sandbox, path, s.Monitor));
                     Assert.Equal(new[] { readme.ItemId }, cache.GetTargetVersionableIdsForLocalChange(path, s.Monitor));
 
@@ -120,7 +122,7 @@ namespace FilesystemClient.Tests
                     s.Server.AddFile(s.Workspace.FindComponent(s.Component.ItemId), "Project/other.txt", Encoding.UTF8.GetBytes("other\n"));
                     List<string> outOfSync;
                     Assert.True(client.AreThereOutofSyncWorkspaces(out outOfSync, s.Monitor));
-                    Assert.Equal("Component", outOfSync.Single());
+                    Assert.Equal("Renamed", outOfSync.Single());
                 }
                 finally
                 {

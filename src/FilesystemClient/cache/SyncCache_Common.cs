@@ -1993,6 +1993,7 @@ namespace com.ibm.team.filesystem.client
                 }
 
                 Dictionary<string, SyncInfo> newData = new Dictionary<string, SyncInfo>(System.StringComparer.OrdinalIgnoreCase);
+                Dictionary<string, ComponentSyncDTO> newComponentMap = new Dictionary<string, ComponentSyncDTO>();
 
                //New data
                 if (newSyncViewDTO.Workspaces != null)
@@ -2103,14 +2104,15 @@ namespace com.ibm.team.filesystem.client
 
                                 //cache component information
                                 ComponentSyncDTO compDTO;
-                                if (!this.componentId2DTOMap.TryGetValue(compSync.ComponentItemId, out compDTO))
+                                if (!newComponentMap.TryGetValue(compSync.ComponentItemId, out compDTO))
                                 {
-                                    this.componentId2DTOMap.Add(compSync.ComponentItemId, compSync);
+                                    newComponentMap.Add(compSync.ComponentItemId, compSync);
                                 }
                             }
                         }
                     }
                 }
+                this.componentId2DTOMap = newComponentMap;
                 //Compare old data and make sure we fire the appropriate refresh event for each path
                 {
                     HashSet<string> updates = new HashSet<string>();
