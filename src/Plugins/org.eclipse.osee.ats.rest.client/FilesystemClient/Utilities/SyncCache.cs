@@ -38,11 +38,14 @@ namespace com.ibm.team.filesystem.client
         {
             get
             {
-                if (currentSyncCache == null)
+                lock (lockClass)
                 {
-                    currentSyncCache = new SyncCache_Common();
+                    if (currentSyncCache == null)
+                    {
+                        currentSyncCache = new SyncCache_Common();
+                    }
+                    return currentSyncCache;
                 }
-                return currentSyncCache;
             }
             set { currentSyncCache = value; }
         }
