@@ -234,14 +234,14 @@ namespace com.ibm.team.filesystem.client.registry
         public List<com.ibm.team.scm.common.ComponentWorkingCopy> GetComponentList(com.ibm.team.scm.common.WorkspaceWorkingCopy wsObj, IProgressMonitor monitor)
         {
             List<com.ibm.team.scm.common.ComponentWorkingCopy> compList = null;
-            if (componentListByWorkspace.ContainsKey(wsObj.DTO.ItemId))
-            {
-                compList = componentListByWorkspace[wsObj.DTO.ItemId];
-                ProgressMonitorUtil.Done(monitor);
-                return compList;
-            }
             lock (instanceLock)
             {
+                if (componentListByWorkspace.ContainsKey(wsObj.DTO.ItemId))
+                {
+                    compList = componentListByWorkspace[wsObj.DTO.ItemId];
+                    ProgressMonitorUtil.Done(monitor);
+                    return compList;
+                }
                 return FetchComponentsForWorkspace(wsObj, wsObj.Parent, monitor);
             }
         }
@@ -540,12 +540,15 @@ namespace com.ibm.team.filesystem.client.registry
         internal List<com.ibm.team.scm.common.WorkspaceWorkingCopy> GetWorkspaceList()
         {
             List<com.ibm.team.scm.common.WorkspaceWorkingCopy> wsList = new List<com.ibm.team.scm.common.WorkspaceWorkingCopy>();
-            ICollection<string> keys = workspaceListByRepository.Keys;
-            foreach (string key in keys)
+            lock (instanceLock)
             {
-                List<com.ibm.team.scm.common.WorkspaceWorkingCopy> list = workspaceListByRepository[key];
-                wsList.AddRange(list);
+                ICollection<string> keys = workspaceListByRepository.Keys;
+                foreach (string key in keys)
+                {
+                    List<com.ibm.team.scm.common.WorkspaceWorkingCopy> list = workspaceListByRepository[key];
+                    wsList.AddRange(list);
 
+                }
             }
             return wsList;
         }
