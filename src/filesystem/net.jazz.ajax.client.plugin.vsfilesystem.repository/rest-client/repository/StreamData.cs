@@ -47,10 +47,12 @@ namespace com.ibm.team.filesystem.client.registry
 
         public StreamWorkingCopy GetStreamWorkingCopy(String streamId)
         {
-	        foreach (StreamWorkingCopy streamWC in streamList) {
-		        if (streamWC.DTO.ItemId.Equals(streamId))
-			        return streamWC;
-	        }
+            lock(instanceLock){
+                foreach (StreamWorkingCopy streamWC in streamList) {
+                    if (streamWC.DTO.ItemId.Equals(streamId))
+                        return streamWC;
+                }
+            }
 	        return null;
         }
 	
@@ -63,8 +65,10 @@ namespace com.ibm.team.filesystem.client.registry
 	        try {
                 monitor.Worked(10);
 		        if (this.projectArea.State == ProjectAreaState.STARTED) {
-                    streamList.Clear();
-                    componentListByStream.Clear();
+                    lock(instanceLock){
+                        streamList.Clear();
+                        componentListByStream.Clear();
+                    }
                     return FetchStreamsForProjectArea(new SubProgressMonitor(monitor, 80), false);
 		        }
 		        else {
@@ -119,8 +123,10 @@ namespace com.ibm.team.filesystem.client.registry
             try
             {
                 monitor.Worked(5);
-                streamList.Clear();
-                streamList = FilesystemClient.DefaultInstance.GetStreamsForProjectArea(this.projectArea, new SubProgressMonitor(monitor, 90));
+                lock(instanceLock){
+                    streamList.Clear();
+                    streamList = FilesystemClient.DefaultInstance.GetStreamsForProjectArea(this.projectArea, new SubProgressMonitor(monitor, 90));
+                }
                 fetchedStreams = true;
                 return streamList;
             }
@@ -257,16 +263,16 @@ namespace com.ibm.team.filesystem.client.registry
         public List<ComponentWorkingCopy> RemoveAllComponentsFromStream(StreamWorkingCopy stream)
         {
 	        List<ComponentWorkingCopy> oldComps = null;
-	        if (componentListByStream.ContainsKey(stream.DTO.ItemId)) {
-				oldComps = componentListByStream[stream.DTO.ItemId];
-		        lock(instanceLock){
-			        componentListByStream.Remove(stream.DTO.ItemId);
-		        }
-		        return oldComps;
-	        }
-	        else {
-				return new List<ComponentWorkingCopy>();
-	        }
+            lock(instanceLock){
+                if (componentListByStream.ContainsKey(stream.DTO.ItemId)) {
+                    oldComps = componentListByStream[stream.DTO.ItemId];
+                    componentListByStream.Remove(stream.DTO.ItemId);
+                    return oldComps;
+                }
+                else {
+                    return new List<ComponentWorkingCopy>();
+                }
+            }
         }
 
         public void RemoveComponentsFromStream(StreamWorkingCopy stream,
@@ -321,11 +327,11 @@ namespace com.ibm.team.filesystem.client.registry
 	        try {
                 monitor.Worked(10);
                 List<ComponentWorkingCopy> compList = new List<ComponentWorkingCopy>();
-		        if (componentListByStream.ContainsKey(stream.DTO.ItemId)) {
-					compList = componentListByStream[stream.DTO.ItemId];
-					return compList;
-		        }
                 lock(instanceLock){
+                    if (componentListByStream.ContainsKey(stream.DTO.ItemId)) {
+                        compList = componentListByStream[stream.DTO.ItemId];
+                        return compList;
+                    }
                     return FetchComponentsForStream(stream, new SubProgressMonitor(monitor, 80));
                 }
 	        }
