@@ -240,7 +240,8 @@ namespace FilesystemClient.Tests
 
                 CheckIn(s, "Project/readme.txt", "for the stream\n");
                 WorkspaceWrapper workspace = new WorkspaceWrapper(s.Url, s.Workspace.ItemId, s.Workspace.Name, null, null, false) { DescribingDTO = Workspace(s).contextWorkspace };
-                Assert.True(new WorkspaceUpdateByReplaceInFlowTargetOperation(new List<WorkspaceWrapper>() { workspace }, null).Run(s.Monitor));
+                // a wrapper without a sync DTO is passed over
+                Assert.True(new WorkspaceUpdateByReplaceInFlowTargetOperation(new List<WorkspaceWrapper>() { workspace, new WorkspaceWrapper(s.Url, s.Stream.ItemId, s.Stream.Name, null, null, true) }, null).Run(s.Monitor));
                 Assert.Equal("for the stream\n", InStream(s, "Project/readme.txt"));
                 Assert.Empty(Component(s).component.OutgoingChangeSetsAfterBasis);
             }

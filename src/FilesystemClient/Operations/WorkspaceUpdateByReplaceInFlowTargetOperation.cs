@@ -100,6 +100,7 @@ namespace com.ibm.team.filesystem.client.operations
                     }
                 }
                 
+                Array.Resize(ref replaceWithWorkspaces, ii);
                 parms.workspaceReplaceWithWorkspace = replaceWithWorkspaces;
                 monitor.Worked(2);
                 ProgressMonitorUtil.CheckCancel(monitor);
