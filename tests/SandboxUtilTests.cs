@@ -36,6 +36,7 @@ namespace FilesystemClient.Tests
             Assert.True(SandboxUtil.IsAnExistingSandbox(sandbox));
             Assert.False(SandboxUtil.IsAnExistingSandbox(nested));
             Assert.Equal(sandbox, SandboxUtil.FindExistingSandboxInParentHieracrchy(nested));
+            Assert.Equal(sandbox, SandboxUtil.FindExistingSandboxInParentHieracrchy(Path.Combine(nested, "new", "a.c")));
             string existing;
             Assert.False(SandboxUtil.CanCreateAValidSandbox(Path.Combine(nested, "new"), out existing));
             Assert.Equal(sandbox, existing);

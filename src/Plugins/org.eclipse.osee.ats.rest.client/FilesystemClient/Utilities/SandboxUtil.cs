@@ -285,22 +285,20 @@ namespace com.ibm.team.filesystem.client
             {
                 for (DirectoryInfo dirInfo = new DirectoryInfo(path); dirInfo != null; dirInfo = dirInfo.Parent)
                 {
-                    DirectoryInfo parentDir = dirInfo.Parent;
-
-                    // stop looking when there are no more parent folders
-                    if (parentDir == null)
+                    // if the folder doesn't exist it doesn't contain the .jazz folder, so keep on going.
+                    if (!dirInfo.Exists)
                     {
-                        break;
+                        continue;
                     }
 
-                    DirectoryInfo[] subDirs = parentDir.GetDirectories(".jazz*", SearchOption.TopDirectoryOnly);
+                    DirectoryInfo[] subDirs = dirInfo.GetDirectories(".jazz*", SearchOption.TopDirectoryOnly);
                     if (subDirs != null)
                     {
                         foreach (DirectoryInfo subDir in subDirs)
                         {
                             if (IsDotJazzFolder(subDir.FullName))
                             {
-                                return parentDir.FullName;
+                                return dirInfo.FullName;
                             }
                         }
                     }
