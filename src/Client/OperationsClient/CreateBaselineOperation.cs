@@ -73,7 +73,7 @@ namespace com.ibm.team.filesystem.client.operations
                     SynchronizeWithTeamArtifacts(cfa);
                 }
 
-                return !Result.Cancelled;
+                return Result != null && !Result.Cancelled;
             }
             finally
             {
