@@ -199,7 +199,7 @@ namespace com.ibm.team.filesystem.client.operations
         public static void OpenOnChangeSet(String repoUrl, String cfa, ChangeSyncDTO change, IProgressMonitor monitor)
         {
             OpenOnRawChange(repoUrl, cfa, change.VersionableItemId, change.BeforeStateId, change.PathHint,
-                change.AfterStateId, change.PathHint, monitor);
+                change.AfterStateId, change.NewPathHint, monitor);
         }
 
 
