@@ -149,7 +149,7 @@ namespace com.ibm.team.filesystem.client
 
                             List<SandboxWorkingCopy> sandboxForRemoval = new List<SandboxWorkingCopy>();
 
-                            for (int i = totalCount; i > MAX_ENTRY; i--)
+                            for (int i = totalCount; i >= MAX_ENTRY; i--)
                             {
                                 SandboxWorkingCopy staleSanbox = (SandboxWorkingCopy)historyItems[i];
                                 sandboxForRemoval.Add(staleSanbox);
