@@ -444,7 +444,7 @@ namespace com.ibm.team.filesystem.client
             else
             {
                 //The year has progressed 
-                numberOfDays = DateTime.UtcNow.DayOfYear + (DateTime.IsLeapYear(lastUsedTime.Year) ? (366 - lastUsedTime.DayOfYear) : (365 - lastUsedTime.DayOfYear));
+                numberOfDays = (DateTime.UtcNow.Date - lastUsedTime.Date).Days;
             }
             return numberOfDays; 
         }  
