@@ -77,9 +77,12 @@ namespace com.ibm.team.filesystem.client
                 if (repo != null)
                 {
                     var workspaceDTO = scmClient.GetWorkspace(repo, workspaceId, monitor);
-                    System.Collections.Generic.List<string> components = new System.Collections.Generic.List<string>();
-                    components.Add(componentId);
-                    ScmEventMediator.DefaultInstance.OnComponentDeleted(repo, workspaceDTO.Workspace, components);
+                    if (workspaceDTO != null)
+                    {
+                        System.Collections.Generic.List<string> components = new System.Collections.Generic.List<string>();
+                        components.Add(componentId);
+                        ScmEventMediator.DefaultInstance.OnComponentDeleted(repo, workspaceDTO.Workspace, components);
+                    }
                 }
                 return null;
             }, new object(), null);
