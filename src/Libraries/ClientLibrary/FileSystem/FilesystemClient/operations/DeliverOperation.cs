@@ -36,7 +36,7 @@ namespace com.ibm.team.filesystem.client.operations
                         componentName = retArtifact.component.ComponentName;
                     }
                 }
-                else if (changeSetArtifactList != null && (changeSetArtifactList.Count > 0))
+                if (string.IsNullOrEmpty(componentName) && changeSetArtifactList != null && (changeSetArtifactList.Count > 0))
                 {
                     ChangeSetArtifact retArtifact = null;
                     retArtifact = changeSetArtifactList.Find(item => item.componentArtifact.component.ComponentItemId == componentId);
@@ -45,7 +45,7 @@ namespace com.ibm.team.filesystem.client.operations
                         componentName = retArtifact.componentArtifact.component.ComponentName;
                     }
                 }
-                else if (baselineArtifactList != null && (baselineArtifactList.Count > 0))
+                if (string.IsNullOrEmpty(componentName) && baselineArtifactList != null && (baselineArtifactList.Count > 0))
                 {
                     BaselineArtifact retArtifact = null;
                     retArtifact = baselineArtifactList.Find(item => item.componentArtifact.component.ComponentItemId == componentId);
@@ -55,7 +55,7 @@ namespace com.ibm.team.filesystem.client.operations
 
                     }
                 }
-                else if (workpaceArtifactList != null && (workpaceArtifactList.Count > 0))
+                if (string.IsNullOrEmpty(componentName) && workpaceArtifactList != null && (workpaceArtifactList.Count > 0))
                 {
                     foreach (WorkspaceArtifact artifact in workpaceArtifactList)
                     {                      
