@@ -249,7 +249,7 @@ namespace com.ibm.team.filesystem.client
             }
             List<XmlElement> elementsToDel = new List<XmlElement>();
 
-            for (int i = 0; i < changeSetRefs.Count; i++)
+            for (int i = changeSetRefs.Count - 1; i >= 0; i--)
             {
                 XmlElement elem = changeSetRefs[i] as XmlElement;
                 string resourceURL = elem.GetAttribute("rdf:resource");
