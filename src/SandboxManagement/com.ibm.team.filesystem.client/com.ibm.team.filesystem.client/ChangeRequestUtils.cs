@@ -133,7 +133,7 @@ namespace com.ibm.team.filesystem.client
                         suffix = suffix.TrimStart('?');
                         suffix = '&' + suffix;
                     }
-                    return contentInterface.getContent(consumerRepo + "proxy?uri=" + providerArtifact + suffix);
+                    return contentInterface.getContent(consumerRepo.TrimEnd('/') + "/proxy?uri=" + HttpUtility.UrlEncode(providerArtifact) + suffix);
                 }
                 catch (OSLCTeamRepositoryException re)
                 {
@@ -179,7 +179,7 @@ namespace com.ibm.team.filesystem.client
                     suffix = suffix.TrimStart('?');
                     suffix = '&' + suffix;
                 }
-                contentInterface.putContent(consumerRepo + "proxy?uri=" + providerArtifact + suffix, body);
+                contentInterface.putContent(consumerRepo.TrimEnd('/') + "/proxy?uri=" + HttpUtility.UrlEncode(providerArtifact) + suffix, body);
             }
         }
         /// <summary>
