@@ -54,7 +54,7 @@ namespace com.ibm.team.filesystem.client.dilemma {
                 instruction,                 
                 FilesystemClientCommonMessages.OUT_OF_SYNC_WORKSPACE_UserExplanation);
 			
-            MessageDialog.Error((DependencyObject)null, FilesystemClientCommonMessages.OUT_OF_SYNC_WORKSPACE_Title, messageDetails);
+            MessageDialog.Error(parent, FilesystemClientCommonMessages.OUT_OF_SYNC_WORKSPACE_Title, messageDetails);
         }
     }
 }
