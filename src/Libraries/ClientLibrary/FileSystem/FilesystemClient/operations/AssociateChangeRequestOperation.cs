@@ -71,7 +71,6 @@ namespace com.ibm.team.filesystem.client.operations
                 {
                     var restClient = FSServiceInterfaceManager.DefaultInstance.
                         GetFilesystemRestClient(new SubProgressMonitor(monitor, 20));
-                    monitor.Worked(20);
                     int part = 100 / arguments.ChangesetIDs.Length / arguments.OslcLinks.Length;
                     int count = 0;
                     foreach (var changeset in arguments.ChangesetIDs)
@@ -115,7 +114,6 @@ namespace com.ibm.team.filesystem.client.operations
                                     restClient.postAddChangeRequest(parameters, new SubProgressMonitor(monitor, 0));
                                 }
                             }
-                            monitor.Worked(part);
                         }
                         count++;
                     }
