@@ -168,6 +168,20 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
+        public void ARefreshTakesSandboxRelativePathsAndTheFullPathsAfterThem()
+        {
+            using (StandIn s = new StandIn())
+            {
+                client.LoadWorkspace(s.Sandbox, s.Repository, s.Workspace.ItemId, null, s.Monitor);
+                File.WriteAllText(s.InSandbox("Project/readme.txt"), "changed\n");
+                File.Delete(s.InSandbox("Project/src/main.c"));
+
+                client.RefreshResources(s.Sandbox, new[] { "Project/src", s.InSandbox("Project/readme.txt") }, s.Monitor);
+                Assert.Equal(2, Component(s).component.Unresolved.Sum(f => f.LocalChanges.Length));
+            }
+        }
+
+        [Fact]
         public void BytesNotValidUtf8CancelACheckInUnlessTheCommitDilemmaSaysContinue()
         {
             using (StandIn s = new StandIn())

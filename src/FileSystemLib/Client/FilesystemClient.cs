@@ -623,10 +623,9 @@ namespace com.ibm.team.filesystem.client
                     if (paths != null)
                     {
                         String[] relativePaths = new String[paths.Length];
-                        for (int i = 0; i < paths.Length &&  
-                            ResilientPath.IsPathRooted(paths[i]) == true; ++i)
+                        for (int i = 0; i < paths.Length; ++i)
                         {
-                            relativePaths[i] = GetRelativePath(paths[i], copyFileArea);
+                            relativePaths[i] = ResilientPath.IsPathRooted(paths[i]) == true ? GetRelativePath(paths[i], copyFileArea) : paths[i];
                         }
                         parms.paths = relativePaths;
                     }
