@@ -110,10 +110,9 @@ namespace com.ibm.team.filesystem.client
                         new SubProgressMonitor(monitor, 5));
                 if (properties.Shared)
                 {
-                    for (int i = 0; i < resourcesToCheckIn.Length && 
-                        ResilientPath.IsPathRooted(resourcesToCheckIn[i]) == true; i++)
+                    for (int i = 0; i < resourcesToCheckIn.Length; i++)
                     {
-                        resourcesToCheckIn[i] = GetRelativePath(resourcesToCheckIn[i]);
+                        resourcesToCheckIn[i] = ResilientPath.IsPathRooted(resourcesToCheckIn[i]) == true ? GetRelativePath(resourcesToCheckIn[i]) : resourcesToCheckIn[i];
                     }
 
                     monitor.Subtask = string.Format(FilesystemClientResources.FilesystemClient_operation_checking_in_resource,
