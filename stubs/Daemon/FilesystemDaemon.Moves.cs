@@ -16,11 +16,13 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         /// <summary>Moves files and folders of a sandbox on disk; loaded ones move in their workspace too (checked into its current change set).</summary>
         public void postMoveResources(ParmsMoveResources parms, IProgressMonitor monitor)
         {
-            // a path the client could not place in the sandbox comes as null (or is the sandbox itself): nothing moves then
+            // the paths are sandbox relative; a path the client could not place in the sandbox comes as null (or is the sandbox itself)
+            // and a full path was not placed: nothing moves then
             foreach (ParmsMoveResource move in parms.moves)
             {
                 SandboxState state = StateOf(move.sandboxPath ?? sandbox);
-                if (move.source == null || move.dest == null || InSandbox(state, move.source).Length == 0 || InSandbox(state, move.dest).Length == 0)
+                if (move.source == null || move.dest == null || Path.IsPathRooted(move.source) || Path.IsPathRooted(move.dest)
+                    || InSandbox(state, move.source).Length == 0 || InSandbox(state, move.dest).Length == 0)
                 {
                     throw new TeamRepositoryException(String.Format("{0} -> {1} is not a move within the sandbox {2}.", move.source, move.dest, state.Root));
                 }
