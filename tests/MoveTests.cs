@@ -61,6 +61,16 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
+        public void AMoveTakesSandboxRelativeNamesAndTheFullPathsAfterThem()
+        {
+            string readme = s.InWorkspace("Project/readme.txt").ItemId;
+            string main = s.InWorkspace("Project/src/main.c").ItemId;
+            client.Move(s.Sandbox, new[] { "Project/readme.txt", s.InSandbox("Project/src/main.c") }, new[] { "Project/README", s.InSandbox("Project/main.c") }, s.Monitor);
+            AssertAt("Project/README", readme);
+            AssertAt("Project/main.c", main);
+        }
+
+        [Fact]
         public void FoldersMoveRenameAndGoInTheRepositoryAndTheSandboxFollows()
         {
             string src = s.InWorkspace("Project/src").ItemId;

@@ -100,11 +100,11 @@ namespace com.ibm.team.filesystem.client {
                 IFilesystemRestClient filesystemClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 1));
 
                 //allow for some or all to be relative
-                for (int i = 0; i < oldNames.Length && ResilientPath.IsPathRooted(oldNames[i]) == true; i++) {
-                    oldNames[i] = GetSandboxPath(copyFileArea, oldNames[i], null);
+                for (int i = 0; i < oldNames.Length; i++) {
+                    oldNames[i] = ResilientPath.IsPathRooted(oldNames[i]) == true ? GetSandboxPath(copyFileArea, oldNames[i], null) : oldNames[i];
                 }
-                for (int i = 0; i < newNames.Length && ResilientPath.IsPathRooted(newNames[i]) == true; i++) {
-                    newNames[i] = GetSandboxPath(copyFileArea, newNames[i], null);
+                for (int i = 0; i < newNames.Length; i++) {
+                    newNames[i] = ResilientPath.IsPathRooted(newNames[i]) == true ? GetSandboxPath(copyFileArea, newNames[i], null) : newNames[i];
                 }
 
                 ParmsMoveResources parms = new ParmsMoveResources();
