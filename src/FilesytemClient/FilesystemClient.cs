@@ -99,9 +99,9 @@ namespace com.ibm.team.filesystem.client
             {
                 IFilesystemRestClient client = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 5));
                 ParmsIgnoreLocationList parms = new ParmsIgnoreLocationList();
-                for (int i = 0; i < paths.Length && ResilientPath.IsPathRooted(paths[i]) == true; ++i)
+                for (int i = 0; i < paths.Length; ++i)
                 {
-                    paths[i] = GetRelativePath(paths[i], copyFileArea);
+                    paths[i] = ResilientPath.IsPathRooted(paths[i]) == true ? GetRelativePath(paths[i], copyFileArea) : paths[i];
                 }
                 parms.paths = paths;
                 parms.recurseIntoSubdirectories = recurseIntoSubdirectories;
