@@ -173,7 +173,7 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
-        public void AddingARuleOutsideTheWorkspaceFailsWhileRemovingItIsLetPass()
+        public void AddingOrRemovingARuleOutsideTheWorkspaceFails()
         {
             using (StandIn s = new StandIn())
             {
@@ -182,7 +182,7 @@ namespace FilesystemClient.Tests
                 ParmsJazzIgnoreRule[] rules = { new ParmsJazzIgnoreRule() { sandboxPath = s.Sandbox, path = "Unshared", pattern = "*.o" } };
 
                 Assert.Throws<TeamRepositoryException>(() => client.AddIgnorePatterns(s.Sandbox, s.Url, s.Workspace.ItemId, rules, s.Monitor));
-                client.RemoveIgnorePatterns(s.Sandbox, s.Url, s.Workspace.ItemId, rules, s.Monitor);
+                Assert.Throws<TeamRepositoryException>(() => client.RemoveIgnorePatterns(s.Sandbox, s.Url, s.Workspace.ItemId, rules, s.Monitor));
                 Assert.False(File.Exists(s.InSandbox("Unshared/.jazzignore")));
             }
         }
