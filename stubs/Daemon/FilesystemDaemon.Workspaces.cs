@@ -439,6 +439,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
             };
         }
 
+        /// <summary>A component of a workspace; no baseline info when the baseline it was set to is no longer in the repository.</summary>
         private static WorkspaceComponentDTO Component(RepositoryStandIn server, RepoWorkspaceComponent entry)
         {
             RepoComponent component = server.FindComponent(entry.ComponentId);
@@ -447,7 +448,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                 Name = component.Name,
                 Owner = new OwnerDTO() { ItemId = component.OwnerId },
                 RootFolder = component.RootFolderId,
-                Baseline = Baseline(server.CurrentBaseline(entry)),
+                Baseline = entry.BaselineId != null && server.FindBaseline(entry.BaselineId) == null ? null : Baseline(server.CurrentBaseline(entry)),
                 ReadScope = ReadScope(server, component.ReadScope, component.ReadScopeDefersToId)
             };
         }
