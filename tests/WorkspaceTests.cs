@@ -133,6 +133,13 @@ namespace FilesystemClient.Tests
         }
 
         [Fact]
+        public void AComponentWithoutBaselineInfoIsNotFoundAsAWorkingCopy()
+        {
+            s.Server.Baselines.Remove(s.Server.CreateBaseline(s.Workspace, s.Component.ItemId, "Gone"));
+            Assert.Null(client.GetComponentForWorkspace(s.Repository, Read(s.Workspace.ItemId), s.Component.ItemId, true, s.Monitor));
+        }
+
+        [Fact]
         public void AWorkspaceTheRepositoryDoesNotHoldComesBackAsNullInItsPlace()
         {
             List<QueryWorkspace> queries = new List<QueryWorkspace> {

@@ -50,7 +50,7 @@ namespace com.ibm.team.filesystem.client
                     {
                         foreach (var wscDTO in componentDTOs)
                         {
-                            if (wscDTO.ItemId.Equals(componentID))
+                            if (wscDTO.ItemId.Equals(componentID) && wscDTO.Baseline != null)
                             {
                                 var visibilityDTO =
                                     new SourceArtifactVisibility(wscDTO.ReadScope.ReadScope,
