@@ -227,8 +227,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
         }
 
         /// <summary>
-        /// Baselines: those with the given ids; else the baseline a component of a workspace is at (its history there);
-        /// else the component's baselines in the repository, newest first (at most max when max is set).
+        /// Baselines: those with the given ids; else the baseline a component of a workspace is at (its history there, none when
+        /// it was never set to a baseline there); else the component's baselines in the repository, newest first (at most max when max is set).
         /// </summary>
         public GetBaselinesDTO getBaselines(ParmsGetBaselines parms, IProgressMonitor monitor)
         {
@@ -255,6 +255,10 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     if (entry == null)
                     {
                         throw new TeamRepositoryException(String.Format("The workspace {0} has no component {1}.", parms.workspaceItemId, parms.componentItemId));
+                    }
+                    if (entry.BaselineId == null)
+                    {
+                        return new GetBaselinesDTO();
                     }
                     RepoBaseline current = server.CurrentBaseline(entry);
                     return new GetBaselinesDTO() {
