@@ -67,5 +67,13 @@ namespace FilesystemClient.Tests
             Assert.True(new DeleteSnapshotOperation(wrapper).Run(s.Monitor));
             Assert.Empty(Client.DefaultInstance.GetSnapshots(s.Repository, read, s.Monitor));
         }
+
+        [Fact]
+        public void WithNoBaselineHistoryInTheWorkspaceTheLatestBaselineIsTheComponentsNewest()
+        {
+            s.Server.CreateBaseline(s.Stream, s.Component.ItemId, "1.0");
+            BaselineDTO baseline = Client.DefaultInstance.GetLatestBaselineInWorkspace(s.Repository, s.Workspace.ItemId, s.Component.ItemId, s.Sandbox, s.Monitor);
+            Assert.Equal("1.0", baseline?.Name);
+        }
     }
 }

@@ -350,6 +350,7 @@ namespace com.ibm.team.filesystem.client {
                     parmsIgnoreWorkspace.repositoryUrl = repository.ConnectionInfo.RepositoryURI;
                     parmsIgnoreWorkspace.componentItemId = componentID;
                     parmsIgnoreWorkspace.workspaceItemId = null;
+                    parmsIgnoreWorkspace.max = 1;
                     result = filesystemClient.getBaselines(parmsIgnoreWorkspace, new SubProgressMonitor(monitor, 8));
                     BaselineDTO[] baselines = result.BaselinesInRepository;
                     if (baselines != null && baselines.Length == 1) {
