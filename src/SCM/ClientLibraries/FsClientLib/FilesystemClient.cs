@@ -169,12 +169,14 @@ namespace com.ibm.team.filesystem.client
 
         public void RaiseSyncStatusEvent(object sender, List<string> newPaths, List<object> projects, List<string> ignoredResources, bool updateLocks)
         {
-            if (onSyncStatusEvent != null) onSyncStatusEvent(this, new SyncStatusEventArgs(newPaths, projects, ignoredResources, updateLocks));
+            SyncStatusHandler handler = onSyncStatusEvent;
+            if (handler != null) handler(this, new SyncStatusEventArgs(newPaths, projects, ignoredResources, updateLocks));
         }
 
         public void RaiseSyncStatusEvent(object sender, List<string> newPaths, List<object> projects, bool updateLocks)
         {
-            if (onSyncStatusEvent != null) onSyncStatusEvent(this, new SyncStatusEventArgs(newPaths, projects, updateLocks));
+            SyncStatusHandler handler = onSyncStatusEvent;
+            if (handler != null) handler(this, new SyncStatusEventArgs(newPaths, projects, updateLocks));
         }
         #endregion
 
@@ -204,9 +206,10 @@ namespace com.ibm.team.filesystem.client
 
         public bool RaiseSyncViewEvent(object sender, string cfa, SyncViewDTO syncView)
         {
-            if (onSyncViewEvent != null)
+            SyncViewHandler handler = onSyncViewEvent;
+            if (handler != null)
             {
-                onSyncViewEvent(sender, new SyncViewEventArgs(cfa, syncView));
+                handler(sender, new SyncViewEventArgs(cfa, syncView));
                 return true;
             }
             else
@@ -241,9 +244,10 @@ namespace com.ibm.team.filesystem.client
         }
         public void RaiseScheduledUpdatesEvent(object sender, String cfa, bool syncView, bool ignoredResources, bool lockedResources)
         {
-            if (onScheduledUpdatesEvent != null)
+            ScheduledUpdatesHandler handler = onScheduledUpdatesEvent;
+            if (handler != null)
             {
-                onScheduledUpdatesEvent(sender, new ScheduledUpdatesEventArgs(cfa, syncView, ignoredResources, lockedResources));
+                handler(sender, new ScheduledUpdatesEventArgs(cfa, syncView, ignoredResources, lockedResources));
             }
         }
 
@@ -294,14 +298,16 @@ namespace com.ibm.team.filesystem.client
 
         public void RaiseSandboxCorruptionEvent(object sender, string sandbox)
         {
-            if (onSandboxCorruptionEvent != null)
-                onSandboxCorruptionEvent(this, new SandboxCorruptionEventArgs(sandbox));
+            EventHandler<SandboxCorruptionEventArgs> handler = onSandboxCorruptionEvent;
+            if (handler != null)
+                handler(this, new SandboxCorruptionEventArgs(sandbox));
         }
 
         public void RaiseSandboxMigrationEvent(object sender, string sandbox)
         {
-            if (onSandboxMigrationEvent != null)
-                onSandboxMigrationEvent(this, new SandboxCorruptionEventArgs(sandbox));
+            EventHandler<SandboxCorruptionEventArgs> handler = onSandboxMigrationEvent;
+            if (handler != null)
+                handler(this, new SandboxCorruptionEventArgs(sandbox));
         }
         #endregion
 
@@ -331,7 +337,8 @@ namespace com.ibm.team.filesystem.client
 
         public void RaiseLoadedComponentsEvent(object sender, string cfa, List<LoadedComponent> loadedComponents)
         {
-            if (onLoadedComponentsEvent != null) onLoadedComponentsEvent(this, new LoadedComponentsEventArgs(cfa, loadedComponents));
+            LoadedComponentsHandler handler = onLoadedComponentsEvent;
+            if (handler != null) handler(this, new LoadedComponentsEventArgs(cfa, loadedComponents));
         }
         #endregion
 
@@ -361,7 +368,8 @@ namespace com.ibm.team.filesystem.client
 
         public void RaiseSyncTargetsChangedEvent(string cfa, List<TargetWorkspace> targetWorkspaces)
         {
-            if (onSyncTargetsChangedEvent != null) onSyncTargetsChangedEvent(this, new SyncTargetsChangedEventArgs(cfa, targetWorkspaces));
+            SyncTargetsChangedHandler handler = onSyncTargetsChangedEvent;
+            if (handler != null) handler(this, new SyncTargetsChangedEventArgs(cfa, targetWorkspaces));
         }
         #endregion
 
