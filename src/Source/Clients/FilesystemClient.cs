@@ -247,7 +247,7 @@ namespace com.ibm.team.filesystem.client
             }
             if (resList.Count > 0)
             {
-                currentDispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(() => InvokeResourceUnlockedEvent(result.Cancelled, resList)));
+                currentDispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(() => InvokeResourceUnlockedEvent(this, resList)));
             }
         }
 
