@@ -61,14 +61,13 @@ namespace com.ibm.team.filesystem.client
 
         public void SetChangeSetComment(ParmsSetChangeSetComment[] parms, IProgressMonitor monitor)
         {
+            monitor = ProgressMonitorUtil.BeginWork(monitor,
+                resources.FilesystemClientResources.FilesystemClient_operation_update_changeset_comment,
+                20 * parms.Length);
             try
             {        
                 foreach (ParmsSetChangeSetComment p in parms)
                 {
-                    monitor = ProgressMonitorUtil.BeginWork(monitor,
-                        resources.FilesystemClientResources.FilesystemClient_operation_update_changeset_comment,
-                        10);
-
                     IFilesystemRestClient rest = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(
                         new SubProgressMonitor(monitor, 2));
                     rest.postSetChangeSetComment(p, new SubProgressMonitor(monitor, 8));
