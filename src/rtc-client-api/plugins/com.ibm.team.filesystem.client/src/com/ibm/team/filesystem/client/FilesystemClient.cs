@@ -306,6 +306,7 @@ namespace com.ibm.team.filesystem.client
             }
             if (String.IsNullOrEmpty(sandboxPath) || String.IsNullOrEmpty(workspaceItemId) || String.IsNullOrEmpty(componentItemId))
             {
+                monitor.Done();
                 return false;
             }
             
