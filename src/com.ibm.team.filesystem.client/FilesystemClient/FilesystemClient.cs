@@ -417,10 +417,15 @@ namespace com.ibm.team.filesystem.client
                         }
                     }
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
                     // could throw an exception when called against an older repository server
                     RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, "Repository server is not updated to version 1.0.1, will use slower APIs to evaluate component folders");
+                    foldersInComponent.Clear();
                     com.ibm.team.scm.Component[] components = scmClient.GetComponentsByWorkspace(repository, workspaceItemId, new SubProgressMonitor(monitor, 1));
                     IProgressMonitor submonitor = new SubProgressMonitor(monitor, 1);
                     submonitor.BeginWork(FilesystemClientResources.FilesystemClient_operation_getting_component_folders, components.Length);
