@@ -216,34 +216,42 @@ namespace com.ibm.team.filesystem.client
         public LoadResultDTO LoadWorkspace(string copyFileArea, ITeamRepository repository, String workspaceItemId,
                 bool useRemoteLoadRuleFile, string localLoadRuleFile, string loadLoadRuleFileContent, string componentItemId, string loadRuleFileItemId, IProgressMonitor monitor)
         {
-            IFilesystemRestClient filesystemClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 1));
-            ParmsWorkspace workspace = new ParmsWorkspace()
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_loading_workspace, 12);
+            try
             {
-                repositoryUrl = repository.ConnectionInfo.RepositoryURI,
-                workspaceItemId = workspaceItemId
-            };
-            ParmsActivate parmsActivate = new ParmsActivate()
-            {
-                workspaces = new ParmsWorkspace[] { workspace }
-            };
-            filesystemClient.postActivate(parmsActivate, new SubProgressMonitor(monitor, 1));
-            ProgressMonitorUtil.CheckCancel(monitor);
-            ParmsLoadRule loadRule = new ParmsLoadRule();
-            loadRule.workspace = workspace;
-            loadRule.sandboxPath = copyFileArea;
-            if (useRemoteLoadRuleFile)
-            {
-                loadRule.componentItemId = componentItemId;
-                loadRule.loadRuleFileItemId = loadRuleFileItemId;
+                IFilesystemRestClient filesystemClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 1));
+                ParmsWorkspace workspace = new ParmsWorkspace()
+                {
+                    repositoryUrl = repository.ConnectionInfo.RepositoryURI,
+                    workspaceItemId = workspaceItemId
+                };
+                ParmsActivate parmsActivate = new ParmsActivate()
+                {
+                    workspaces = new ParmsWorkspace[] { workspace }
+                };
+                filesystemClient.postActivate(parmsActivate, new SubProgressMonitor(monitor, 1));
+                ProgressMonitorUtil.CheckCancel(monitor);
+                ParmsLoadRule loadRule = new ParmsLoadRule();
+                loadRule.workspace = workspace;
+                loadRule.sandboxPath = copyFileArea;
+                if (useRemoteLoadRuleFile)
+                {
+                    loadRule.componentItemId = componentItemId;
+                    loadRule.loadRuleFileItemId = loadRuleFileItemId;
+                }
+                else
+                {
+                    loadRule.loadRuleFile = localLoadRuleFile;
+                    loadRule.loadRuleFileContents = loadLoadRuleFileContent;
+                }
+                ParmsSandboxUpdateDilemmaHandler dilemmaHandler = new UpdateSandboxDilemma().Instruction;
+                ParmsLoad parmsLoad = new ParmsLoad() { loadRule = loadRule, sandboxUpdateDilemmaHandler = dilemmaHandler };
+                return filesystemClient.postLoadCFA(parmsLoad, new SubProgressMonitor(monitor, 10));
             }
-            else
+            finally
             {
-                loadRule.loadRuleFile = localLoadRuleFile;
-                loadRule.loadRuleFileContents = loadLoadRuleFileContent;
+                monitor.Done();
             }
-            ParmsSandboxUpdateDilemmaHandler dilemmaHandler = new UpdateSandboxDilemma().Instruction;
-            ParmsLoad parmsLoad = new ParmsLoad() { loadRule = loadRule, sandboxUpdateDilemmaHandler = dilemmaHandler };
-            return filesystemClient.postLoadCFA(parmsLoad, new SubProgressMonitor(monitor, 10));
         }
 
         public MultiStatus LoadFile(string copyFileArea, ITeamRepository repository, String componentId, String fileItemId, String fileStateId, IProgressMonitor monitor)
