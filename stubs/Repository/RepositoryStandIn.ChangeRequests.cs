@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Security;
 using System.Text;
 using System.Xml;
@@ -101,14 +102,14 @@ namespace com.ibm.team.repository.service {
             }
         }
 
-        /// <summary>The URI asked for (the proxy's target) and its query.</summary>
+        /// <summary>The URI asked for (the proxy's target, decoded) and its query.</summary>
         private string[] Target(string uri) {
             int query = uri.IndexOf('?');
             string path = query < 0 ? uri : uri.Substring(0, query);
             string rest = query < 0 ? String.Empty : uri.Substring(query + 1);
             if (path.EndsWith("proxy", StringComparison.Ordinal) && rest.StartsWith("uri=", StringComparison.Ordinal)) {
                 int and = rest.IndexOf('&');
-                return and < 0 ? new[] { rest.Substring(4), String.Empty } : new[] { rest.Substring(4, and - 4), rest.Substring(and + 1) };
+                return and < 0 ? new[] { WebUtility.UrlDecode(rest.Substring(4)), String.Empty } : new[] { WebUtility.UrlDecode(rest.Substring(4, and - 4)), rest.Substring(and + 1) };
             }
             return new[] { path, rest };
         }
