@@ -13,7 +13,6 @@ using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.RTC.NET.diagnostic;
 using com.ibm.team.filesystem.rest.client.core;
-using com.ibm.team.scm.common.editors;
 
 
 namespace com.ibm.team.filesystem.client

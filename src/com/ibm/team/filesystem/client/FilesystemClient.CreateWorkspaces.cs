@@ -6,7 +6,6 @@ using com.ibm.team.RTC.NET.diagnostic;
 using com.ibm.team.filesystem.client.resources;
 using com.ibm.team.repository.common;
 using com.ibm.team.filesystem.rest.client.changeset;
-using com.ibm.team.filesystem.rest.client.ignores;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.scm.common;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using com.ibm.team.repository.client;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.rest.client.core;
-using com.ibm.team.filesystem.rest.client.load;
 using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.filesystem.rest.client.workspace;
 using com.ibm.team.scm.rest.dto;
@@ -16,7 +15,6 @@ using com.ibm.team.scm.rest.dto;
 using com.ibm.team.filesystem.client.resources;
 using com.ibm.team.repository.common;
 
-using com.ibm.team.foundation.common.rest.exceptions;
 using com.ibm.team.filesystem.client.dilemma;
 using com.ibm.team.foundation.core.status;
 using com.ibm.team.RTC.NET.diagnostic;

@@ -3,27 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 
 using com.ibm.team.repository.client;
-using com.ibm.team.repository.common.model;
 
 using com.ibm.team.repository.common;
-using com.ibm.team.foundation.common.util;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.client.resources;
-using com.ibm.team.repository.common.model;
 using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.filesystem.rest.client.core;
 using com.ibm.team.filesystem.rest.client.workspace;
 using com.ibm.team.scm;
 using com.ibm.team.filesystem.client.dilemma;
-using com.ibm.team.filesystem.client.@internal;
-using com.ibm.team.repository.common.query;
-using com.ibm.team.repository.common.query.expressions.util;
-using com.ibm.team.repository.common.query.expressions;
-using com.ibm.team.filesystem.client.@internal.analysis;
-using com.ibm.team.foundation.core.@internal.repositorymodel;
-using com.ibm.team.foundation.core.operationrunner.exceptions;
 using com.ibm.team.filesystem.rest.client;
 using com.ibm.team.filesystem.rest.client.resource;
 using com.ibm.team.foundation.core.io;

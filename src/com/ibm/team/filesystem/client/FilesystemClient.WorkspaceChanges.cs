@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.client.resources;
 using com.ibm.team.filesystem.rest.client.resource;
-using com.ibm.team.filesystem.rest.client.load;
 using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.foundation.core.io;
 using com.ibm.team.foundation.core.operationrunner;

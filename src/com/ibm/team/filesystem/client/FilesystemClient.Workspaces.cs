@@ -5,44 +5,26 @@ using System.Diagnostics;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.repository.client;
 using com.ibm.team.repository.common;
-using com.ibm.team.reports.client;
 using com.ibm.team.scm.client;
 using com.ibm.team.scm.common;
 using com.ibm.team.process.client;
 using com.ibm.team.process.common;
 
 using com.ibm.team.RTC.NET.diagnostic;
-using com.ibm.jazz.client.core;
-using com.ibm.team.vs.@internal.service.dto;
-using com.ibm.team.scm.Exceptions;
 using com.ibm.team.filesystem.common;
 using System.Web;
 
-using com.ibm.team.foundation.client;
-using com.ibm.team.reports.common.IDataSet2;
-using com.ibm.team.reports.common;
-using com.ibm.team.repository.client.@internal;
 using com.ibm.team.scm;
 using com.ibm.team.process.client.internalimpl;
-using com.ibm.team.filesystem.client.@internal;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.rest.client.core;
-using com.ibm.team.filesystem.rest.client.exceptions;
-using com.ibm.team.filesystem.rest.client.request;
 using com.ibm.team.filesystem.rest.client.sync;
-using com.ibm.team.filesystem.client.@internal.rest;
 using com.ibm.team.filesystem.client.rest;
-using com.ibm.team.filesystem.client.@internal.rest.exceptions;
-using com.ibm.team.filesystem.client.copyfileareas;
-using com.ibm.team.filesystem.client.loadrules;
 using com.ibm.team.filesystem.client.operations;
 using com.ibm.team.filesystem.rest.client.workspace;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.filesystem.client.resources;
-using com.ibm.team.filesystem.client.metadata;
-using com.ibm.team.filesystem.client.targetprovider;
 using com.ibm.team.filesystem.rest.client;
-using com.ibm.team.filesystem.common.rest;
 
 namespace com.ibm.team.filesystem.client {
 	public partial class FilesystemClient {

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using com.ibm.team.filesystem.client.rest;
-using com.ibm.team.filesystem.client.rest.exceptions;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.service;
-using com.ibm.team.foundation.common.@base;
-using com.ibm.team.foundation.common.text;
 using com.ibm.team.foundation.core.operationrunner;
-using com.ibm.team.filesystem.service.rest.tunnel;
 using System;
-using com.ibm.team.filesystem.rest.client.util;
 using com.ibm.team.filesystem.client.workitems;
 using com.ibm.team.filesystem.client.workitems.rest.parameters;
 using com.ibm.team.filesystem.workitems.rest;

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using com.ibm.team.filesystem.service.rest;
-using com.ibm.team.filesystem.service.rest.client;
 using com.ibm.team.foundation.core.operationrunner;
-using com.ibm.team.scm.rest.client.workspace;
 using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.filesystem.common;
 using com.ibm.team.filesystem.common.events;
-using com.ibm.team.files.common;
-using com.ibm.team.filesystem.rest.common.workitems;
-using buildsuppcommon = com.ibm.team.filesystem.rest.common.buildsupp;
 using System.Threading;
 using System.Diagnostics;
 using com.ibm.team.foundation.core.tracing;
