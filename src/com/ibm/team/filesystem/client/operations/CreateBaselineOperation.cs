@@ -5,7 +5,6 @@ using com.ibm.team.filesystem.rest.client.workspace;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.foundation.core.operations;
 using com.ibm.team.scm.common;
-using com.ibm.team.sourcecontrol.rtc.filesystem.updatestatemachine.dilemmahandlers;
 using System.Collections.Generic;
 
 namespace com.ibm.team.filesystem.client.operations

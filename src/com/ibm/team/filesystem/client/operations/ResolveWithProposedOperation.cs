@@ -1,4 +1,3 @@
-using com.ibm.team.filesystem.cli.client.@internal;
 using com.ibm.team.filesystem.client.dilemma;
 using com.ibm.team.filesystem.client.resources;
 using com.ibm.team.filesystem.client.rest.parameters;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using com.ibm.team.filesystem.cli.client.@internal;
 using com.ibm.team.filesystem.client.dilemma;
 using com.ibm.team.filesystem.client.resources;
 using com.ibm.team.filesystem.client.rest.parameters;

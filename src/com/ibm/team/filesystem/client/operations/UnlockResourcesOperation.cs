@@ -13,7 +13,6 @@ using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.foundation.core.operations;
-using com.ibm.team.foundation.core.wrappers;
 using com.ibm.team.repository;
 using com.ibm.team.repository.client.internalimpl;
 using com.ibm.team.repository.common;
