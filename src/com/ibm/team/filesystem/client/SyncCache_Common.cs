@@ -9,55 +9,37 @@ using System.IO;
 using com.ibm.team.repository;
 using com.ibm.team.repository.client;
 using com.ibm.team.repository.common;
-using com.ibm.team.repository.common.query.ast;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.foundation.core.io;
 
-using com.ibm.team.repository.dtos;
 using com.ibm.team.scm;
 using com.ibm.team.scm.client;
 using com.ibm.team.scm.common;
-using com.ibm.team.scm.common.@internal;
-using com.ibm.team.scm.common.dto;
 using com.ibm.team.scm.common.wrappers;
 using com.ibm.team.foundation.dtos;
-using com.ibm.team.foundation.net.connectivity;
 using com.ibm.team.filesystem.common;
-using com.ibm.team.filesystem.common.conflict;
 using com.ibm.team.filesystem.common.events;
-using com.ibm.team.filesystem.common.@internal;
-using com.ibm.team.filesystem.common.@internal.dtos;
 
 
 using com.ibm.team.repository.service;
 
 using com.ibm.team.process;
-using com.ibm.team.process.dto;
-using com.ibm.team.workitem.common;
 
-using com.ibm.team.scm.common.configurationelement;
 using com.ibm.team.filesystem.service;
 
-using com.ibm.team.filesystem.util;
-using com.ibm.team.workitem.common.model;
 using com.ibm.team.process.common;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.filesystem.service.fsdaemon;
 using com.ibm.team.filesystem.client.registry;
 using com.ibm.team.filesystem.rest.client.core;
 using com.ibm.team.RTC.NET.diagnostic;
-using com.ibm.team.filesystem.client.diagnostic;
-using com.ibm.team.filesystem.rest.client.ignores;
 using com.ibm.team.filesystem.rest.client.locks;
 using com.ibm.team.filesystem.client.resources;
 
 using com.ibm.team.filesystem.client;
-using com.ibm.team.filesystem.jni.FSNatives;
 using com.ibm.team.filesystem.service.rest;
-using com.ibm.team.filesystem.client.@internal;
 using com.ibm.team.filesystem.rest.client.sync;
 
-using com.ibm.team.filesystem.common.cli;
 
 namespace com.ibm.team.filesystem.client
 {
