@@ -10,7 +10,6 @@ using com.ibm.team.repository.service.rest;
 using com.ibm.team.repository.service.rest.internalimpl;
 using com.ibm.team.scm.client;
 using com.ibm.team.scm.common;
-using com.ibm.team.scm.common.dto;
 using com.ibm.team.scm.rest.dto;
 using com.ibm.team.RTC.NET.diagnostic;
 using com.ibm.team.foundation.core.operationrunner;

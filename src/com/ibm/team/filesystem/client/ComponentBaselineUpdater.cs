@@ -2,19 +2,14 @@ using System;
 
 using com.ibm.team.filesystem.client;
 using com.ibm.team.process.client;
-using com.ibm.team.process.common.advice;
 using com.ibm.team.repository.client;
 using com.ibm.team.repository.common;
 using com.ibm.team.repository.service;
 using com.ibm.team.scm.client;
 using com.ibm.team.scm.common;
-using com.ibm.team.scm.common.dto;
 using com.ibm.team.scm.common.events;
 using com.ibm.team.scm.rest.dto;
 using com.ibm.team.foundation.core.operationrunner;
-using com.ibm.team.repository.client.service;
-using com.ibm.team.scm.client.operations;
-using com.ibm.team.scm.common.rest.webFileSystem;
 
 namespace com.ibm.team.filesystem.client
 {

@@ -5,7 +5,6 @@ using System.Linq;
 
 using com.ibm.team.filesystem.common;
 using com.ibm.team.filesystem.common.events;
-using com.ibm.team.filesystem.common.preferences;
 using com.ibm.team.RTC.NET.diagnostic;
 
 namespace com.ibm.team.filesystem.client

@@ -7,13 +7,11 @@ using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.foundation.core.io;
 using com.ibm.team.foundation.core.status;
 using com.ibm.team.foundation.ui;
-using com.ibm.team.foundation.ui.dialogs;
 using com.ibm.team.filesystem.rest.client.resource;
 using com.ibm.team.filesystem.rest.client;
 using System.Drawing;
 using com.ibm.team.filesystem.client.resources;
 using com.ibm.team.filesystem.rest.client.core;
-using com.ibm.team.foundation.ui.wpf;
 
 namespace com.ibm.team.filesystem.client.dilemma
 {

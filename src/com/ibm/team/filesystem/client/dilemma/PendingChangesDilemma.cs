@@ -1,9 +1,7 @@
 namespace com.ibm.team.filesystem.client.dilemma {
     using System;
     using com.ibm.team.filesystem.client.rest.parameters;
-    using com.ibm.team.foundation.ui.dialogs;
     using System.Windows;
-    using com.ibm.team.foundation.ui.wpf;
     using com.ibm.team.foundation.ui;
 
     public class PendingChangesDilemma {
