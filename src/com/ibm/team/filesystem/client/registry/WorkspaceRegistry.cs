@@ -48,8 +48,7 @@ namespace com.ibm.team.filesystem.client.registry {
 			}
 		}
 		private StreamData GetStreamData(com.ibm.team.scm.common.StreamWorkingCopy streamWorkingCopy) {
-			com.ibm.team.process.common.ProjectAreaWorkingCopy processArea = streamWorkingCopy.ParentProjectArea;
-			return GetStreamData(processArea);
+			return GetStreamData(streamWorkingCopy.ParentProjectArea);
 		}
 
 		private StreamData GetStreamData(com.ibm.team.process.common.ProjectAreaWorkingCopy projectArea) {
@@ -57,13 +56,11 @@ namespace com.ibm.team.filesystem.client.registry {
 				String providerKey = GetStreamDataProviderKey(projectArea);
 
 				if (streamDataByProjectArea.ContainsKey(providerKey)) {
-					StreamData provider = (StreamData)streamDataByProjectArea[providerKey];
-					return provider;
+					return streamDataByProjectArea[providerKey];
 				} else {
 					AddProjectArea(projectArea, null);
 					if (streamDataByProjectArea.ContainsKey(providerKey)) {
-						StreamData provider = (StreamData)streamDataByProjectArea[providerKey];
-						return provider;
+						return streamDataByProjectArea[providerKey];
 					}
 				}
 			}
