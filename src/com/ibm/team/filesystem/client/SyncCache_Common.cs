@@ -834,7 +834,7 @@ namespace com.ibm.team.filesystem.client
                 //If there is no operation going on, then schedule one
                 if (this.operationRunner == null)
                 {
-                    this.operationRunner = new OperationRunner<object, object>((IProgressViewer)null);
+                    this.operationRunner = new OperationRunner<object, object>(null);
                     operationRunner.Schedule(DelayMilliseconds, new OperationRunner<object, object>.RunWithProgress(Callback), null, null);
                 }
             }
@@ -2483,7 +2483,7 @@ namespace com.ibm.team.filesystem.client
                 {
                     foreach (WorkspaceSyncDTO workspace in syncViewDTO.Workspaces)
                     {
-                        WorkspaceWrapper wrapper = new WorkspaceWrapper(workspace.RepositoryUrl, workspace.WorkspaceItemId, workspace.WorkspaceName, (Workspace)null, (Value)null, false);
+                        WorkspaceWrapper wrapper = new WorkspaceWrapper(workspace.RepositoryUrl, workspace.WorkspaceItemId, workspace.WorkspaceName, null, null, false);
                         loadedWorkspaces.Add(wrapper);
                     }
                 }
