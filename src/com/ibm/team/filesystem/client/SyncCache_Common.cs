@@ -81,10 +81,10 @@ namespace com.ibm.team.filesystem.client
         /// <summary>
         /// The sync information
         /// </summary>
-        protected Dictionary<string, SyncInfo> path2SyncData = new Dictionary<string, SyncInfo>(System.StringComparer.OrdinalIgnoreCase);
+        protected Dictionary<string, SyncInfo> path2SyncData = new Dictionary<string, SyncInfo>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>A map from project path name to a set of projects</summary>
-        protected Dictionary<string, HashSet<object>> path2Projects = new Dictionary<string, HashSet<object>>(System.StringComparer.OrdinalIgnoreCase);
+        protected Dictionary<string, HashSet<object>> path2Projects = new Dictionary<string, HashSet<object>>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Relative path name of the solution</summary>
         protected string relativeSolutionPathName;
@@ -237,7 +237,7 @@ namespace com.ibm.team.filesystem.client
                 int outgoing = dto.NOutgoing;
                 int outgoingBaselines = dto.NOutgoingBaselines;
 
-                System.Text.StringBuilder status = new System.Text.StringBuilder();
+                StringBuilder status = new StringBuilder();
 
                 if (unresolved > 0)
                 {
@@ -437,7 +437,7 @@ namespace com.ibm.team.filesystem.client
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.SyncCache_operation_set_cfa, 5);
             try
             {
-                if (string.Equals(copyFileArea, this.Sandbox, System.StringComparison.OrdinalIgnoreCase)) return;
+                if (string.Equals(copyFileArea, this.Sandbox, StringComparison.OrdinalIgnoreCase)) return;
                 LOG("SyncCache_Common.SetCurrentCopyFileArea - switching from " + Sandbox + " to " + copyFileArea, TRACING.all);
                 //If a current area is already set, disconnect from it
                 if (Sandbox != null) UnsetCurrentCopyFileArea(new SubProgressMonitor(monitor, 1));
@@ -525,7 +525,7 @@ namespace com.ibm.team.filesystem.client
                                     foreach (LocalChangeSyncDTO localChangeDTO in unresolved.LocalChanges)
                                     {
                                         if (path == localChangeDTO.SandboxPath + localChangeDTO.Path.Replace(
-                                            System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar))
+                                            Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar))
                                         {
                                             return localChangeDTO.TargetVersionableItemId;
                                         }
@@ -575,8 +575,8 @@ namespace com.ibm.team.filesystem.client
                 Sandbox = null;
                 relativeSolutionPathName = null;
                 syncViewDTO = null;
-                this.path2SyncData = new Dictionary<string, SyncInfo>(System.StringComparer.OrdinalIgnoreCase);
-                this.path2Projects = new Dictionary<string, HashSet<object>>(System.StringComparer.OrdinalIgnoreCase);
+                this.path2SyncData = new Dictionary<string, SyncInfo>(StringComparer.OrdinalIgnoreCase);
+                this.path2Projects = new Dictionary<string, HashSet<object>>(StringComparer.OrdinalIgnoreCase);
                 this.ignoredFiles = new HashSet<string>();
                 this.ignoredFolders = new HashSet<string>();
                 this.loadedComponents = new HashSet<LoadedComponent>();
@@ -887,14 +887,14 @@ namespace com.ibm.team.filesystem.client
                 LOG("SyncCache_Common.GetSyncStatus " + resourcePath + ": no cfa/daemon running yet ", TRACING.all);
                 return CreateSyncInfo();
             }
-            string relpath = com.ibm.team.foundation.core.io.ResilientPath.IsPathRooted(resourcePath) == true
+            string relpath = ResilientPath.IsPathRooted(resourcePath) == true
                            ? FilesystemClient.DefaultInstance.GetRelativePath(resourcePath, Sandbox) : resourcePath;
             SyncInfo info;
             if (!path2SyncData.TryGetValue(relpath, out info))
                 info = CreateSyncInfo();
             try
             {
-                if (com.ibm.team.foundation.core.io.ResilientPath.IsPathRooted(resourcePath) != true)
+                if (ResilientPath.IsPathRooted(resourcePath) != true)
                     resourcePath = FilesystemClient.DefaultInstance.GetOSPath(Sandbox, resourcePath, null);
                 if (relativeSolutionPathName == relpath)
                 {
@@ -1111,10 +1111,10 @@ namespace com.ibm.team.filesystem.client
                                 {
                                     foreach (LocalChangeSyncDTO localChange in unresolvedFolder.LocalChanges)
                                     {
-                                        string relativePath = com.ibm.team.foundation.core.io.ResilientPath.GetResilientPath(localChange.Path.Replace(
-                                            System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar));
-                                        string fullpath = com.ibm.team.foundation.core.io.ResilientPath.Combine(this.sandbox, relativePath);
-                                        if (com.ibm.team.foundation.core.io.ResilientPath.IsDirectChildOf(fullpath, parentFolderFullPath))
+                                        string relativePath = ResilientPath.GetResilientPath(localChange.Path.Replace(
+                                            Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar));
+                                        string fullpath = ResilientPath.Combine(this.sandbox, relativePath);
+                                        if (ResilientPath.IsDirectChildOf(fullpath, parentFolderFullPath))
                                         {
                                             if (localChange.AdditionType)
                                             {
@@ -1175,14 +1175,14 @@ namespace com.ibm.team.filesystem.client
                                 {
                                     foreach (LocalChangeSyncDTO localChange in unresolvedFolder.LocalChanges)
                                     {
-                                        string relativePath = com.ibm.team.foundation.core.io.ResilientPath.GetResilientPath(localChange.Path.Replace(
-                                            System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar));
-                                        string fullpath = com.ibm.team.foundation.core.io.ResilientPath.Combine(this.sandbox, relativePath);
-                                        if (com.ibm.team.foundation.core.io.ResilientPath.Equals(fullpath, path))
+                                        string relativePath = ResilientPath.GetResilientPath(localChange.Path.Replace(
+                                            Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar));
+                                        string fullpath = ResilientPath.Combine(this.sandbox, relativePath);
+                                        if (ResilientPath.Equals(fullpath, path))
                                         {
                                             targetVersionableIds.Add(localChange.TargetVersionableItemId);
                                         }
-                                        else if (com.ibm.team.foundation.core.io.ResilientPath.IsChildOf(fullpath, path))
+                                        else if (ResilientPath.IsChildOf(fullpath, path))
                                         {
                                             if (localChange.AdditionType || localChange.DeletionType)
                                             {
@@ -1974,7 +1974,7 @@ namespace com.ibm.team.filesystem.client
                     this.syncViewDescription = null;
                 }
 
-                Dictionary<string, SyncInfo> newData = new Dictionary<string, SyncInfo>(System.StringComparer.OrdinalIgnoreCase);
+                Dictionary<string, SyncInfo> newData = new Dictionary<string, SyncInfo>(StringComparer.OrdinalIgnoreCase);
                 Dictionary<string, ComponentSyncDTO> newComponentMap = new Dictionary<string, ComponentSyncDTO>();
 
                //New data
@@ -2317,7 +2317,7 @@ namespace com.ibm.team.filesystem.client
         /// <returns>is it under the cfa?</returns>
         public bool IsShared(string resourcePath)
         {
-            return com.ibm.team.foundation.core.io.ResilientPath.IsChildOf(resourcePath, sandbox);
+            return ResilientPath.IsChildOf(resourcePath, sandbox);
         }
 
         /// <summary>does this path (relative to the CFA) point to an ignored path?</summary>
@@ -2328,7 +2328,7 @@ namespace com.ibm.team.filesystem.client
 
             HashSet<string> igresults = ignoredFiles;
             HashSet<string> igresultfolders = ignoredFolders;
-            string resPath = com.ibm.team.foundation.core.io.ResilientPath.IsPathRooted(resourcePath) == true
+            string resPath = ResilientPath.IsPathRooted(resourcePath) == true
                            ? FilesystemClient.DefaultInstance.GetRelativePath(resourcePath, Sandbox) : resourcePath;
 
             // Now that the server returns both the ignored  files  and the ignored folders, both those lists must be referred while determining if this resource is
