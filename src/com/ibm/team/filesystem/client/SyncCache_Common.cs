@@ -36,7 +36,6 @@ using com.ibm.team.RTC.NET.diagnostic;
 using com.ibm.team.filesystem.rest.client.locks;
 using com.ibm.team.filesystem.client.resources;
 
-using com.ibm.team.filesystem.client;
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.filesystem.rest.client.sync;
 
