@@ -305,7 +305,7 @@ namespace com.ibm.team.filesystem.client
                 }
                 if (compChanges > 0)
                 {
-                    AddCompChangeStatusStatus(status, compChanges);
+                    AddCompChangeStatus(status, compChanges);
                     status.Append(fullLineSeparator);
                 }
 
@@ -323,7 +323,7 @@ namespace com.ibm.team.filesystem.client
             }
         }
 
-        private void AddCompChangeStatusStatus(StringBuilder status, int compChanges)
+        private void AddCompChangeStatus(StringBuilder status, int compChanges)
         {
             if (compChanges == 1)
             {
@@ -359,15 +359,15 @@ namespace com.ibm.team.filesystem.client
             }
         }
 
-        private void AddOutgoingBaselineStatus(StringBuilder status, int outgoingBaseines)
+        private void AddOutgoingBaselineStatus(StringBuilder status, int outgoingBaselines)
         {
-            if (outgoingBaseines == 1)
+            if (outgoingBaselines == 1)
             {
                 status.Append(FilesystemClientResources.ONE_OUTGOING_BASELINE);
             }
-            else if (outgoingBaseines > 1)
+            else if (outgoingBaselines > 1)
             {
-                status.Append(String.Format(FilesystemClientResources.OUTGOING_BASELINES, outgoingBaseines));
+                status.Append(String.Format(FilesystemClientResources.OUTGOING_BASELINES, outgoingBaselines));
             }
         }
 
@@ -724,13 +724,13 @@ namespace com.ibm.team.filesystem.client
             }
         }
 
-        private string GetRepoURLForComponent(string componentId, string workspspaceId)
+        private string GetRepoURLForComponent(string componentId, string workspaceId)
         {
             if (this.syncViewDTO != null && this.syncViewDTO.Workspaces != null)
             {
                 foreach (WorkspaceSyncDTO wkspaceSyncDTO in this.syncViewDTO.Workspaces)
                 {
-                    if (wkspaceSyncDTO.WorkspaceItemId.Equals(workspspaceId))
+                    if (wkspaceSyncDTO.WorkspaceItemId.Equals(workspaceId))
                     {
                         return wkspaceSyncDTO.RepositoryUrl;
                     }
