@@ -1755,31 +1755,31 @@ namespace com.ibm.team.filesystem.client
                                             }
 
                                             //add all the incoming change information to the changesets that have been selected
-                                            IncomingFileSyncInformation auxOutVersionables = null;
-                                            foreach (IncomingFileSyncInformation outInfo in aux)
+                                            IncomingFileSyncInformation auxIncVersionables = null;
+                                            foreach (IncomingFileSyncInformation incInfo in aux)
                                             {
-                                                if (outInfo.sourceChangesetId.Equals(incChangeSet.ChangeSetItemId))
+                                                if (incInfo.sourceChangesetId.Equals(incChangeSet.ChangeSetItemId))
                                                 {
-                                                    auxOutVersionables = outInfo;
+                                                    auxIncVersionables = incInfo;
                                                 }
                                             }
 
-                                            if (auxOutVersionables != null)
+                                            if (auxIncVersionables != null)
                                             {
-                                                foreach (ChangeFolderSyncDTO outChangeFolder in incChangeSet.Changes)
+                                                foreach (ChangeFolderSyncDTO incChangeFolder in incChangeSet.Changes)
                                                 {
-                                                    if (outChangeFolder.Changes != null)
+                                                    if (incChangeFolder.Changes != null)
                                                     {
-                                                        foreach (ChangeSyncDTO outChange in outChangeFolder.Changes)
+                                                        foreach (ChangeSyncDTO incChange in incChangeFolder.Changes)
                                                         {
-                                                            if (!auxOutVersionables.versionableIds.Contains(outChange.VersionableItemId))
+                                                            if (!auxIncVersionables.versionableIds.Contains(incChange.VersionableItemId))
                                                             {
-                                                                auxOutVersionables.versionableIds.Add(outChange.VersionableItemId);
+                                                                auxIncVersionables.versionableIds.Add(incChange.VersionableItemId);
                                                             }
 
-                                                            if (!auxOutVersionables.versionableNames.Contains(outChange.VersionableName))
+                                                            if (!auxIncVersionables.versionableNames.Contains(incChange.VersionableName))
                                                             {
-                                                                auxOutVersionables.versionableNames.Add(outChange.VersionableName);
+                                                                auxIncVersionables.versionableNames.Add(incChange.VersionableName);
                                                             }
                                                         }
                                                     }
