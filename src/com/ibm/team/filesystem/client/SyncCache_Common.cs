@@ -1805,7 +1805,7 @@ namespace com.ibm.team.filesystem.client
         {
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FetchingBaselineInformationInProgress, 3);
 
-            List<IncomingBaselineInformation> outputChanges = new List<IncomingBaselineInformation>();
+            List<IncomingBaselineInformation> outputBaselines = new List<IncomingBaselineInformation>();
             try
             {
                 IFilesystemRestClient restService = FSServiceInterfaceManager.DefaultInstance.
@@ -1829,7 +1829,7 @@ namespace com.ibm.team.filesystem.client
                                             workspace.RepositoryUrl, workspace.WorkspaceItemId,
                                             component.TargetRepositoryUrl, component.TargetWorkspaceItemId,
                                             workspace, component, baseline);
-                                        outputChanges.Add(outputBaseline);
+                                        outputBaselines.Add(outputBaseline);
                                     }
                                 }
 
@@ -1842,7 +1842,7 @@ namespace com.ibm.team.filesystem.client
             {
                 monitor.Done();
             }
-            baselineInformation = outputChanges.ToArray();
+            baselineInformation = outputBaselines.ToArray();
         }
 
 
@@ -1879,21 +1879,21 @@ namespace com.ibm.team.filesystem.client
             string sourceRepositoryURI, string sourceWorkspaceId, string targetRepositoryURI, string targetWorkspaceId,
             WorkspaceSyncDTO wkspSyncDTO, ComponentSyncDTO compSyncDTO, BaselineSyncDTO baselineSyncDTO)
         {
-            IncomingBaselineInformation outputChangesetInfo = new IncomingBaselineInformation();
+            IncomingBaselineInformation outputBaselineInfo = new IncomingBaselineInformation();
 
-            outputChangesetInfo.componentItemId = componentItemId;
-            outputChangesetInfo.baselineItemId = baselineItemId;
-            outputChangesetInfo.sourceRepositoryURI = sourceRepositoryURI;
-            outputChangesetInfo.sourceWorkspaceId = sourceWorkspaceId;
+            outputBaselineInfo.componentItemId = componentItemId;
+            outputBaselineInfo.baselineItemId = baselineItemId;
+            outputBaselineInfo.sourceRepositoryURI = sourceRepositoryURI;
+            outputBaselineInfo.sourceWorkspaceId = sourceWorkspaceId;
 
-            outputChangesetInfo.targetRepositoryURI = targetRepositoryURI;
-            outputChangesetInfo.targetWorkspaceId = targetWorkspaceId;
+            outputBaselineInfo.targetRepositoryURI = targetRepositoryURI;
+            outputBaselineInfo.targetWorkspaceId = targetWorkspaceId;
 
-            outputChangesetInfo.wkspSyncDTO = wkspSyncDTO;
-            outputChangesetInfo.compSyncDTO = compSyncDTO;
-            outputChangesetInfo.baselineSyncDTO = baselineSyncDTO;
+            outputBaselineInfo.wkspSyncDTO = wkspSyncDTO;
+            outputBaselineInfo.compSyncDTO = compSyncDTO;
+            outputBaselineInfo.baselineSyncDTO = baselineSyncDTO;
 
-            return outputChangesetInfo;
+            return outputBaselineInfo;
         }
 
         private OutgoingFileSyncInformation CreateOutgoingFileSyncInformation(string changeSetItemId, string sourceRepositoryURI, string sourceWorkspaceId,
