@@ -58,14 +58,14 @@ namespace com.ibm.team.filesystem.client {
 
         private void ConnectToLogInEvents() {
             ITeamRepositoryEventMediator eventMedia = TeamPlatform.GetTeamRepositoryEventMediator();
-            eventMedia.RepositoryLogInPhase1 += new System.EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogInPhase1);
-            eventMedia.RepositoryLoggedOut += new System.EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogout);
+            eventMedia.RepositoryLogInPhase1 += new EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogInPhase1);
+            eventMedia.RepositoryLoggedOut += new EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogout);
         }
 
         private void DisconnectFromLogInEvents() {
             ITeamRepositoryEventMediator eventMedia = TeamPlatform.GetTeamRepositoryEventMediator();
-            eventMedia.RepositoryLogInPhase1 -= new System.EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogInPhase1);
-            eventMedia.RepositoryLoggedOut -= new System.EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogout);
+            eventMedia.RepositoryLogInPhase1 -= new EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogInPhase1);
+            eventMedia.RepositoryLoggedOut -= new EventHandler<RepositoryOperationEventArgs>(FireRepositoryLogout);
         }
 
         private void FireRepositoryLogInPhase1(object sender,
@@ -172,7 +172,7 @@ namespace com.ibm.team.filesystem.client {
                         return cfa2;
                     }
                     RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, String.Format("Failed to acquire lock in function GetCopyFileArea {0} times  for thread {1}",
-                                ++numtries, System.Threading.Thread.CurrentThread.ManagedThreadId));
+                                ++numtries, Thread.CurrentThread.ManagedThreadId));
 
                 }
             }
@@ -218,7 +218,7 @@ namespace com.ibm.team.filesystem.client {
                 MultiStatus status = new MultiStatus(FilesystemClientResources.FSServiceInterfaceManager_error_while_notifying);
                 ProgressMonitorEvents.RaiseEvent(copyFileAreaConnected.GetInvocationList(), this, args, monitor, status);
 
-                if (status.Severity != com.ibm.team.foundation.core.status.Severity.Ok) {
+                if (status.Severity != Severity.Ok) {
                     RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, status);
                 }
             }
@@ -263,7 +263,7 @@ namespace com.ibm.team.filesystem.client {
                         return fileAreas.ContainsKey(fileSystemArea);
                     }
                     RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, String.Format("Failed to acquire lock in function IsDaemonRunning {0} times for thread {1}",
-                                ++numtries, System.Threading.Thread.CurrentThread.ManagedThreadId));
+                                ++numtries, Thread.CurrentThread.ManagedThreadId));
 
                 }
             }
@@ -289,7 +289,7 @@ namespace com.ibm.team.filesystem.client {
                             break;
                         }
                         RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, String.Format("Failed to acquire lock in function DisconnectAll {0} times for thread {1}",
-                               ++numtries, System.Threading.Thread.CurrentThread.ManagedThreadId));
+                               ++numtries, Thread.CurrentThread.ManagedThreadId));
 
                     }
                 }
@@ -330,7 +330,7 @@ namespace com.ibm.team.filesystem.client {
                             break;
                         }
                         RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, String.Format("Failed to acquire lock in function Disconnect {0} times for thread {1}",
-                              ++numtries, System.Threading.Thread.CurrentThread.ManagedThreadId));
+                              ++numtries, Thread.CurrentThread.ManagedThreadId));
                     }
                 }
             } finally {
