@@ -164,12 +164,12 @@ namespace com.ibm.team.filesystem.client {
                             ConnectToLogInEvents();
                         }
 
-                        CopyFileArea cfa2 = new CopyFileArea(localFileArea);
-                        cfa2.Connected += OnCopyFileAreaConnected;
-                        fileAreas[localFileArea] = cfa2;
-                        cfa2.StartDaemon(monitor);
+                        CopyFileArea newCfa = new CopyFileArea(localFileArea);
+                        newCfa.Connected += OnCopyFileAreaConnected;
+                        fileAreas[localFileArea] = newCfa;
+                        newCfa.StartDaemon(monitor);
 
-                        return cfa2;
+                        return newCfa;
                     }
                     RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, String.Format("Failed to acquire lock in function GetCopyFileArea {0} times  for thread {1}",
                                 ++numtries, Thread.CurrentThread.ManagedThreadId));
