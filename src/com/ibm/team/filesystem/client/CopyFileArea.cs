@@ -96,7 +96,7 @@ namespace com.ibm.team.filesystem.client
 
                 if (events.Severity != Status.OK_STATUS.Severity)
                 {
-                    RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, events);
+                    RTCTrace.Msg(TraceLevel.Warning, events);
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace com.ibm.team.filesystem.client
 
                 if (events.Severity != Status.OK_STATUS.Severity)
                 {
-                    RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, events);
+                    RTCTrace.Msg(TraceLevel.Warning, events);
                 }
             }
         }
