@@ -134,8 +134,8 @@ namespace com.ibm.team.filesystem.client
                         IFilesystemRestClient client = GetServiceInterface<IFilesystemRestClient>();
 
                         // for each repository check the state and send the new state to the daemon
-                        ITeamRepositoryClient client2 = TeamPlatform.GetTeamRepositoryClient();
-                        ITeamRepository[] repositories = client2.GetTeamRepositories();
+                        ITeamRepositoryClient repositoryClient = TeamPlatform.GetTeamRepositoryClient();
+                        ITeamRepository[] repositories = repositoryClient.GetTeamRepositories();
 
                         monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.CopyFileArea_operation_logging_in_with_daemon, repositories.Length + 2);
                         monitor.Worked(1);
