@@ -215,10 +215,7 @@ namespace com.ibm.team.filesystem.client
                 }
                 catch (TeamRepositoryException e)
                 {
-                    bool versionMismatch = false;
-                    versionMismatch = IsVersionMismatch(e);
-
-                    if (versionMismatch)
+                    if (IsVersionMismatch(e))
                     {
                         rep.ErrorState = TeamRepositoryErrorState.ClientVersionMismatch;
                     }
