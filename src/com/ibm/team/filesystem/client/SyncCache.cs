@@ -61,12 +61,7 @@ namespace com.ibm.team.filesystem.client
 
         public SyncViewDTO GetSyncView()
         {
-
-            SyncViewDTO result = CurrentSyncCache.GetSyncView();
-
-
-
-            return result;
+            return CurrentSyncCache.GetSyncView();
         }
 
         public SandboxWorkingCopy CurrentSandbox
