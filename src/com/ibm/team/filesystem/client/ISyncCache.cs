@@ -95,8 +95,8 @@ namespace com.ibm.team.filesystem.client
 
 namespace com.ibm.team.filesystem.client.dilemma
 {
-    public delegate System.Collections.Generic.IList<System.String> FilterProjectsDelegate(System.Collections.Generic.IList<string> fileList);
-    public delegate void ReloadProjectsDelegate(System.Collections.Generic.IList<string> projectFileList);
-    public delegate void ShareProjectsDelegate(System.Collections.Generic.IList<string> fileList);
-    public delegate void UnloadProjectsDelegate(System.Collections.Generic.IList<string> projectFileList);
+    public delegate IList<string> FilterProjectsDelegate(IList<string> fileList);
+    public delegate void ReloadProjectsDelegate(IList<string> projectFileList);
+    public delegate void ShareProjectsDelegate(IList<string> fileList);
+    public delegate void UnloadProjectsDelegate(IList<string> projectFileList);
 }
