@@ -250,8 +250,8 @@ namespace com.ibm.team.filesystem.client.registry
 		        }
 		        return workingCopyList;
 	        }
-	        catch (Exception t) {
-		        RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, t);
+	        catch (Exception e) {
+		        RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, e);
                 throw;
 	        }
 	        finally {
