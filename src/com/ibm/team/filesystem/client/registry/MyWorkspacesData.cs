@@ -30,7 +30,7 @@ namespace com.ibm.team.filesystem.client.registry
             {
                 if (repository.State == TeamRepositoryState.Active)
                 {
-                    com.ibm.team.repository.Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
+                    Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
                     folderData.Add(repository.ConnectionInfo.RepositoryURI, new ComponentFolderData(repository, contributor));
                 }
                 else
@@ -301,7 +301,7 @@ namespace com.ibm.team.filesystem.client.registry
                     {
                         if (repository.State == TeamRepositoryState.Active)
                         {
-                            com.ibm.team.repository.Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
+                            Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
                             if (!folderData.ContainsKey(repository.ConnectionInfo.RepositoryURI))
                             {
                                 folderData.Add(repository.ConnectionInfo.RepositoryURI, new ComponentFolderData(repository, contributor));
@@ -332,7 +332,7 @@ namespace com.ibm.team.filesystem.client.registry
                 List<com.ibm.team.scm.common.WorkspaceWorkingCopy> wsList = new List<com.ibm.team.scm.common.WorkspaceWorkingCopy>();
                 if (repository.State == TeamRepositoryState.Active)
                 {
-                    com.ibm.team.repository.Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
+                    Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
                     if (!folderData.ContainsKey(repository.ConnectionInfo.RepositoryURI))
                     {
                         folderData.Add(repository.ConnectionInfo.RepositoryURI, new ComponentFolderData(repository, contributor));
@@ -595,7 +595,7 @@ namespace com.ibm.team.filesystem.client.registry
         {
             if (!folderData.ContainsKey(repository.ConnectionInfo.RepositoryURI))
             {
-                com.ibm.team.repository.Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
+                Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
                 ComponentFolderData tmpFolder = new ComponentFolderData(repository, contributor);
                 folderData.Add(repository.ConnectionInfo.RepositoryURI, tmpFolder);
             }
