@@ -596,8 +596,7 @@ namespace com.ibm.team.filesystem.client.registry
             if (!folderData.ContainsKey(repository.ConnectionInfo.RepositoryURI))
             {
                 Contributor contributor = TeamPlatform.GetTeamRepositoryClient().GetCurrentLoggedInContributor(repository);
-                ComponentFolderData tmpFolder = new ComponentFolderData(repository, contributor);
-                folderData.Add(repository.ConnectionInfo.RepositoryURI, tmpFolder);
+                folderData.Add(repository.ConnectionInfo.RepositoryURI, new ComponentFolderData(repository, contributor));
             }
             return folderData[repository.ConnectionInfo.RepositoryURI];
         }
