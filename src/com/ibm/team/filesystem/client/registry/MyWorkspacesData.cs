@@ -179,7 +179,7 @@ namespace com.ibm.team.filesystem.client.registry
             lock (instanceLock)
             {
                 List<com.ibm.team.scm.common.ComponentWorkingCopy> compList = null;
-                List<com.ibm.team.scm.common.ComponentWorkingCopy> tmpComponentList = new List<com.ibm.team.scm.common.ComponentWorkingCopy>();
+                List<com.ibm.team.scm.common.ComponentWorkingCopy> componentsToRemove = new List<com.ibm.team.scm.common.ComponentWorkingCopy>();
                 if (componentListByWorkspace.ContainsKey(wsObj.DTO.ItemId))
                 {
                     compList = componentListByWorkspace[wsObj.DTO.ItemId];
@@ -189,12 +189,12 @@ namespace com.ibm.team.filesystem.client.registry
                         {
                             if (purgedComp.ItemId.Equals(comp.ItemId))
                             {
-                                tmpComponentList.Add(comp);
+                                componentsToRemove.Add(comp);
                                 break;
                             }
                         }
                     }
-                    foreach (com.ibm.team.scm.common.ComponentWorkingCopy comp in tmpComponentList)
+                    foreach (com.ibm.team.scm.common.ComponentWorkingCopy comp in componentsToRemove)
                     {
                         compList.Remove(comp);
                     }
@@ -208,7 +208,7 @@ namespace com.ibm.team.filesystem.client.registry
             lock (instanceLock)
             {
                 List<com.ibm.team.scm.common.ComponentWorkingCopy> compList = null;
-                List<com.ibm.team.scm.common.ComponentWorkingCopy> tmpComponentList = new List<com.ibm.team.scm.common.ComponentWorkingCopy>();
+                List<com.ibm.team.scm.common.ComponentWorkingCopy> componentsToRemove = new List<com.ibm.team.scm.common.ComponentWorkingCopy>();
                 if (componentListByWorkspace.ContainsKey(wsObj.DTO.ItemId))
                 {
                     compList = componentListByWorkspace[wsObj.DTO.ItemId];
@@ -218,12 +218,12 @@ namespace com.ibm.team.filesystem.client.registry
                         {
                             if (purgedComp.Equals(comp.ItemId))
                             {
-                                tmpComponentList.Add(comp);
+                                componentsToRemove.Add(comp);
                                 break;
                             }
                         }
                     }
-                    foreach (com.ibm.team.scm.common.ComponentWorkingCopy comp in tmpComponentList)
+                    foreach (com.ibm.team.scm.common.ComponentWorkingCopy comp in componentsToRemove)
                     {
                         compList.Remove(comp);
                     }
