@@ -326,11 +326,9 @@ namespace com.ibm.team.filesystem.client.registry
 	        monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_fetching_components, 100);
 	        try {
                 monitor.Worked(10);
-                List<ComponentWorkingCopy> compList = new List<ComponentWorkingCopy>();
                 lock(instanceLock){
                     if (componentListByStream.ContainsKey(stream.DTO.ItemId)) {
-                        compList = componentListByStream[stream.DTO.ItemId];
-                        return compList;
+                        return componentListByStream[stream.DTO.ItemId];
                     }
                     return FetchComponentsForStream(stream, new SubProgressMonitor(monitor, 80));
                 }
