@@ -142,8 +142,7 @@ namespace com.ibm.team.filesystem.client
         {
             try
             {
-                FilesystemClient filesystemClient = FilesystemClient.DefaultInstance;
-                filesystemClient.RegisterCorruptionListener(this.Sandbox,
+                FilesystemClient.DefaultInstance.RegisterCorruptionListener(this.Sandbox,
                     "SandboxCorruptionNotification", addListener, monitor);
             }
             catch (Exception)
