@@ -150,13 +150,13 @@ namespace com.ibm.team.filesystem.client
 
                             for (int i = totalCount; i >= MAX_ENTRY; i--)
                             {
-                                SandboxWorkingCopy staleSanbox = (SandboxWorkingCopy)historyItems[i];
+                                SandboxWorkingCopy staleSanbox = historyItems[i];
                                 sandboxForRemoval.Add(staleSanbox);
                             }
 
                             for (int i = 0; i < sandboxForRemoval.Count; i++)
                             {
-                                SandboxWorkingCopy staleSanbox = (SandboxWorkingCopy)sandboxForRemoval[i];
+                                SandboxWorkingCopy staleSanbox = sandboxForRemoval[i];
                                 RTCTrace.Msg(TraceLevel.Info, "Removing item " + sandboxForRemoval[i].DisplayName);
                                 historyItems.Remove(staleSanbox);
                                 //Remove from the persistence store
