@@ -149,8 +149,7 @@ namespace com.ibm.team.filesystem.client
             // if the path is shared, determine if path is a top level folder by checking the root versionable ids
             if (resourceDTO.Shared)
             {
-                bool isTopLevelFolder = FilesystemClient.DefaultInstance.IsTopLevelFolder(sandbox, resolvedPath, out loadedAsAnotherName, new NullProgressMonitor());
-                return isTopLevelFolder;
+                return FilesystemClient.DefaultInstance.IsTopLevelFolder(sandbox, resolvedPath, out loadedAsAnotherName, new NullProgressMonitor());
             }
 
             // we got here because the path is not shared, base our result off of whether the path is a child of the sandbox
@@ -187,8 +186,7 @@ namespace com.ibm.team.filesystem.client
 
                     if (resourceDTO.Shared)
                     {
-                        String shareRoot = ResilientPath.Combine(sandbox, ResilientPath.GetResilientPath(PathUtil.GetResourcePath(resourceDTO.Share.Path)));
-                        return shareRoot;
+                        return ResilientPath.Combine(sandbox, ResilientPath.GetResilientPath(PathUtil.GetResourcePath(resourceDTO.Share.Path)));
                     }
                 }
 
@@ -226,8 +224,7 @@ namespace com.ibm.team.filesystem.client
 
                     if (resourceDTO.Shared)
                     {
-                        String shareRoot = ResilientPath.Combine(sandbox, ResilientPath.GetResilientPath(PathUtil.GetResourcePath(resourceDTO.Share.Path)));
-                        return shareRoot;
+                        return ResilientPath.Combine(sandbox, ResilientPath.GetResilientPath(PathUtil.GetResourcePath(resourceDTO.Share.Path)));
                     }
                 }
 
@@ -428,9 +425,7 @@ namespace com.ibm.team.filesystem.client
         /// <returns></returns>
         public static bool IsCurrentSandbox(SandboxItemWrapper wrapper)
         {
-            String handlePath = wrapper.Handle.FullName;
-
-            return IsCurrentSandbox(handlePath);
+            return IsCurrentSandbox(wrapper.Handle.FullName);
         }
 
         public static void FillInShareDetails(SandboxItemWrapper handle, ResourcePropertiesDTO resourceDTO)
