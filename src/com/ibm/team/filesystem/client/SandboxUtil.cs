@@ -302,7 +302,7 @@ namespace com.ibm.team.filesystem.client
                 }
                 return null;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 RTCTrace.Msg(TraceLevel.Warning, "FindExistingSandboxInParentHieracrchy: Exception looking for sandboxes in parent " + ex);
                 return null;
@@ -360,7 +360,7 @@ namespace com.ibm.team.filesystem.client
                     }
                     return true;
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     RTCTrace.Msg(TraceLevel.Warning, "Cannot create sandbox at " + newSandboxPath + " " + ex);
                     return false;
@@ -410,7 +410,7 @@ namespace com.ibm.team.filesystem.client
 
                 return false;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 RTCTrace.Msg(TraceLevel.Warning, "HasADotJazzFolderAsADirectChild: Exception checking for .jazz folders " + ex);
                 return false;
