@@ -58,9 +58,8 @@ namespace com.ibm.team.filesystem.client.dilemma
                 {
                     ParmsEncodingErrorInstructions instruction = new ParmsEncodingErrorInstructions();
                     instruction.sandboxPath = failure.Shareable.SandboxPath;
-                    char segmentSeperator = System.IO.Path.AltDirectorySeparatorChar;
-                    string relativePath = string.Join(segmentSeperator.ToString(), failure.Shareable.RelativePath.Segments);
-                    instruction.filePath = Path.Combine(System.IO.Path.AltDirectorySeparatorChar.ToString(), relativePath);
+                    string relativePath = string.Join(Path.AltDirectorySeparatorChar.ToString(), failure.Shareable.RelativePath.Segments);
+                    instruction.filePath = Path.Combine(Path.AltDirectorySeparatorChar.ToString(), relativePath);
                     instruction.ignoreEncoding = true;
                     Instruction.encodingErrorInstructions[i++] = instruction;
                 }
