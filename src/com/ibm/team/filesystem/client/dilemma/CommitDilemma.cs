@@ -65,7 +65,7 @@ namespace com.ibm.team.filesystem.client.dilemma
             }
         }
 
-        public System.Windows.MessageBoxResult Handle(DependencyObject parent, string title, string[] buttonLabels, ShareableDTO[] predecessorDeletedShaeables)
+        public MessageBoxResult Handle(DependencyObject parent, string title, string[] buttonLabels, ShareableDTO[] predecessorDeletedShaeables)
         {
             List<String> detailsMessage = new List<String>(predecessorDeletedShaeables.Length);
             foreach (ShareableDTO shareable in predecessorDeletedShaeables)
