@@ -33,7 +33,6 @@ namespace com.ibm.team.filesystem.client
             {
                 responseUri = responseUri.Substring(responseUri.IndexOf('?') + 1);
             }
-            string tokenParams = string.Empty;
 
             string[] tokens = responseUri.Split('&');
             Dictionary<string, string> oauthDictionary = new Dictionary<string, string>();
@@ -70,8 +69,7 @@ namespace com.ibm.team.filesystem.client
                 sb.Append(string.Format(@"&{0}={1}",
                     "oauth_consumer_key", cookie));
             }
-            tokenParams = sb.ToString();
-            return tokenParams;
+            return sb.ToString();
         }
 
         private static string GetChangeSetUri(string repoURL, string ChangeSetId)
@@ -265,8 +263,7 @@ namespace com.ibm.team.filesystem.client
 
             if (elementsToDel != null && elementsToDel.Count > 0)
             {
-                string body = serviceDoc.InnerXml;
-                PutData(consumerRepo, urlToPut, body, suffix);
+                PutData(consumerRepo, urlToPut, serviceDoc.InnerXml, suffix);
             }
         }
 
