@@ -19,7 +19,7 @@ namespace com.ibm.team.RTC.NET.diagnostic
 
         private static readonly string switchName;
         private static readonly AssemblyName assemblyName;
-        private static readonly TraceSwitch swich;
+        private static readonly TraceSwitch traceSwitch;
         #endregion
         #region Static Methods
 
@@ -30,10 +30,10 @@ namespace com.ibm.team.RTC.NET.diagnostic
         }
         static RTCTrace()
         {
-            Assembly ass = Assembly.GetExecutingAssembly();
-            assemblyName = ass.GetName();
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            assemblyName = assembly.GetName();
             switchName = assemblyName.Name + "TraceLevel";
-            swich = new TraceSwitch(switchName, "The Switch for assemly" + assemblyName.FullName);
+            traceSwitch = new TraceSwitch(switchName, "The Switch for assemly" + assemblyName.FullName);
             Timestamp = Logger.DefaultInstance.Timestamp;
         }
 
@@ -42,8 +42,8 @@ namespace com.ibm.team.RTC.NET.diagnostic
 
         internal static TraceLevel AssemblyTraceLevel
         {
-            get { return swich.Level; }
-            set { swich.Level = value; }
+            get { return traceSwitch.Level; }
+            set { traceSwitch.Level = value; }
         }
 
         #endregion
@@ -65,7 +65,7 @@ namespace com.ibm.team.RTC.NET.diagnostic
             string timestamp = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
             string prefix = timestamp + " " + assemblyName.Name;
 
-            Trace.WriteLineIf(swich.Level >= level || Logger.DefaultInstance.LastKnownTraceSwitch.Level >= level || level == TraceLevel.Error, s, prefix);
+            Trace.WriteLineIf(traceSwitch.Level >= level || Logger.DefaultInstance.LastKnownTraceSwitch.Level >= level || level == TraceLevel.Error, s, prefix);
         }
 
         internal static void Msg(TraceLevel level, object o)
@@ -73,7 +73,7 @@ namespace com.ibm.team.RTC.NET.diagnostic
             string timestamp = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
             string prefix = timestamp + " " + assemblyName.Name;
 
-            Trace.WriteLineIf(swich.Level >= level || Logger.DefaultInstance.LastKnownTraceSwitch.Level >= level || level == TraceLevel.Error, o, prefix);
+            Trace.WriteLineIf(traceSwitch.Level >= level || Logger.DefaultInstance.LastKnownTraceSwitch.Level >= level || level == TraceLevel.Error, o, prefix);
         }
         #endregion
     }
