@@ -4,7 +4,6 @@ using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.scm.common;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.filesystem.client.resources;
-using Diagnostic = com.ibm.team.RTC.NET.diagnostic.RTCTrace;
 using com.ibm.team.filesystem.rest.client.sync;
 using com.ibm.team.scm.common.wrappers;
 

@@ -3,7 +3,6 @@ using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.scm.common;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.filesystem.client.resources;
-using Diagnostic = com.ibm.team.RTC.NET.diagnostic.RTCTrace;
 
 namespace com.ibm.team.filesystem.client.operations
 {
