@@ -7,7 +7,6 @@ using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.foundation.core.operationrunner;
 using com.ibm.team.scm.common;
 using com.ibm.team.scm.rest.dto;
-using IProgressMonitor = com.ibm.team.foundation.core.operationrunner.IProgressMonitor;
 
 namespace com.ibm.team.filesystem.client.operations
 {
