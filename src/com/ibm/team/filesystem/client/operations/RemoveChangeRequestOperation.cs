@@ -20,7 +20,7 @@ namespace com.ibm.team.filesystem.client.operations
     public class RemoveChangeRequestOperation : AbstractOperation
     {
         private List<ScmOslcLink> removedLinks = new List<ScmOslcLink>();
-        private scm.rich.rest.dto.ScmChangeSetList changeSetInfo;
+        private ScmChangeSetList changeSetInfo;
         private List<ScmOslcLink> linksToRemove;
         private string repoURL;
 
@@ -34,7 +34,7 @@ namespace com.ibm.team.filesystem.client.operations
 
         private DependencyObject parentControl;
 
-        public RemoveChangeRequestOperation(DependencyObject parentControl, scm.rich.rest.dto.ScmChangeSetList changeSetInfo, List<ScmOslcLink> linksToRemove, string repoURL, String message)
+        public RemoveChangeRequestOperation(DependencyObject parentControl, ScmChangeSetList changeSetInfo, List<ScmOslcLink> linksToRemove, string repoURL, String message)
         {
             this.changeSetInfo = changeSetInfo;
             this.linksToRemove = linksToRemove;
