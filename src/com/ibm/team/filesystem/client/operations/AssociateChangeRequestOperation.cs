@@ -75,38 +75,38 @@ namespace com.ibm.team.filesystem.client.operations
                     int count = 0;
                     foreach (var changeset in arguments.ChangesetIDs)
                     {
-                        foreach (var output in arguments.OslcLinks)
+                        foreach (var changeRequest in arguments.OslcLinks)
                         {
                             var parameters = new ParmsPostAddChangeRequest
                             {
                                 workspaceId = this.arguments.WorkspaceId,
                                 changeSetId = changeset,
                                 repositoryUrl = this.arguments.SourceRepo,
-                                targetOslcResourceUri = output.OslcLink,
-                                targetLabel = output.Label,
+                                targetOslcResourceUri = changeRequest.OslcLink,
+                                targetLabel = changeRequest.Label,
                                 force = false,
-                                targetRepoId = output.repoId,
-                                targetRepositoryURI = output.repoUrl
+                                targetRepoId = changeRequest.repoId,
+                                targetRepositoryURI = changeRequest.repoUrl
                             };
                             var backLinkStatus = restClient.postAddChangeRequest(parameters, new SubProgressMonitor(monitor, part));
                             if (!backLinkStatus.BackLinkAdded)
                             {
-                                ThreadStart changerequestexistsAction = null;
+                                ThreadStart backLinkFailedPrompt = null;
                                 MessageBoxResult result = MessageBoxResult.OK;
                                 try
                                 {
-                                    ChangeRequestUtils.TryAddBackLink(this.arguments.SourceRepo, output.OslcLink, arguments.changesetUri[count], arguments.changesetComment[count]);
+                                    ChangeRequestUtils.TryAddBackLink(this.arguments.SourceRepo, changeRequest.OslcLink, arguments.changesetUri[count], arguments.changesetComment[count]);
                                 }
                                 catch (Exception ex)
                                 {
                                     RTCTrace.Msg(TraceLevel.Error, "back link creation failed");
                                     RTCTrace.Msg(TraceLevel.Error, ex);
                                     System.Windows.Threading.Dispatcher uiThreadDispatcher = arguments.parent.Dispatcher;
-                                    changerequestexistsAction = delegate
+                                    backLinkFailedPrompt = delegate
                                     {
                                         result = MessageDialog.OkCancel(FilesystemClientResources.BackLinkCreationFailedTitle, FilesystemClientResources.BackLinkCreationFailedMessage, MessageBoxResult.Cancel);
                                     };
-                                    uiThreadDispatcher.Invoke(changerequestexistsAction);
+                                    uiThreadDispatcher.Invoke(backLinkFailedPrompt);
                                 }
                                 if (result == MessageBoxResult.OK)
                                 {
