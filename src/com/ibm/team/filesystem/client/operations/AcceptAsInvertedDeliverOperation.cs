@@ -21,9 +21,9 @@ namespace com.ibm.team.filesystem.client.operations
                 ParmsDeliverWorkspace[] parmsDeliverWorkspaces = new ParmsDeliverWorkspace[workpaceArtifactList.Count];
                 ParmsDeliverComponents[] parmsDeliverComponents = new ParmsDeliverComponents[componentArtifactList.Count];
                 ParmsDeliverChangeSetsOrBaselines[] parmsDeliverChangesetOrBaseline = new ParmsDeliverChangeSetsOrBaselines[baselineArtifactList.Count + changeSetArtifactList.Count];
-                int x = 0;
-                int y = 0;
-                int z = 0;
+                int workspaceIndex = 0;
+                int componentIndex = 0;
+                int changeSetOrBaselineIndex = 0;
                 foreach (WorkspaceArtifact workspaceArtifact in workpaceArtifactList)
                 {
                     var parmsDeliverWorkspace = new ParmsDeliverWorkspace();
@@ -33,7 +33,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverWorkspace.targetWorkspace = new ParmsWorkspace();
                     parmsDeliverWorkspace.targetWorkspace.repositoryUrl = workspaceArtifact.contextWorkspace.RepositoryUrl;
                     parmsDeliverWorkspace.targetWorkspace.workspaceItemId = workspaceArtifact.contextWorkspace.WorkspaceItemId;
-                    parmsDeliverWorkspaces[x++] = parmsDeliverWorkspace;
+                    parmsDeliverWorkspaces[workspaceIndex++] = parmsDeliverWorkspace;
                     cfa = workspaceArtifact.cfa; // any of the artifact can have this
                 }
 
@@ -47,7 +47,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverComponent.targetWorkspace.repositoryUrl = componentArtifact.workspaceArtifact.contextWorkspace.RepositoryUrl;
                     parmsDeliverComponent.targetWorkspace.workspaceItemId = componentArtifact.workspaceArtifact.contextWorkspace.WorkspaceItemId;
                     parmsDeliverComponent.componentItemIds = new string[] { componentArtifact.component.ComponentItemId };
-                    parmsDeliverComponents[y++] = parmsDeliverComponent;
+                    parmsDeliverComponents[componentIndex++] = parmsDeliverComponent;
                     cfa = componentArtifact.workspaceArtifact.cfa;
                 }
 
@@ -61,7 +61,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverChangesetOrBase.targetWorkspace.repositoryUrl = baselineArtifact.componentArtifact.workspaceArtifact.contextWorkspace.RepositoryUrl;
                     parmsDeliverChangesetOrBase.targetWorkspace.workspaceItemId = baselineArtifact.componentArtifact.workspaceArtifact.contextWorkspace.WorkspaceItemId;
                     parmsDeliverChangesetOrBase.baselineItemIds = new string[] { baselineArtifact.baseline.BaselineItemId };
-                    parmsDeliverChangesetOrBaseline[z++] = parmsDeliverChangesetOrBase;
+                    parmsDeliverChangesetOrBaseline[changeSetOrBaselineIndex++] = parmsDeliverChangesetOrBase;
                     cfa = baselineArtifact.componentArtifact.workspaceArtifact.cfa;
 
                 }
@@ -76,7 +76,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverChangesetOrBase.targetWorkspace.repositoryUrl = changeSetArtifact.componentArtifact.workspaceArtifact.contextWorkspace.RepositoryUrl;
                     parmsDeliverChangesetOrBase.targetWorkspace.workspaceItemId = changeSetArtifact.componentArtifact.workspaceArtifact.contextWorkspace.WorkspaceItemId;
                     parmsDeliverChangesetOrBase.changeSetItemIds = new string[] { changeSetArtifact.changeSet.ChangeSetItemId };
-                    parmsDeliverChangesetOrBaseline[z++] = parmsDeliverChangesetOrBase;
+                    parmsDeliverChangesetOrBaseline[changeSetOrBaselineIndex++] = parmsDeliverChangesetOrBase;
                     cfa = changeSetArtifact.componentArtifact.workspaceArtifact.cfa;
                 }
 

@@ -101,9 +101,9 @@ namespace com.ibm.team.filesystem.client.operations
                 ParmsDeliverWorkspace[] parmsDeliverWorkspaces = new ParmsDeliverWorkspace[workpaceArtifactList.Count];
                 ParmsDeliverComponents[] parmsDeliverComponents = new ParmsDeliverComponents[componentArtifactList.Count];
                 ParmsDeliverChangeSetsOrBaselines[] parmsDeliverChangesetOrBaseline = new ParmsDeliverChangeSetsOrBaselines[baselineArtifactList.Count + changeSetArtifactList.Count];
-                int x = 0;
-                int y = 0;
-                int z = 0;
+                int workspaceIndex = 0;
+                int componentIndex = 0;
+                int changeSetOrBaselineIndex = 0;
                 foreach (WorkspaceArtifact workspaceArtifact in workpaceArtifactList)
                 {
                     var parmsDeliverWorkspace = new ParmsDeliverWorkspace();
@@ -113,7 +113,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverWorkspace.targetWorkspace = new ParmsWorkspace();
                     parmsDeliverWorkspace.targetWorkspace.repositoryUrl = workspaceArtifact.contextWorkspace.TargetRepositoryUrl;
                     parmsDeliverWorkspace.targetWorkspace.workspaceItemId = workspaceArtifact.contextWorkspace.TargetWorkspaceItemId;
-                    parmsDeliverWorkspaces[x++] = parmsDeliverWorkspace;
+                    parmsDeliverWorkspaces[workspaceIndex++] = parmsDeliverWorkspace;
                     cfa = workspaceArtifact.cfa; // any of the artifact can have this
                 }
 
@@ -127,7 +127,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverComponent.targetWorkspace.repositoryUrl = componentArtifact.component.TargetRepositoryUrl;
                     parmsDeliverComponent.targetWorkspace.workspaceItemId = componentArtifact.component.TargetWorkspaceItemId;
                     parmsDeliverComponent.componentItemIds = new string[] { componentArtifact.component.ComponentItemId };
-                    parmsDeliverComponents[y++] = parmsDeliverComponent;
+                    parmsDeliverComponents[componentIndex++] = parmsDeliverComponent;
                     cfa = componentArtifact.workspaceArtifact.cfa;
                 }
 
@@ -141,7 +141,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverChangesetOrBase.targetWorkspace.repositoryUrl = baselineArtifact.componentArtifact.component.TargetRepositoryUrl;
                     parmsDeliverChangesetOrBase.targetWorkspace.workspaceItemId = baselineArtifact.componentArtifact.component.TargetWorkspaceItemId;
                     parmsDeliverChangesetOrBase.baselineItemIds = new string[] { baselineArtifact.baseline.BaselineItemId };
-                    parmsDeliverChangesetOrBaseline[z++] = parmsDeliverChangesetOrBase;
+                    parmsDeliverChangesetOrBaseline[changeSetOrBaselineIndex++] = parmsDeliverChangesetOrBase;
                     cfa = baselineArtifact.componentArtifact.workspaceArtifact.cfa;
 
                 }
@@ -156,7 +156,7 @@ namespace com.ibm.team.filesystem.client.operations
                     parmsDeliverChangesetOrBase.targetWorkspace.repositoryUrl = changeSetArtifact.componentArtifact.component.TargetRepositoryUrl;
                     parmsDeliverChangesetOrBase.targetWorkspace.workspaceItemId = changeSetArtifact.componentArtifact.component.TargetWorkspaceItemId;
                     parmsDeliverChangesetOrBase.changeSetItemIds = new string[] { changeSetArtifact.changeSet.ChangeSetItemId };
-                    parmsDeliverChangesetOrBaseline[z++] = parmsDeliverChangesetOrBase;
+                    parmsDeliverChangesetOrBaseline[changeSetOrBaselineIndex++] = parmsDeliverChangesetOrBase;
                     cfa = changeSetArtifact.componentArtifact.workspaceArtifact.cfa;
                 }
 
