@@ -294,27 +294,27 @@ namespace com.ibm.team.filesystem.client.operations
             List<String> refreshedWorkspaces = new List<string>();
             if (componentArtifactList != null)
             {
-                foreach (var workspace in componentArtifactList) 
+                foreach (var componentArtifact in componentArtifactList) 
                 {
-                    if (workspace.component.LocalAddedType)
+                    if (componentArtifact.component.LocalAddedType)
                     {
                         // If we have already accumulated the workspace being refreshed then we can skip else we can add this.
-                        if (!Contains(refreshedWorkspaces, workspace.component.TargetWorkspaceItemId)) {
-                            PendingChangesSynchronizer.RaiseWorkspaceRefreshEvent(workspace.workspaceArtifact.contextWorkspace.TargetRepositoryUrl, workspace.component.TargetWorkspaceItemId);
-                            refreshedWorkspaces.Add(workspace.component.TargetWorkspaceItemId);
+                        if (!Contains(refreshedWorkspaces, componentArtifact.component.TargetWorkspaceItemId)) {
+                            PendingChangesSynchronizer.RaiseWorkspaceRefreshEvent(componentArtifact.workspaceArtifact.contextWorkspace.TargetRepositoryUrl, componentArtifact.component.TargetWorkspaceItemId);
+                            refreshedWorkspaces.Add(componentArtifact.component.TargetWorkspaceItemId);
                         }
                     }
                     else
                     {
                         // We refresh the workspace of all the outgoing components.
-                        if (workspace.component.OutgoingBaselines != null && workspace.component.OutgoingBaselines.Length != 0)
+                        if (componentArtifact.component.OutgoingBaselines != null && componentArtifact.component.OutgoingBaselines.Length != 0)
                         {
-                            PendingChangesSynchronizer.RaiseWorkspaceRefreshEvent(workspace.workspaceArtifact.contextWorkspace.TargetRepositoryUrl, workspace.component.TargetWorkspaceItemId);
-                            refreshedWorkspaces.Add(workspace.component.TargetWorkspaceItemId);
+                            PendingChangesSynchronizer.RaiseWorkspaceRefreshEvent(componentArtifact.workspaceArtifact.contextWorkspace.TargetRepositoryUrl, componentArtifact.component.TargetWorkspaceItemId);
+                            refreshedWorkspaces.Add(componentArtifact.component.TargetWorkspaceItemId);
                         }
-                        else if (workspace.component.LocalRemovedType)
+                        else if (componentArtifact.component.LocalRemovedType)
                         {
-                            PendingChangesSynchronizer.RaiseComponentDeletedEvent(workspace.workspaceArtifact.contextWorkspace.TargetRepositoryUrl, workspace.component.TargetWorkspaceItemId, workspace.component.ComponentItemId);
+                            PendingChangesSynchronizer.RaiseComponentDeletedEvent(componentArtifact.workspaceArtifact.contextWorkspace.TargetRepositoryUrl, componentArtifact.component.TargetWorkspaceItemId, componentArtifact.component.ComponentItemId);
                         }
                     }
                 }
