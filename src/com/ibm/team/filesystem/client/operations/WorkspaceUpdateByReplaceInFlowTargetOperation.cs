@@ -40,7 +40,7 @@ namespace com.ibm.team.filesystem.client.operations
                 }
 
                 var replaceWithWorkspaces = new ParmsWorkspaceReplaceWithWorkspace[replaceWithLatestInFlowTargetCount];
-                var ii = 0;
+                var replaceCount = 0;
 
                 var parms = new ParmsWorkspaceUpdate();
                 parms.workspaceUpdateDilemmaHandler = WorkspaceUpdateDilemmaHandler;
@@ -66,7 +66,7 @@ namespace com.ibm.team.filesystem.client.operations
                             replace.sourceWorkspace.repositoryUrl = wsDTO.RepositoryUrl;
                             replace.sourceWorkspace.workspaceItemId = wsDTO.WorkspaceItemId;
 
-                            replaceWithWorkspaces[ii++] = replace;
+                            replaceWithWorkspaces[replaceCount++] = replace;
                         }
                     }
                 }
@@ -94,12 +94,12 @@ namespace com.ibm.team.filesystem.client.operations
 
                             replace.componentItemIds = new String[] { componentDTO.ComponentItemId };
 
-                            replaceWithWorkspaces[ii++] = replace;
+                            replaceWithWorkspaces[replaceCount++] = replace;
                         }
                     }
                 }
                 
-                Array.Resize(ref replaceWithWorkspaces, ii);
+                Array.Resize(ref replaceWithWorkspaces, replaceCount);
                 parms.workspaceReplaceWithWorkspace = replaceWithWorkspaces;
                 monitor.Worked(2);
                 ProgressMonitorUtil.CheckCancel(monitor);
