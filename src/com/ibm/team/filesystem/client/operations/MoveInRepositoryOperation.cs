@@ -55,9 +55,9 @@ namespace com.ibm.team.filesystem.client.operations
             monitor = ProgressMonitorUtil.BeginWork(monitor, String.Format(com.ibm.team.filesystem.client.resources.FilesystemClientResources.MOVING_TO_COMPONENT, targetComponent.Name), 10);
             try
             {
-                FilesystemClient setup = FilesystemClient.DefaultInstance;
+                FilesystemClient filesystemClient = FilesystemClient.DefaultInstance;
                 String sourcePath = sourceProperties.Share.SandboxPath;
-                Result = setup.MoveToplLevelFolderInRepository(sourcePath, sourceProperties, targetComponent, PendingChangesDilemma.Instruction, OutOfSyncDilemma.Instruction, UpdateSandboxDilemma.Instruction, new SubProgressMonitor(monitor, 10));
+                Result = filesystemClient.MoveToplLevelFolderInRepository(sourcePath, sourceProperties, targetComponent, PendingChangesDilemma.Instruction, OutOfSyncDilemma.Instruction, UpdateSandboxDilemma.Instruction, new SubProgressMonitor(monitor, 10));
                 return !Result.Cancelled;
             }
             finally
