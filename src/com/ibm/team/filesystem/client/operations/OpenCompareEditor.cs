@@ -25,12 +25,12 @@ namespace com.ibm.team.filesystem.client.operations
         {
             if (toOpen is PatchChangeArtifact)
             {
-                PatchChangeArtifact localChange = toOpen as PatchChangeArtifact;
+                PatchChangeArtifact patchChange = toOpen as PatchChangeArtifact;
 
-                var change = localChange.change;
+                var change = patchChange.change;
 
                 String path = change.PathHint;
-                OpenOnChangeAndLocal(localChange.patchArtifact.patch.RepositoryUrl, localChange.cfa, change.VersionableItemId, change.AfterStateId, path, monitor);
+                OpenOnChangeAndLocal(patchChange.patchArtifact.patch.RepositoryUrl, patchChange.cfa, change.VersionableItemId, change.AfterStateId, path, monitor);
             }
             else if (toOpen is LocalChangeArtifact)
             {
