@@ -4,10 +4,6 @@ using System.Threading;
 using System.Web;
 using System.Diagnostics;
 
-using StringHelper = System.String;
-using ArrayHelper = System.Array;
-using StringBuilder = System.Text.StringBuilder;
-
 using com.ibm.team.filesystem.service.rest;
 using com.ibm.team.filesystem.client.rest.parameters;
 using com.ibm.team.foundation.core.operationrunner;
