@@ -52,9 +52,7 @@ namespace com.ibm.team.filesystem.client
                 parms.sandboxUpdateDilemmaHandler = new UpdateSandboxDilemma().Instruction;
                 parms.commitDilemmaHandler = new CommitDilemma().Instruction;
 
-                ShareResultDTO ret = ws.postShare(parms, new SubProgressMonitor(monitor, 4));
-
-                return ret;
+                return ws.postShare(parms, new SubProgressMonitor(monitor, 4));
             }
             finally
             {
@@ -142,8 +140,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                CommitDilemma dilemma = new CommitDilemma();
-                parms.commitDilemmaHandler = dilemma.Instruction;
+                parms.commitDilemmaHandler = new CommitDilemma().Instruction;
             }
             if (outOfSyncDilemmaHandler != null)
             {
@@ -151,8 +148,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                OutOfSyncDilemma dilemma = new OutOfSyncDilemma();
-                parms.outOfSyncInstructions = dilemma.Instruction;
+                parms.outOfSyncInstructions = new OutOfSyncDilemma().Instruction;
             }
 
             parms.sandboxUpdateDilemmaHandler = updateDilemmaHandler ?? new UpdateSandboxDilemma().Instruction;
@@ -191,8 +187,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                CommitDilemma dilemma = new CommitDilemma();
-                parms.commitDilemmaHandler = dilemma.Instruction;
+                parms.commitDilemmaHandler = new CommitDilemma().Instruction;
             }
             if (outOfSyncDilemmaHandler != null)
             {
@@ -200,8 +195,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                OutOfSyncDilemma dilemma = new OutOfSyncDilemma();
-                parms.outOfSyncInstructions = dilemma.Instruction;
+                parms.outOfSyncInstructions = new OutOfSyncDilemma().Instruction;
             }
 
             return CheckInChanges(copyFileArea, parms, monitor);
@@ -237,8 +231,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                CommitDilemma dilemma = new CommitDilemma();
-                parms.commitDilemmaHandler = dilemma.Instruction;
+                parms.commitDilemmaHandler = new CommitDilemma().Instruction;
             }
             if (outOfSyncDilemmaHandler != null)
             {
@@ -246,8 +239,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                OutOfSyncDilemma dilemma = new OutOfSyncDilemma();
-                parms.outOfSyncInstructions = dilemma.Instruction;
+                parms.outOfSyncInstructions = new OutOfSyncDilemma().Instruction;
             }
 
             return CheckInChanges(copyFileArea, parms, monitor);
@@ -275,8 +267,7 @@ namespace com.ibm.team.filesystem.client
                 parms.commitDilemmaHandler = commitDilemmaHandler;
             }
             else {
-                CommitDilemma dilemma = new CommitDilemma();
-                parms.commitDilemmaHandler = dilemma.Instruction;
+                parms.commitDilemmaHandler = new CommitDilemma().Instruction;
             }
 
             if (outOfSyncDilemmaHandler != null)
@@ -285,8 +276,7 @@ namespace com.ibm.team.filesystem.client
             }
             else
             {
-                OutOfSyncDilemma dilemma = new OutOfSyncDilemma();
-                parms.outOfSyncInstructions = dilemma.Instruction;
+                parms.outOfSyncInstructions = new OutOfSyncDilemma().Instruction;
             }
 
             return CheckInChanges(copyFileArea, parms, monitor);
