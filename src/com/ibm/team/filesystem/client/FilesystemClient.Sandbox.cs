@@ -20,7 +20,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
-using IOPath = System.IO.Path;
 using com.ibm.team.foundation.core.io;
 using com.ibm.team.filesystem.rest;
 using com.ibm.team.repository.service.rest.internalimpl;
@@ -276,7 +275,7 @@ namespace com.ibm.team.filesystem.client
 
             try
             {
-                int progressPerSmallList = progress / (System.Math.Max(bigList.Count,1)) + 1;
+                int progressPerSmallList = progress / (Math.Max(bigList.Count,1)) + 1;
                 IFilesystemRestClient client = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, new SubProgressMonitor(monitor, 2));
                 monitor.Worked(2);
 
