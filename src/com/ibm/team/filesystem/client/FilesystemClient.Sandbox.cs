@@ -58,8 +58,7 @@ namespace com.ibm.team.filesystem.client
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FetchingChangeSetDetails_Progress, 10);
             try
             {
-                FSServiceInterfaceManager fm = FSServiceInterfaceManager.DefaultInstance;
-                IFilesystemRestClient client = fm.GetFilesystemRestClient(new SubProgressMonitor(monitor, 2));
+                IFilesystemRestClient client = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(new SubProgressMonitor(monitor, 2));
 
                 ParmsContext context = new ParmsContext();
                 context.repositoryUrl = repository.ConnectionInfo.RepositoryURI;
@@ -75,9 +74,7 @@ namespace com.ibm.team.filesystem.client
                 parms.repositoryUrl = repository.ConnectionInfo.RepositoryURI;
                 parms.settings = overview;
 
-                ChangeSetSyncDTO[] dtos = client.getChangeSets(parms, new SubProgressMonitor(monitor, 8));
-
-                return dtos;
+                return client.getChangeSets(parms, new SubProgressMonitor(monitor, 8));
             }
             finally
             {
@@ -183,11 +180,7 @@ namespace com.ibm.team.filesystem.client
             try
             {
                 IFilesystemRestClient client = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new SubProgressMonitor(monitor, 2));
-                LockedResourcesDTO lres = null;
-
-                lres = client.getLockedResources(new SubProgressMonitor(monitor, 8));
-
-                return lres;
+                return client.getLockedResources(new SubProgressMonitor(monitor, 8));
             }
             finally
             {
