@@ -291,9 +291,9 @@ namespace com.ibm.team.filesystem.client
                         index++;
                     }
 
-                    FindShareablesDTO findShareablesDTOs = client.getFindShareables(parms, new SubProgressMonitor(monitor, progressPerSmallList));
+                    FindShareablesDTO findShareablesDTO = client.getFindShareables(parms, new SubProgressMonitor(monitor, progressPerSmallList));
 
-                    FindShareableDTO[] findShareableDTOs = findShareablesDTOs.Results;
+                    FindShareableDTO[] findShareableDTOs = findShareablesDTO.Results;
                     if (findShareableDTOs == null)
                     {
                         return null;
@@ -386,9 +386,9 @@ namespace com.ibm.team.filesystem.client
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.Annotation_Progress_Message, 10);
             try
             {
-                ServiceInterfaceManager um = RepositoryRestServiceProxy.DefaultInstance.GetServiceInterfaceManagerForRepository(repository);
+                ServiceInterfaceManager manager = RepositoryRestServiceProxy.DefaultInstance.GetServiceInterfaceManagerForRepository(repository);
 
-                IFilesystemRichClientRestService richClient = um.GetModeledRestServiceInterface<IFilesystemRichClientRestService>();
+                IFilesystemRichClientRestService richClient = manager.GetModeledRestServiceInterface<IFilesystemRichClientRestService>();
 
                 return richClient.getBlame(parms, new SubProgressMonitor(monitor, 8));
             }
@@ -518,14 +518,14 @@ namespace com.ibm.team.filesystem.client
                 ShareDTO[] dtos = restClient.getShares(parms, new SubProgressMonitor(monitor, 8));
                 if (dtos != null && dtos.Length != 0)
                 {
-                    String[] rootPaths = new String[dtos.Length];
+                    String[] rootVersionableIds = new String[dtos.Length];
                     int index = 0;
                     foreach (ShareDTO dto in dtos)
                     {
-                        rootPaths[index] = dto.RootVersionableItemId;
+                        rootVersionableIds[index] = dto.RootVersionableItemId;
                         index++;
                     }
-                    return rootPaths;
+                    return rootVersionableIds;
                 }
                 else
                 {
