@@ -313,7 +313,7 @@ namespace com.ibm.team.filesystem.client {
 				// Fetch visibilty
 				List<WorkspaceDetailsDTO> wsTools = GetWorkspaceDetails(workspaces, refresh, new SubProgressMonitor(monitor, 5));
 					
-				if (workspace.Owner.ItemId.Equals(((RepoItemDTO) projectArea.DTO).ItemId)) {
+				if (workspace.Owner.ItemId.Equals(projectArea.DTO.ItemId)) {
 					streamWorkingCopy = new StreamWorkingCopy(projectArea, workspace);
 				} else {
 					foreach (TeamAreaWorkingCopy teamArea in teamAreas) { // get stream from its team area
@@ -377,7 +377,7 @@ namespace com.ibm.team.filesystem.client {
 
 					StreamWorkingCopy streamWorkingCopy = null;
 
-					if (workspace.Owner.ItemId.Equals(((RepoItemDTO) projectArea.DTO).ItemId)) {
+					if (workspace.Owner.ItemId.Equals(projectArea.DTO.ItemId)) {
 						streamWorkingCopy = new StreamWorkingCopy(projectArea, workspace);
 					} else {
 						foreach (TeamAreaWorkingCopy teamArea in teamAreas) { // get stream from its team area
