@@ -38,9 +38,7 @@ namespace com.ibm.team.filesystem.client {
 
 				WorkspaceDetailsDTO newWorkspace = CreateWorkspaceDetailsFomSnapshot(repository, isStream, workspaceName, workspaceDescription, ownerId, ownerType, baselineIds, monitor);
 
-				WorkspaceWorkingCopy workspace = GetWorkspace(repository, newWorkspace.ItemId, true, new SubProgressMonitor(monitor, 10));
-
-				return workspace;
+				return GetWorkspace(repository, newWorkspace.ItemId, true, new SubProgressMonitor(monitor, 10));
 			} finally {
 				monitor.Worked(10);
 				monitor.Done();
