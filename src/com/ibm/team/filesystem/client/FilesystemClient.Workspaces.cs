@@ -162,13 +162,13 @@ namespace com.ibm.team.filesystem.client {
 				WorkspaceWorkingCopy workspaceWorkingCopy = new WorkspaceWorkingCopy(repository, workspace);
 
 				// Get visibility details
-				List<WorkspaceDetailsDTO> wsTools = GetWorkspaceDetails(workspaces, refresh, new SubProgressMonitor(monitor, 5));
+				List<WorkspaceDetailsDTO> wsDetails = GetWorkspaceDetails(workspaces, refresh, new SubProgressMonitor(monitor, 5));
 				List<String> csaIds = new List<String>();
-				WorkspaceDetailsDTO wsTool = wsTools[0];
-				if (wsTool == null) {
+				WorkspaceDetailsDTO details = wsDetails[0];
+				if (details == null) {
 					return workspaceWorkingCopy;
 				}
-				ReadScopeDTO readScope = wsTool.ReadScope;
+				ReadScopeDTO readScope = details.ReadScope;
 				if (readScope.DefersTo != null) {
 					if (!csaIds.Contains(readScope.DefersTo.ItemId)) {
 						csaIds.Add(readScope.DefersTo.ItemId);
@@ -223,20 +223,20 @@ namespace com.ibm.team.filesystem.client {
 				}
 
 				// Get visibility details
-				List<WorkspaceDetailsDTO> wsTools = GetWorkspaceDetails(queryWorkspaces, false, new SubProgressMonitor(monitor, 5));
-				Dictionary<String, WorkspaceDetailsDTO> wsToolMap = new Dictionary<string, WorkspaceDetailsDTO>();
-				foreach (WorkspaceDetailsDTO wsTool in wsTools) {
-					if (wsTool != null && !wsToolMap.ContainsKey(wsTool.ItemId)) {
-						wsToolMap.Add(wsTool.ItemId, wsTool);
+				List<WorkspaceDetailsDTO> wsDetails = GetWorkspaceDetails(queryWorkspaces, false, new SubProgressMonitor(monitor, 5));
+				Dictionary<String, WorkspaceDetailsDTO> wsDetailsMap = new Dictionary<string, WorkspaceDetailsDTO>();
+				foreach (WorkspaceDetailsDTO details in wsDetails) {
+					if (details != null && !wsDetailsMap.ContainsKey(details.ItemId)) {
+						wsDetailsMap.Add(details.ItemId, details);
 					}
 				}
 
 				List<String> csaIds = new List<String>();
 				for (int i = 0; i < workspaces.Length; i++) {
 					Workspace workspace = workspaces[i];
-					WorkspaceDetailsDTO wsTool = wsTools[i];
-					if (wsTool != null && wsTool.ItemId.Equals(workspace.ItemId)) {
-						ReadScopeDTO readScope = wsTool.ReadScope;
+					WorkspaceDetailsDTO details = wsDetails[i];
+					if (details != null && details.ItemId.Equals(workspace.ItemId)) {
+						ReadScopeDTO readScope = details.ReadScope;
 						if (readScope.DefersTo != null) {
 							if (!csaIds.Contains(readScope.DefersTo.ItemId)) {
 								csaIds.Add(readScope.DefersTo.ItemId);
@@ -261,12 +261,12 @@ namespace com.ibm.team.filesystem.client {
 				for (int i = 0; i < workspaces.Length; i++) {
 					Workspace workspace = workspaces[i];
 					WorkspaceWorkingCopy workspaceWorkingCopy = new WorkspaceWorkingCopy(repository, workspace);
-					WorkspaceDetailsDTO wsTool;
-					wsToolMap.TryGetValue(workspace.ItemId, out wsTool);
+					WorkspaceDetailsDTO details;
+					wsDetailsMap.TryGetValue(workspace.ItemId, out details);
 
 					// Add visibility to working copy
-					if (wsTool != null) {
-						ReadScopeDTO readScope = wsTool.ReadScope;
+					if (details != null) {
+						ReadScopeDTO readScope = details.ReadScope;
 						SourceArtifactVisibility scmVisibility = new SourceArtifactVisibility(readScope.ReadScope, readScope.DefersTo == null ? null : readScope.DefersTo.ItemId);
 						if (readScope.DefersTo != null && csaMap.ContainsKey(readScope.DefersTo.ItemId)) {
 							scmVisibility.OptionalDeferToProjectAreaName = csaMap[readScope.DefersTo.ItemId];
@@ -309,7 +309,7 @@ namespace com.ibm.team.filesystem.client {
 				StreamWorkingCopy streamWorkingCopy = null;
 
 				// Fetch visibilty
-				List<WorkspaceDetailsDTO> wsTools = GetWorkspaceDetails(workspaces, refresh, new SubProgressMonitor(monitor, 5));
+				List<WorkspaceDetailsDTO> wsDetails = GetWorkspaceDetails(workspaces, refresh, new SubProgressMonitor(monitor, 5));
 					
 				if (workspace.Owner.ItemId.Equals(projectArea.DTO.ItemId)) {
 					streamWorkingCopy = new StreamWorkingCopy(projectArea, workspace);
@@ -322,10 +322,10 @@ namespace com.ibm.team.filesystem.client {
 					}
 				}
 
-				if (wsTools != null && wsTools.Count != 0) {
-					WorkspaceDetailsDTO wsTool = wsTools[0];
-					if (wsTool != null) {
-						ReadScopeDTO readScope = wsTool.ReadScope;
+				if (wsDetails != null && wsDetails.Count != 0) {
+					WorkspaceDetailsDTO details = wsDetails[0];
+					if (details != null) {
+						ReadScopeDTO readScope = details.ReadScope;
 						SourceArtifactVisibility scmVisibility = new SourceArtifactVisibility(readScope.ReadScope, readScope.DefersTo == null ? null : readScope.DefersTo.ItemId);
 						streamWorkingCopy.StreamVisibility = scmVisibility;
 					}
@@ -362,11 +362,11 @@ namespace com.ibm.team.filesystem.client {
 				}
 
 				// Fetch visibilty
-				List<WorkspaceDetailsDTO> wsTools = GetWorkspaceDetails(queryWorkspaces, false, new SubProgressMonitor(monitor, 5));
-				Dictionary<String, WorkspaceDetailsDTO> wsToolMap = new Dictionary<string, WorkspaceDetailsDTO>();
-				foreach (WorkspaceDetailsDTO wsTool in wsTools) {
-					if (wsTool != null && !wsToolMap.ContainsKey(wsTool.ItemId)) {
-						wsToolMap.Add(wsTool.ItemId, wsTool);
+				List<WorkspaceDetailsDTO> wsDetails = GetWorkspaceDetails(queryWorkspaces, false, new SubProgressMonitor(monitor, 5));
+				Dictionary<String, WorkspaceDetailsDTO> wsDetailsMap = new Dictionary<string, WorkspaceDetailsDTO>();
+				foreach (WorkspaceDetailsDTO details in wsDetails) {
+					if (details != null && !wsDetailsMap.ContainsKey(details.ItemId)) {
+						wsDetailsMap.Add(details.ItemId, details);
 					}
 				}
 
@@ -387,10 +387,10 @@ namespace com.ibm.team.filesystem.client {
 					}
 
 					// Add visibility to working copy
-					WorkspaceDetailsDTO wsTool;
-					wsToolMap.TryGetValue(workspace.ItemId, out wsTool);
-					if (wsTool != null) {
-						ReadScopeDTO readScope = wsTool.ReadScope;
+					WorkspaceDetailsDTO details;
+					wsDetailsMap.TryGetValue(workspace.ItemId, out details);
+					if (details != null) {
+						ReadScopeDTO readScope = details.ReadScope;
 						SourceArtifactVisibility scmVisibility = new SourceArtifactVisibility(readScope.ReadScope, readScope.DefersTo == null ? null : readScope.DefersTo.ItemId);
 						streamWorkingCopy.StreamVisibility = scmVisibility;
 					}
