@@ -459,10 +459,10 @@ namespace com.ibm.team.filesystem.client
                 }
 
 
-                ProjectAreaWorkingCopy teamArea = ProcessClient.DefaultInstance.GetProjectAreaByUUID(repository,
+                ProjectAreaWorkingCopy projectArea = ProcessClient.DefaultInstance.GetProjectAreaByUUID(repository,
                     projectAreaId,
                     new SubProgressMonitor(monitor, 20));
-                StreamWorkingCopy newStream = GetStream(teamArea, newWorkspaceDTO.ItemId, true,
+                StreamWorkingCopy newStream = GetStream(projectArea, newWorkspaceDTO.ItemId, true,
                     new SubProgressMonitor(monitor, 10));
 
                 return newStream;
