@@ -106,8 +106,7 @@ namespace com.ibm.team.filesystem.client
                 parms.recurseIntoSubdirectories = recurseIntoSubdirectories;
                 parms.sandboxRoot = copyFileArea;
                 IgnoreRulesDTO rulesWrapper = client.getIgnorePatterns(parms, new SubProgressMonitor(monitor, 5));
-                IgnoreRuleDTO[] rules = rulesWrapper.Rules;
-                return rules;
+                return rulesWrapper.Rules;
             }
             catch (TeamRepositoryException e)
             {
@@ -412,10 +411,8 @@ namespace com.ibm.team.filesystem.client
                                                 componentSourceRepo,
                                                 new SubProgressMonitor(monitor, 40));
 
-                StreamWorkingCopy stream = AddStreamVisibilityAndOwner(repository, workspaceDTO, ownerId, ownerType,
+                return AddStreamVisibilityAndOwner(repository, workspaceDTO, ownerId, ownerType,
                     new SubProgressMonitor(monitor, 30));
-
-                return stream;
 
 
 
@@ -462,10 +459,8 @@ namespace com.ibm.team.filesystem.client
                 ProjectAreaWorkingCopy projectArea = ProcessClient.DefaultInstance.GetProjectAreaByUUID(repository,
                     projectAreaId,
                     new SubProgressMonitor(monitor, 20));
-                StreamWorkingCopy newStream = GetStream(projectArea, newWorkspaceDTO.ItemId, true,
+                return GetStream(projectArea, newWorkspaceDTO.ItemId, true,
                     new SubProgressMonitor(monitor, 10));
-
-                return newStream;
 
             }
             finally
@@ -708,10 +703,8 @@ namespace com.ibm.team.filesystem.client
                         monitor);
 
 
-                StreamWorkingCopy stream = AddStreamVisibilityAndOwner(repository, workspaceDTO, ownerId, ownerType,
+                return AddStreamVisibilityAndOwner(repository, workspaceDTO, ownerId, ownerType,
                     new SubProgressMonitor(monitor, 10));
-
-                return stream;
 
             }
             finally
