@@ -40,7 +40,7 @@ namespace com.ibm.team.filesystem.client
                     while (!done)
                     {
                         int size = remaining;
-                        int iidx = idx;
+                        int startIdx = idx;
                         if (remaining > chunk)
                         {
                             size = chunk;
@@ -71,7 +71,7 @@ namespace com.ibm.team.filesystem.client
                         {
                             if (getWorkspaceDetailsResult.Errors != null && getWorkspaceDetailsResult.Errors.Length > 0)
                             {
-                                for (int k = iidx; k < iidx + size; k++)
+                                for (int k = startIdx; k < startIdx + size; k++)
                                 {
                                     QueryWorkspace workspace = workspaces[k];
                                     bool match = false;
