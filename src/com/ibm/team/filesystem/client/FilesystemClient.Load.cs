@@ -342,8 +342,7 @@ namespace com.ibm.team.filesystem.client
                 }
                 ProgressMonitorUtil.CheckCancel(monitor);
                 ParmsSandboxUpdateDilemmaHandler sandboxUpdateDilemmaHandler = new UpdateSandboxDilemma().Instruction;
-                ParmsLoad parmsLoad = new ParmsLoad() { componentsToLoad = parmsWorkspaceComponents.ToArray(), componentVersionablesToLoad = parmsLoadComponentVersionables.ToArray(), versionablesToLoad = parmsLoadVersionables.ToArray(), sandboxUpdateDilemmaHandler = sandboxUpdateDilemmaHandler };
-                return parmsLoad;
+                return new ParmsLoad() { componentsToLoad = parmsWorkspaceComponents.ToArray(), componentVersionablesToLoad = parmsLoadComponentVersionables.ToArray(), versionablesToLoad = parmsLoadVersionables.ToArray(), sandboxUpdateDilemmaHandler = sandboxUpdateDilemmaHandler };
             }
             finally
             {
