@@ -25,8 +25,8 @@ namespace com.ibm.team.filesystem.client {
         public com.ibm.team.filesystem.rest.client.conflict.ResolveWithProposedResultDTO ResolveWithProposed(string cfa, com.ibm.team.filesystem.client.rest.parameters.ParmsResolveWithProposed parms, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_resolve_with_proposed, 10);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2)));
-                return fsRestClient.postResolveWithProposed(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
+                return fsRestClient.postResolveWithProposed(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8));
             }
             finally {
                 monitor.Done();
@@ -36,8 +36,8 @@ namespace com.ibm.team.filesystem.client {
         public com.ibm.team.filesystem.rest.client.conflict.ResolveAsMergedResultDTO ResolveAsMerged(string cfa, com.ibm.team.filesystem.client.rest.parameters.ParmsResolveAsMerged parms, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_resolve_conflicts, 10);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2)));
-                return fsRestClient.postResolveAsMerged(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
+                return fsRestClient.postResolveAsMerged(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8));
             }
             finally {
                 monitor.Done();
@@ -54,7 +54,7 @@ namespace com.ibm.team.filesystem.client {
             if (string.IsNullOrEmpty(targetWsItemId) || string.IsNullOrEmpty(targetRepositoryUri)) {
                 string destRef = null;
                 useDocument = false;
-                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out useDocument, out targetWsItemId, out destRef, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))))) {
+                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out useDocument, out targetWsItemId, out destRef, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))) {
                     return null;
                 }
             }
@@ -63,7 +63,7 @@ namespace com.ibm.team.filesystem.client {
             try {
                 com.ibm.team.repository.common.ITeamRepository targetRepository = com.ibm.team.repository.client.internalimpl.TeamRepositoryClient.DefaultInstance.GetTeamRepository(targetRepositoryUri);
                 if (targetRepository != null) {
-                    remoteVersionInfo = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetVersionableForPath(targetRepository, targetWsItemId, compItemId, remotePath, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))));
+                    remoteVersionInfo = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetVersionableForPath(targetRepository, targetWsItemId, compItemId, remotePath, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10));
                 }
             } catch (Exception ex) {
                 com.ibm.team.RTC.NET.diagnostic.RTCTrace.Exception(ex);
@@ -99,7 +99,7 @@ namespace com.ibm.team.filesystem.client {
         private string GetRemoteFile(string copyFileArea, string resourcePath, string stateId, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_merge_output, 5);
             try {
-                com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2))));
+                com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
                 if (resourceProperties.Shared) {
                     com.ibm.team.filesystem.rest.client.core.ShareDTO shareable = resourceProperties.Share;
                     com.ibm.team.repository.client.ITeamRepositoryClient repositoryClient = com.ibm.team.repository.client.internalimpl.TeamRepositoryClient.DefaultInstance;
@@ -108,7 +108,7 @@ namespace com.ibm.team.filesystem.client {
                         throw new com.ibm.team.repository.common.exception.UnknownRepositoryException(shareable.RepositoryId, com.ibm.team.repository.client.TeamPlatform.GetTeamRepositoryClient().GetTeamRepositories());
                     }
                     string fileName = PathUtil.GetFileNameFromPath(resourceProperties.FullPath);
-                    return this.GetRemoteFile(repository, shareable.ContextItemId, shareable.ComponentItemId, resourceProperties.ItemId, stateId, fileName, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2))));
+                    return this.GetRemoteFile(repository, shareable.ContextItemId, shareable.ComponentItemId, resourceProperties.ItemId, stateId, fileName, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
                 }
                 throw new System.Exception(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_file_not_shared);
             }
@@ -165,7 +165,7 @@ namespace com.ibm.team.filesystem.client {
                 byte[] content = null;
                 bool isContentDeleted = false;
                 try {
-                    content = contentService.getContent(parms,workspaceId,componentId, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2)));
+                    content = contentService.getContent(parms,workspaceId,componentId, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
                 } catch (com.ibm.team.foundation.dtos.VersionedContentDeletedException) {
                     isContentDeleted = true;
                 }
@@ -208,12 +208,12 @@ namespace com.ibm.team.filesystem.client {
         public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
                 com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
                 parms.fullResourcePaths = resourcePaths;
                 parms.computeFully = computeFully;
 
-                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
 
                 return resourcesDTO.ResourceProperties;
             }
@@ -225,12 +225,12 @@ namespace com.ibm.team.filesystem.client {
         public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string[] resourcePaths, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
                 com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
                 parms.fullResourcePaths = resourcePaths;
                 parms.computeFully = false;
 
-                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
 
                 return resourcesDTO.ResourceProperties;
             }
@@ -242,12 +242,12 @@ namespace com.ibm.team.filesystem.client {
         public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string copyFileArea, string[] osPaths, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 8);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
                 com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
                 parms.fullResourcePaths = osPaths;
                 parms.computeFully = computeFully;
 
-                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
 
                 return resourcesDTO.ResourceProperties;
             }
@@ -259,7 +259,7 @@ namespace com.ibm.team.filesystem.client {
         public com.ibm.team.filesystem.rest.client.resource.ResourcePropertyChangeResultDTO SetResourceProperties(string sandbox, string resourcePath, com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange change, com.ibm.team.filesystem.client.dilemma.InvalidMimeTypeDilemma dilemma, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_update_properties, 5);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
                 com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyUpdates updates = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyUpdates();
                 if (change == null) change = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange();
                 change.sandboxPath = sandbox;
@@ -268,7 +268,7 @@ namespace com.ibm.team.filesystem.client {
                 updates.resourcePropertyChanges = propertyChanges;
                 updates.invalidMimeTypeDilemmaHandler = dilemma.Instruction;
 
-                return fsRestClient.postResourceProperties(updates, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4)));
+                return fsRestClient.postResourceProperties(updates, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
             }
             finally {
                 monitor.Done();
@@ -279,9 +279,9 @@ namespace com.ibm.team.filesystem.client {
             monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_sharing, 100);
             try {
                 com.ibm.team.filesystem.rest.client.core.ComponentDTO compDTO;
-                CreateNewComponentForWorkspace(repository, workspace, componentName, componentScope, out compDTO, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30))));
-                com.ibm.team.scm.Component component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, (workspace.ItemId), compDTO.ItemId, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 20)));
-                return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30)));
+                CreateNewComponentForWorkspace(repository, workspace, componentName, componentScope, out compDTO, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30));
+                com.ibm.team.scm.Component component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, (workspace.ItemId), compDTO.ItemId, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 20));
+                return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30));
             }
             finally {
                 monitor.Done();
@@ -363,7 +363,7 @@ namespace com.ibm.team.filesystem.client {
             try {
                 bool createNewComponent = false;
                 // Get access to the REST service interfaces
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1)));
+                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
 
                 // component check before workspace checking...
                 if (component == null) {
@@ -372,7 +372,7 @@ namespace com.ibm.team.filesystem.client {
                     if ((component.ItemId) == ("new")) {
                         // Create a new component
                         com.ibm.team.filesystem.rest.client.core.ComponentDTO compDTO;
-                        CreateNewComponentForWorkspace(repository, seedWorkspace, component.Name, null, out compDTO, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 6))));
+                        CreateNewComponentForWorkspace(repository, seedWorkspace, component.Name, null, out compDTO, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 6));
                         if (compDTO != null) {
                             (component.ItemId) = (compDTO.ItemId);
                         }
@@ -382,7 +382,7 @@ namespace com.ibm.team.filesystem.client {
                 }
 
                 // Create a new workspace
-                com.ibm.team.filesystem.rest.client.core.WorkspaceDetailsDTO result = CreateWorkspaceDetails(repository, newWorkspaceName, null, false, null, null, null, seedWorkspace, true, null, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5))));
+                com.ibm.team.filesystem.rest.client.core.WorkspaceDetailsDTO result = CreateWorkspaceDetails(repository, newWorkspaceName, null, false, null, null, null, seedWorkspace, true, null, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5));
                 workspace = (result.ItemId);
 
                 if (!createNewComponent && result.Components != null) {
@@ -400,17 +400,17 @@ namespace com.ibm.team.filesystem.client {
                 // Create new component if necessary after finding the workspace UUID
                 if (createNewComponent) {
                     // Find the new workspace
-                    com.ibm.team.scm.rest.dto.WorkspaceDTO newWorkspace = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetWorkspace(repository, workspace, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 3))));
+                    com.ibm.team.scm.rest.dto.WorkspaceDTO newWorkspace = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetWorkspace(repository, workspace, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 3));
                     if (newWorkspace != null) {
                         com.ibm.team.filesystem.rest.client.core.ComponentDTO newComponentDTO;
-                        CreateNewComponentForWorkspace(repository, newWorkspace.Workspace, newWorkspaceName, componentScope, out newComponentDTO, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5))));
+                        CreateNewComponentForWorkspace(repository, newWorkspace.Workspace, newWorkspaceName, componentScope, out newComponentDTO, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5));
                         if (newComponentDTO != null) {
-                            component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, result.ItemId, newComponentDTO.ItemId, ((com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))));
+                            component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, result.ItemId, newComponentDTO.ItemId, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10));
                         }
                     }
                 }
 
-                com.ibm.team.filesystem.rest.client.share.ShareResultDTO shareResult = ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, (com.ibm.team.foundation.core.operationrunner.IProgressMonitor)(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 80)));
+                com.ibm.team.filesystem.rest.client.share.ShareResultDTO shareResult = ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 80));
 
                 return shareResult;
             }
