@@ -22,48 +22,48 @@ namespace com.ibm.team.filesystem.client {
     using com.ibm.team.filesystem.client.dilemma;
 
     public partial class FilesystemClient {
-        public com.ibm.team.filesystem.rest.client.conflict.ResolveWithProposedResultDTO ResolveWithProposed(string cfa, com.ibm.team.filesystem.client.rest.parameters.ParmsResolveWithProposed parms, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_resolve_with_proposed, 10);
+        public ResolveWithProposedResultDTO ResolveWithProposed(string cfa, ParmsResolveWithProposed parms, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_resolve_with_proposed, 10);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
-                return fsRestClient.postResolveWithProposed(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8));
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new SubProgressMonitor(monitor, 2));
+                return fsRestClient.postResolveWithProposed(parms, new SubProgressMonitor(monitor, 8));
             }
             finally {
                 monitor.Done();
             }
         }
 
-        public com.ibm.team.filesystem.rest.client.conflict.ResolveAsMergedResultDTO ResolveAsMerged(string cfa, com.ibm.team.filesystem.client.rest.parameters.ParmsResolveAsMerged parms, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_resolve_conflicts, 10);
+        public ResolveAsMergedResultDTO ResolveAsMerged(string cfa, ParmsResolveAsMerged parms, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_resolve_conflicts, 10);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
-                return fsRestClient.postResolveAsMerged(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 8));
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(cfa, new SubProgressMonitor(monitor, 2));
+                return fsRestClient.postResolveAsMerged(parms, new SubProgressMonitor(monitor, 8));
             }
             finally {
                 monitor.Done();
             }
         }
 
-        public com.ibm.team.scm.rest.dto.VersionableDTO GetRemoteItemInfo(com.ibm.team.repository.common.ITeamRepository repository, string resourcePath, string sandboxPath, string wsItemId, string targetWsItemId, string targetRepositoryUri, string compItemId, string remotePath, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        public VersionableDTO GetRemoteItemInfo(ITeamRepository repository, string resourcePath, string sandboxPath, string wsItemId, string targetWsItemId, string targetRepositoryUri, string compItemId, string remotePath, IProgressMonitor monitor) {
             if (string.IsNullOrEmpty(resourcePath) || string.IsNullOrEmpty(sandboxPath) || string.IsNullOrEmpty(wsItemId) || string.IsNullOrEmpty(compItemId) || string.IsNullOrEmpty(remotePath) || repository == null) {
                 return null;
             }
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.GET_LATEST_STATUS, 20);
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.GET_LATEST_STATUS, 20);
 
             bool useDocument;
             if (string.IsNullOrEmpty(targetWsItemId) || string.IsNullOrEmpty(targetRepositoryUri)) {
                 string destRef = null;
                 useDocument = false;
-                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out useDocument, out targetWsItemId, out destRef, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10))) {
+                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out useDocument, out targetWsItemId, out destRef, new SubProgressMonitor(monitor, 10))) {
                     return null;
                 }
             }
 
-            com.ibm.team.scm.rest.dto.VersionableDTO remoteVersionInfo = null;
+            VersionableDTO remoteVersionInfo = null;
             try {
-                com.ibm.team.repository.common.ITeamRepository targetRepository = com.ibm.team.repository.client.internalimpl.TeamRepositoryClient.DefaultInstance.GetTeamRepository(targetRepositoryUri);
+                ITeamRepository targetRepository = TeamRepositoryClient.DefaultInstance.GetTeamRepository(targetRepositoryUri);
                 if (targetRepository != null) {
-                    remoteVersionInfo = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetVersionableForPath(targetRepository, targetWsItemId, compItemId, remotePath, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10));
+                    remoteVersionInfo = ScmClient.DefaultInstance.GetVersionableForPath(targetRepository, targetWsItemId, compItemId, remotePath, new SubProgressMonitor(monitor, 10));
                 }
             } catch (Exception ex) {
                 com.ibm.team.RTC.NET.diagnostic.RTCTrace.Exception(ex);
@@ -73,20 +73,20 @@ namespace com.ibm.team.filesystem.client {
         }
 
         public string GetPreviousInRepositoryFile(string copyFileArea, string resourcePath) {
-            com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, null);
+            ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, null);
             if (string.IsNullOrEmpty(resourceProperties.StateId)) {
-                throw new System.Exception(System.String.Format(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_resource_not_shared, resourcePath));
+                throw new Exception(String.Format(FilesystemClientResources.FilesystemClient_error_resource_not_shared, resourcePath));
             }
             string baseStateId = null;
             object sync;
             FilesystemClient.SyncStatus? syncStatus = this.GetSyncStatus(copyFileArea, resourcePath, out sync, null);
             switch (syncStatus) {
                 case FilesystemClient.SyncStatus.Outgoing:
-                    com.ibm.team.filesystem.rest.client.sync.ChangeSyncDTO changeSync = sync as com.ibm.team.filesystem.rest.client.sync.ChangeSyncDTO;
+                    ChangeSyncDTO changeSync = sync as ChangeSyncDTO;
                     baseStateId = changeSync.BeforeStateId;
                     break;
                 case FilesystemClient.SyncStatus.Conflict:
-                    com.ibm.team.filesystem.rest.client.sync.ConflictSyncDTO conflictSync = sync as com.ibm.team.filesystem.rest.client.sync.ConflictSyncDTO;
+                    ConflictSyncDTO conflictSync = sync as ConflictSyncDTO;
                     baseStateId = conflictSync.CommonAncestorVersionableStateId;
                     break;
                 default:
@@ -96,35 +96,35 @@ namespace com.ibm.team.filesystem.client {
             return this.GetRemoteFile(copyFileArea, resourcePath, baseStateId, null);
         }
 
-        private string GetRemoteFile(string copyFileArea, string resourcePath, string stateId, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_merge_output, 5);
+        private string GetRemoteFile(string copyFileArea, string resourcePath, string stateId, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_merge_output, 5);
             try {
-                com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
+                ResourcePropertiesDTO resourceProperties = this.GetResourceProperties(copyFileArea, resourcePath, new SubProgressMonitor(monitor, 2));
                 if (resourceProperties.Shared) {
-                    com.ibm.team.filesystem.rest.client.core.ShareDTO shareable = resourceProperties.Share;
-                    com.ibm.team.repository.client.ITeamRepositoryClient repositoryClient = com.ibm.team.repository.client.internalimpl.TeamRepositoryClient.DefaultInstance;
-                    com.ibm.team.repository.common.ITeamRepository repository = repositoryClient.GetTeamRepositoryById(shareable.RepositoryId);
+                    ShareDTO shareable = resourceProperties.Share;
+                    ITeamRepositoryClient repositoryClient = TeamRepositoryClient.DefaultInstance;
+                    ITeamRepository repository = repositoryClient.GetTeamRepositoryById(shareable.RepositoryId);
                     if (repository == null) {
-                        throw new com.ibm.team.repository.common.exception.UnknownRepositoryException(shareable.RepositoryId, com.ibm.team.repository.client.TeamPlatform.GetTeamRepositoryClient().GetTeamRepositories());
+                        throw new UnknownRepositoryException(shareable.RepositoryId, TeamPlatform.GetTeamRepositoryClient().GetTeamRepositories());
                     }
                     string fileName = PathUtil.GetFileNameFromPath(resourceProperties.FullPath);
-                    return this.GetRemoteFile(repository, shareable.ContextItemId, shareable.ComponentItemId, resourceProperties.ItemId, stateId, fileName, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
+                    return this.GetRemoteFile(repository, shareable.ContextItemId, shareable.ComponentItemId, resourceProperties.ItemId, stateId, fileName, new SubProgressMonitor(monitor, 2));
                 }
-                throw new System.Exception(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_file_not_shared);
+                throw new Exception(FilesystemClientResources.FilesystemClient_error_file_not_shared);
             }
             finally {
                 monitor.Done();
             }
         }
 
-        public string GetRemoteFile(com.ibm.team.repository.common.ITeamRepository repository, string workspaceId, string componentId, string itemId, string stateId, string fileName, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        public string GetRemoteFile(ITeamRepository repository, string workspaceId, string componentId, string itemId, string stateId, string fileName, IProgressMonitor monitor) {
             if (fileName == null || fileName.Contains(System.IO.Path.DirectorySeparatorChar.ToString())) {
-                throw new System.ArgumentException(System.String.Format(com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_error_invalid_file_name, fileName));
+                throw new ArgumentException(String.Format(FilesystemClientResources.FilesystemClient_error_invalid_file_name, fileName));
             }
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_load_remote_file, 4);
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_load_remote_file, 4);
             string filePath;
             try {
-                monitor.Subtask = (com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_create_temp_folder);
+                monitor.Subtask = (FilesystemClientResources.FilesystemClient_operation_create_temp_folder);
                 string repoFolder =com.ibm.team.foundation.core.io.ResilientPath.Combine(System.IO.Path.GetTempPath(), ".jazz");
                 if (!System.IO.Directory.Exists(repoFolder)) {
                     System.IO.Directory.CreateDirectory(repoFolder);
@@ -147,7 +147,7 @@ namespace com.ibm.team.filesystem.client {
                     }
                     try {
                         repoFileInfo.Delete();
-                    } catch (System.Exception ex) {
+                    } catch (Exception ex) {
                         com.ibm.team.RTC.NET.diagnostic.RTCTrace.Msg(System.Diagnostics.TraceLevel.Info, "Failed to delete file at path: " + filePath + ": " + ex);
                         return filePath;
                     }
@@ -156,7 +156,7 @@ namespace com.ibm.team.filesystem.client {
                 if (string.IsNullOrEmpty(stateId)) {
                     return System.IO.Path.GetTempFileName();
                 }
-                com.ibm.team.repository.service.rest.ServiceInterfaceManager manager = com.ibm.team.repository.service.rest.internalimpl.RepositoryRestServiceProxy.DefaultInstance.GetServiceInterfaceManagerForRepository(repository);
+                com.ibm.team.repository.service.rest.ServiceInterfaceManager manager = RepositoryRestServiceProxy.DefaultInstance.GetServiceInterfaceManagerForRepository(repository);
                 com.ibm.team.filesystem.service.@internal.rest.IFilesystemContentService contentService = manager.GetRemoteContentRestServiceInterface<com.ibm.team.filesystem.service.@internal.rest.IFilesystemContentService>();
                 com.ibm.team.filesystem.service.@internal.rest.ParmsGetContentForFileState parms = new com.ibm.team.filesystem.service.@internal.rest.ParmsGetContentForFileState();
                 parms.itemId = (itemId);
@@ -165,8 +165,8 @@ namespace com.ibm.team.filesystem.client {
                 byte[] content = null;
                 bool isContentDeleted = false;
                 try {
-                    content = contentService.getContent(parms,workspaceId,componentId, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 2));
-                } catch (com.ibm.team.foundation.dtos.VersionedContentDeletedException) {
+                    content = contentService.getContent(parms,workspaceId,componentId, new SubProgressMonitor(monitor, 2));
+                } catch (VersionedContentDeletedException) {
                     isContentDeleted = true;
                 }
                 using (System.IO.FileStream fileStream = System.IO.File.Create(filePath)) {
@@ -176,7 +176,7 @@ namespace com.ibm.team.filesystem.client {
                         }
                     } else {
                         using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileStream)) {
-                            writer.Write(com.ibm.team.filesystem.client.resources.FilesystemClientResources.VersionedContentDeletedMessage);
+                            writer.Write(FilesystemClientResources.VersionedContentDeletedMessage);
                         }
                     }
                 }
@@ -189,31 +189,31 @@ namespace com.ibm.team.filesystem.client {
             return filePath;
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO GetResourceProperties(string copyFileArea, string resourcePath, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        public ResourcePropertiesDTO GetResourceProperties(string copyFileArea, string resourcePath, IProgressMonitor monitor) {
             return this.GetResourceProperties(copyFileArea, resourcePath, false, monitor);
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        public ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, IProgressMonitor monitor) {
             return this.GetResourceProperties(copyFileArea, resourcePaths, false, monitor);
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO GetResourceProperties(string copyFileArea, string resourcePath, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] resourcesProperties = this.GetResourceProperties(copyFileArea, new string[] { resourcePath }, computeFully, monitor);
+        public ResourcePropertiesDTO GetResourceProperties(string copyFileArea, string resourcePath, bool computeFully, IProgressMonitor monitor) {
+            ResourcePropertiesDTO[] resourcesProperties = this.GetResourceProperties(copyFileArea, new string[] { resourcePath }, computeFully, monitor);
             if (resourcesProperties != null && resourcesProperties.Length > 0) {
                 return resourcesProperties[0];
             }
             return null;
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
+        public ResourcePropertiesDTO[] GetResourceProperties(string copyFileArea, string[] resourcePaths, bool computeFully, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
-                com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 1));
+                ParmsResourceProperties parms = new ParmsResourceProperties();
                 parms.fullResourcePaths = resourcePaths;
                 parms.computeFully = computeFully;
 
-                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
+                ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new SubProgressMonitor(monitor, 4));
 
                 return resourcesDTO.ResourceProperties;
             }
@@ -222,15 +222,15 @@ namespace com.ibm.team.filesystem.client {
             }
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string[] resourcePaths, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
+        public ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string[] resourcePaths, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 5);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
-                com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(new SubProgressMonitor(monitor, 1));
+                ParmsResourceProperties parms = new ParmsResourceProperties();
                 parms.fullResourcePaths = resourcePaths;
                 parms.computeFully = false;
 
-                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
+                ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new SubProgressMonitor(monitor, 4));
 
                 return resourcesDTO.ResourceProperties;
             }
@@ -239,15 +239,15 @@ namespace com.ibm.team.filesystem.client {
             }
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string copyFileArea, string[] osPaths, bool computeFully, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 8);
+        public ResourcePropertiesDTO[] GetResourcePropertiesFromOSPaths(string copyFileArea, string[] osPaths, bool computeFully, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_get_resource_properties, 8);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
-                com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties parms = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourceProperties();
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 1));
+                ParmsResourceProperties parms = new ParmsResourceProperties();
                 parms.fullResourcePaths = osPaths;
                 parms.computeFully = computeFully;
 
-                com.ibm.team.filesystem.rest.client.resource.ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
+                ResourcesDTO resourcesDTO = fsRestClient.getResourceProperties(parms, new SubProgressMonitor(monitor, 4));
 
                 return resourcesDTO.ResourceProperties;
             }
@@ -256,32 +256,32 @@ namespace com.ibm.team.filesystem.client {
             }
         }
 
-        public com.ibm.team.filesystem.rest.client.resource.ResourcePropertyChangeResultDTO SetResourceProperties(string sandbox, string resourcePath, com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange change, com.ibm.team.filesystem.client.dilemma.InvalidMimeTypeDilemma dilemma, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_update_properties, 5);
+        public ResourcePropertyChangeResultDTO SetResourceProperties(string sandbox, string resourcePath, ParmsResourcePropertyChange change, InvalidMimeTypeDilemma dilemma, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_update_properties, 5);
             try {
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
-                com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyUpdates updates = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyUpdates();
-                if (change == null) change = new com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange();
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, new SubProgressMonitor(monitor, 1));
+                ParmsResourcePropertyUpdates updates = new ParmsResourcePropertyUpdates();
+                if (change == null) change = new ParmsResourcePropertyChange();
                 change.sandboxPath = sandbox;
                 change.filePath = resourcePath;
-                com.ibm.team.filesystem.client.rest.parameters.ParmsResourcePropertyChange[] propertyChanges = { change };
+                ParmsResourcePropertyChange[] propertyChanges = { change };
                 updates.resourcePropertyChanges = propertyChanges;
                 updates.invalidMimeTypeDilemmaHandler = dilemma.Instruction;
 
-                return fsRestClient.postResourceProperties(updates, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 4));
+                return fsRestClient.postResourceProperties(updates, new SubProgressMonitor(monitor, 4));
             }
             finally {
                 monitor.Done();
             }
         }
 		
-        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToNewComponent(string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, com.ibm.team.scm.Workspace workspace, string componentName, com.ibm.team.scm.common.SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_sharing, 100);
+        public ShareResultDTO ShareToNewComponent(string copyFileArea, ITeamRepository repository, Workspace workspace, string componentName, SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_sharing, 100);
             try {
-                com.ibm.team.filesystem.rest.client.core.ComponentDTO compDTO;
-                CreateNewComponentForWorkspace(repository, workspace, componentName, componentScope, out compDTO, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30));
-                com.ibm.team.scm.Component component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, (workspace.ItemId), compDTO.ItemId, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 20));
-                return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 30));
+                ComponentDTO compDTO;
+                CreateNewComponentForWorkspace(repository, workspace, componentName, componentScope, out compDTO, new SubProgressMonitor(monitor, 30));
+                Component component = ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, (workspace.ItemId), compDTO.ItemId, new SubProgressMonitor(monitor, 20));
+                return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, new SubProgressMonitor(monitor, 30));
             }
             finally {
                 monitor.Done();
@@ -301,15 +301,15 @@ namespace com.ibm.team.filesystem.client {
              * @param monitor
              * @return Returns a ShareResult containing the report from the server on the sharing state.
              */
-        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToComponent(string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, com.ibm.team.scm.Workspace workspace, com.ibm.team.scm.Component component, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules,  com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        public ShareResultDTO ShareToComponent(string copyFileArea, ITeamRepository repository, Workspace workspace, Component component, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules,  IProgressMonitor monitor) {
             // we don't monitor here since we are delegating all this out to "public" sharing
             return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, (monitor));
         }
 		
-        private com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToComponent(string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, string workspaceItemId, com.ibm.team.scm.Component component, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        private ShareResultDTO ShareToComponent(string copyFileArea, ITeamRepository repository, string workspaceItemId, Component component, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
             try {
-                com.ibm.team.filesystem.client.rest.parameters.ParmsShareRequest shareRequest = new com.ibm.team.filesystem.client.rest.parameters.ParmsShareRequest();
-                shareRequest.workspace = new com.ibm.team.filesystem.client.rest.parameters.ParmsWorkspace();
+                ParmsShareRequest shareRequest = new ParmsShareRequest();
+                shareRequest.workspace = new ParmsWorkspace();
                 shareRequest.workspace.repositoryUrl = (repository.ConnectionInfo.RepositoryURI);
                 shareRequest.workspace.workspaceItemId = (workspaceItemId);
 
@@ -330,13 +330,13 @@ namespace com.ibm.team.filesystem.client {
                 shareRequest.sandboxPath = (copyFileArea);
                 shareRequest.ignoreRules = (ignoreRules);
 
-                com.ibm.team.filesystem.client.rest.parameters.ParmsShareRequest[] parmsShareRequest = { shareRequest };
+                ParmsShareRequest[] parmsShareRequest = { shareRequest };
 
                 // Share to the new WS/Component
-                com.ibm.team.filesystem.rest.client.share.ShareResultDTO result = this.Share(copyFileArea, checkInNewShareChildren, parmsShareRequest, monitor);
+                ShareResultDTO result = this.Share(copyFileArea, checkInNewShareChildren, parmsShareRequest, monitor);
                 return result;
             }
-            catch (System.Exception ex) {
+            catch (Exception ex) {
                 com.ibm.team.RTC.NET.diagnostic.RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, ex.ToString());
                 throw;
             }
@@ -354,16 +354,16 @@ namespace com.ibm.team.filesystem.client {
              * @return Returns a ShareResult containing the report from the server on the sharing state.
              */
 		
-        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, string newWorkspaceName, com.ibm.team.scm.Workspace seedWorkspace, com.ibm.team.scm.Component component, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
+        public ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, ITeamRepository repository, string newWorkspaceName, Workspace seedWorkspace, Component component, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
             return ShareToNewWorkspace(ref workspace, copyFileArea, repository, newWorkspaceName, seedWorkspace, component, null, checkInNewShareChildren, shareRoots, ignoreRules, (monitor));	
         }
 		
-        public com.ibm.team.filesystem.rest.client.share.ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, com.ibm.team.repository.common.ITeamRepository repository, string newWorkspaceName, com.ibm.team.scm.Workspace seedWorkspace, com.ibm.team.scm.Component component, com.ibm.team.scm.common.SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, com.ibm.team.filesystem.client.rest.parameters.ParmsJazzIgnoreRule[] ignoreRules, com.ibm.team.foundation.core.operationrunner.IProgressMonitor monitor) {
-            monitor = com.ibm.team.foundation.core.operationrunner.ProgressMonitorUtil.BeginWork(monitor, com.ibm.team.filesystem.client.resources.FilesystemClientResources.FilesystemClient_operation_sharing, 100);
+        public ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, ITeamRepository repository, string newWorkspaceName, Workspace seedWorkspace, Component component, SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
+            monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_sharing, 100);
             try {
                 bool createNewComponent = false;
                 // Get access to the REST service interfaces
-                com.ibm.team.filesystem.service.rest.IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 1));
+                IFilesystemRestClient fsRestClient = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(copyFileArea, new SubProgressMonitor(monitor, 1));
 
                 // component check before workspace checking...
                 if (component == null) {
@@ -371,8 +371,8 @@ namespace com.ibm.team.filesystem.client {
                 } else {
                     if ((component.ItemId) == ("new")) {
                         // Create a new component
-                        com.ibm.team.filesystem.rest.client.core.ComponentDTO compDTO;
-                        CreateNewComponentForWorkspace(repository, seedWorkspace, component.Name, null, out compDTO, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 6));
+                        ComponentDTO compDTO;
+                        CreateNewComponentForWorkspace(repository, seedWorkspace, component.Name, null, out compDTO, new SubProgressMonitor(monitor, 6));
                         if (compDTO != null) {
                             (component.ItemId) = (compDTO.ItemId);
                         }
@@ -382,14 +382,14 @@ namespace com.ibm.team.filesystem.client {
                 }
 
                 // Create a new workspace
-                com.ibm.team.filesystem.rest.client.core.WorkspaceDetailsDTO result = CreateWorkspaceDetails(repository, newWorkspaceName, null, false, null, null, null, seedWorkspace, true, null, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5));
+                WorkspaceDetailsDTO result = CreateWorkspaceDetails(repository, newWorkspaceName, null, false, null, null, null, seedWorkspace, true, null, new SubProgressMonitor(monitor, 5));
                 workspace = (result.ItemId);
 
                 if (!createNewComponent && result.Components != null) {
                     for (int index = 0; index < result.Components.Length; index++) {
-                        com.ibm.team.filesystem.rest.client.core.WorkspaceComponentDTO currentComponentDTO = (com.ibm.team.filesystem.rest.client.core.WorkspaceComponentDTO)result.Components[index];
+                        WorkspaceComponentDTO currentComponentDTO = (WorkspaceComponentDTO)result.Components[index];
                         if ((currentComponentDTO.ItemId) == (component.ItemId)) {
-                            com.ibm.team.scm.FolderHandle folderHandle = new com.ibm.team.scm.FolderHandle();
+                            FolderHandle folderHandle = new FolderHandle();
                             (folderHandle.ItemId) = (currentComponentDTO.RootFolder);
                             component.RootFolder = folderHandle;
                             break;
@@ -400,17 +400,17 @@ namespace com.ibm.team.filesystem.client {
                 // Create new component if necessary after finding the workspace UUID
                 if (createNewComponent) {
                     // Find the new workspace
-                    com.ibm.team.scm.rest.dto.WorkspaceDTO newWorkspace = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetWorkspace(repository, workspace, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 3));
+                    WorkspaceDTO newWorkspace = ScmClient.DefaultInstance.GetWorkspace(repository, workspace, new SubProgressMonitor(monitor, 3));
                     if (newWorkspace != null) {
-                        com.ibm.team.filesystem.rest.client.core.ComponentDTO newComponentDTO;
-                        CreateNewComponentForWorkspace(repository, newWorkspace.Workspace, newWorkspaceName, componentScope, out newComponentDTO, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 5));
+                        ComponentDTO newComponentDTO;
+                        CreateNewComponentForWorkspace(repository, newWorkspace.Workspace, newWorkspaceName, componentScope, out newComponentDTO, new SubProgressMonitor(monitor, 5));
                         if (newComponentDTO != null) {
-                            component = com.ibm.team.scm.client.ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, result.ItemId, newComponentDTO.ItemId, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 10));
+                            component = ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, result.ItemId, newComponentDTO.ItemId, new SubProgressMonitor(monitor, 10));
                         }
                     }
                 }
 
-                com.ibm.team.filesystem.rest.client.share.ShareResultDTO shareResult = ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, new com.ibm.team.foundation.core.operationrunner.SubProgressMonitor(monitor, 80));
+                ShareResultDTO shareResult = ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, new SubProgressMonitor(monitor, 80));
 
                 return shareResult;
             }
