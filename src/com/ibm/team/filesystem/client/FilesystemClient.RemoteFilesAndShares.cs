@@ -124,14 +124,14 @@ namespace com.ibm.team.filesystem.client {
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.FilesystemClient_operation_load_remote_file, 4);
             string filePath;
             try {
-                monitor.Subtask = (FilesystemClientResources.FilesystemClient_operation_create_temp_folder);
+                monitor.Subtask = FilesystemClientResources.FilesystemClient_operation_create_temp_folder;
                 string repoFolder =com.ibm.team.foundation.core.io.ResilientPath.Combine(System.IO.Path.GetTempPath(), ".jazz");
                 if (!System.IO.Directory.Exists(repoFolder)) {
                     System.IO.Directory.CreateDirectory(repoFolder);
                 }
                 monitor.Worked(1);
 
-                string folderForFileState =com.ibm.team.foundation.core.io.ResilientPath.Combine(repoFolder, (itemId + stateId));
+                string folderForFileState =com.ibm.team.foundation.core.io.ResilientPath.Combine(repoFolder, itemId + stateId);
                 if (!System.IO.Directory.Exists(folderForFileState)) {
                     System.IO.Directory.CreateDirectory(folderForFileState);
                 }
@@ -159,8 +159,8 @@ namespace com.ibm.team.filesystem.client {
                 com.ibm.team.repository.service.rest.ServiceInterfaceManager manager = RepositoryRestServiceProxy.DefaultInstance.GetServiceInterfaceManagerForRepository(repository);
                 com.ibm.team.filesystem.service.@internal.rest.IFilesystemContentService contentService = manager.GetRemoteContentRestServiceInterface<com.ibm.team.filesystem.service.@internal.rest.IFilesystemContentService>();
                 com.ibm.team.filesystem.service.@internal.rest.ParmsGetContentForFileState parms = new com.ibm.team.filesystem.service.@internal.rest.ParmsGetContentForFileState();
-                parms.itemId = (itemId);
-                parms.stateId = (stateId);
+                parms.itemId = itemId;
+                parms.stateId = stateId;
 
                 byte[] content = null;
                 bool isContentDeleted = false;
@@ -280,8 +280,8 @@ namespace com.ibm.team.filesystem.client {
             try {
                 ComponentDTO compDTO;
                 CreateNewComponentForWorkspace(repository, workspace, componentName, componentScope, out compDTO, new SubProgressMonitor(monitor, 30));
-                Component component = ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, (workspace.ItemId), compDTO.ItemId, new SubProgressMonitor(monitor, 20));
-                return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, new SubProgressMonitor(monitor, 30));
+                Component component = ScmClient.DefaultInstance.GetComponentByIdFromWorkspace(repository, workspace.ItemId, compDTO.ItemId, new SubProgressMonitor(monitor, 20));
+                return ShareToComponent(copyFileArea, repository, workspace.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, new SubProgressMonitor(monitor, 30));
             }
             finally {
                 monitor.Done();
@@ -303,21 +303,21 @@ namespace com.ibm.team.filesystem.client {
              */
         public ShareResultDTO ShareToComponent(string copyFileArea, ITeamRepository repository, Workspace workspace, Component component, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules,  IProgressMonitor monitor) {
             // we don't monitor here since we are delegating all this out to "public" sharing
-            return ShareToComponent(copyFileArea, repository, (workspace.ItemId), component, checkInNewShareChildren, shareRoots, ignoreRules, (monitor));
+            return ShareToComponent(copyFileArea, repository, workspace.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, monitor);
         }
 		
         private ShareResultDTO ShareToComponent(string copyFileArea, ITeamRepository repository, string workspaceItemId, Component component, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
             try {
                 ParmsShareRequest shareRequest = new ParmsShareRequest();
                 shareRequest.workspace = new ParmsWorkspace();
-                shareRequest.workspace.repositoryUrl = (repository.ConnectionInfo.RepositoryURI);
-                shareRequest.workspace.workspaceItemId = (workspaceItemId);
+                shareRequest.workspace.repositoryUrl = repository.ConnectionInfo.RepositoryURI;
+                shareRequest.workspace.workspaceItemId = workspaceItemId;
 
                 if (component.ItemId.Equals("new")) {
-                    shareRequest.componentName = (component.Name);
+                    shareRequest.componentName = component.Name;
                 } else {
-                    shareRequest.componentItemId = (component.ItemId);
-                    shareRequest.parentFolderItemId = (component.RootFolder.ItemId);
+                    shareRequest.componentItemId = component.ItemId;
+                    shareRequest.parentFolderItemId = component.RootFolder.ItemId;
                 }
 
                 string[] relShareRoots = new string[shareRoots.Length];
@@ -326,9 +326,9 @@ namespace com.ibm.team.filesystem.client {
                     relShareRoots[index] = (com.ibm.team.foundation.core.io.ResilientPath.IsPathRooted(currentRoot) == true) ? this.GetRelativePath(currentRoot, copyFileArea) : currentRoot;
                 }
 
-                shareRequest.itemsToShare = (relShareRoots);
-                shareRequest.sandboxPath = (copyFileArea);
-                shareRequest.ignoreRules = (ignoreRules);
+                shareRequest.itemsToShare = relShareRoots;
+                shareRequest.sandboxPath = copyFileArea;
+                shareRequest.ignoreRules = ignoreRules;
 
                 ParmsShareRequest[] parmsShareRequest = { shareRequest };
 
@@ -355,7 +355,7 @@ namespace com.ibm.team.filesystem.client {
              */
 		
         public ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, ITeamRepository repository, string newWorkspaceName, Workspace seedWorkspace, Component component, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
-            return ShareToNewWorkspace(ref workspace, copyFileArea, repository, newWorkspaceName, seedWorkspace, component, null, checkInNewShareChildren, shareRoots, ignoreRules, (monitor));	
+            return ShareToNewWorkspace(ref workspace, copyFileArea, repository, newWorkspaceName, seedWorkspace, component, null, checkInNewShareChildren, shareRoots, ignoreRules, monitor);	
         }
 		
         public ShareResultDTO ShareToNewWorkspace(ref string workspace, string copyFileArea, ITeamRepository repository, string newWorkspaceName, Workspace seedWorkspace, Component component, SourceArtifactVisibility componentScope, bool checkInNewShareChildren, string[] shareRoots, ParmsJazzIgnoreRule[] ignoreRules, IProgressMonitor monitor) {
@@ -369,12 +369,12 @@ namespace com.ibm.team.filesystem.client {
                 if (component == null) {
                     createNewComponent = true;
                 } else {
-                    if ((component.ItemId) == ("new")) {
+                    if (component.ItemId == "new") {
                         // Create a new component
                         ComponentDTO compDTO;
                         CreateNewComponentForWorkspace(repository, seedWorkspace, component.Name, null, out compDTO, new SubProgressMonitor(monitor, 6));
                         if (compDTO != null) {
-                            (component.ItemId) = (compDTO.ItemId);
+                            component.ItemId = compDTO.ItemId;
                         }
                     } else {
                         monitor.Worked(9);
@@ -383,14 +383,14 @@ namespace com.ibm.team.filesystem.client {
 
                 // Create a new workspace
                 WorkspaceDetailsDTO result = CreateWorkspaceDetails(repository, newWorkspaceName, null, false, null, null, null, seedWorkspace, true, null, new SubProgressMonitor(monitor, 5));
-                workspace = (result.ItemId);
+                workspace = result.ItemId;
 
                 if (!createNewComponent && result.Components != null) {
                     for (int index = 0; index < result.Components.Length; index++) {
                         WorkspaceComponentDTO currentComponentDTO = (WorkspaceComponentDTO)result.Components[index];
-                        if ((currentComponentDTO.ItemId) == (component.ItemId)) {
+                        if (currentComponentDTO.ItemId == component.ItemId) {
                             FolderHandle folderHandle = new FolderHandle();
-                            (folderHandle.ItemId) = (currentComponentDTO.RootFolder);
+                            folderHandle.ItemId = currentComponentDTO.RootFolder;
                             component.RootFolder = folderHandle;
                             break;
                         }
