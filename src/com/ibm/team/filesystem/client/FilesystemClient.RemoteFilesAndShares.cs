@@ -387,7 +387,7 @@ namespace com.ibm.team.filesystem.client {
 
                 if (!createNewComponent && result.Components != null) {
                     for (int index = 0; index < result.Components.Length; index++) {
-                        WorkspaceComponentDTO currentComponentDTO = (WorkspaceComponentDTO)result.Components[index];
+                        WorkspaceComponentDTO currentComponentDTO = result.Components[index];
                         if (currentComponentDTO.ItemId == component.ItemId) {
                             FolderHandle folderHandle = new FolderHandle();
                             folderHandle.ItemId = currentComponentDTO.RootFolder;
