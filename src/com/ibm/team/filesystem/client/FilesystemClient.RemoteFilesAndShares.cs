@@ -333,8 +333,7 @@ namespace com.ibm.team.filesystem.client {
                 ParmsShareRequest[] parmsShareRequest = { shareRequest };
 
                 // Share to the new WS/Component
-                ShareResultDTO result = this.Share(copyFileArea, checkInNewShareChildren, parmsShareRequest, monitor);
-                return result;
+                return this.Share(copyFileArea, checkInNewShareChildren, parmsShareRequest, monitor);
             }
             catch (Exception ex) {
                 com.ibm.team.RTC.NET.diagnostic.RTCTrace.Msg(System.Diagnostics.TraceLevel.Warning, ex.ToString());
@@ -410,9 +409,7 @@ namespace com.ibm.team.filesystem.client {
                     }
                 }
 
-                ShareResultDTO shareResult = ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, new SubProgressMonitor(monitor, 80));
-
-                return shareResult;
+                return ShareToComponent(copyFileArea, repository, result.ItemId, component, checkInNewShareChildren, shareRoots, ignoreRules, new SubProgressMonitor(monitor, 80));
             }
             finally {
                 monitor.Done();
