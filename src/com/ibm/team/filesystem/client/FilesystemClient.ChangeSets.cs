@@ -137,8 +137,7 @@ namespace com.ibm.team.filesystem.client
                 }
                 parms.sandboxUpdateDilemmaHandler = sandboxUpdateDilemmaHandler;
 
-                var result = rest.postDeliver(parms, null);
-                return result;
+                return rest.postDeliver(parms, null);
             }
             catch (TeamRepositoryException te)
             {
