@@ -72,8 +72,7 @@ namespace com.ibm.team.filesystem.client {
                 renameRequests[0] = renameRequest;
                 parms.renameFolderRequests = renameRequests;
 
-                MoveFoldersInWorkspaceResultDTO result = filesystemClient.postMoveFoldersInWorkspace(parms, new SubProgressMonitor(monitor, 4));
-                return result;
+                return filesystemClient.postMoveFoldersInWorkspace(parms, new SubProgressMonitor(monitor, 4));
             } finally {
                 monitor.Done();
             }
@@ -165,8 +164,7 @@ namespace com.ibm.team.filesystem.client {
                 parms.outOfSyncInstructions = outOfSyncDilemmaHandler;
                 parms.sandboxUpdateDilemmaHandler = updateInstruction == null ? new UpdateSandboxDilemma().Instruction : updateInstruction;
 
-                MoveFoldersInWorkspaceResultDTO result = filesystemClient.postMoveFoldersInWorkspace(parms, new SubProgressMonitor(monitor, 4));
-                return result;
+                return filesystemClient.postMoveFoldersInWorkspace(parms, new SubProgressMonitor(monitor, 4));
             } finally {
                 monitor.Done();
             }
@@ -223,8 +221,7 @@ namespace com.ibm.team.filesystem.client {
 
 
 
-                MoveFoldersInWorkspaceResultDTO result = filesystemClient.postMoveFoldersInWorkspace(parms, new SubProgressMonitor(monitor, 4));
-                return result;
+                return filesystemClient.postMoveFoldersInWorkspace(parms, new SubProgressMonitor(monitor, 4));
 
             } finally {
                 monitor.Done();
