@@ -422,7 +422,7 @@ namespace com.ibm.team.filesystem.client
                         {
                             foreach (BaselinedComponent comp in componentEditChanges.BaselinedComponentsToBeAdded)
                             {
-                                String wait = comp.Baseline.ItemId;
+                                String baselineItemId = comp.Baseline.ItemId;
                                 String sCmd = ADD_COMPONENT;
                                 // check if it is a new component or change to an existing component?
                                 if (existingComponents != null)
@@ -444,7 +444,7 @@ namespace com.ibm.team.filesystem.client
                                 ParmsComponentSeed parmsComponentSeed =
                                     new ParmsComponentSeed();
                                 parmsComponentSeed.repositoryUrl = comp.Baseline.RepositoryURL;
-                                parmsComponentSeed.itemId = wait;
+                                parmsComponentSeed.itemId = baselineItemId;
                                 parmsComponentSeed.itemTypeId = BASELINE;
                                 parmsComponentChange.seed = parmsComponentSeed;
                             }
