@@ -163,10 +163,7 @@ namespace com.ibm.team.filesystem.client
                     if (componentDTOs != null
                         && componentDTOs.Length != 0)
                     {
-                        List<ComponentWorkingCopy> list =
-                            CreateComponentWorkingCopyList(repository, workspace, componentDTOs);
-
-                        return list;
+                        return CreateComponentWorkingCopyList(repository, workspace, componentDTOs);
                     }
                 }
 
@@ -251,9 +248,7 @@ namespace com.ibm.team.filesystem.client
                     if (componentDTOs != null
                         && componentDTOs.Length != 0)
                     {
-                        List<ComponentWorkingCopy> list =
-                            CreateComponentWorkingCopyList(repository, workspace, componentDTOs);
-                        return list;
+                        return CreateComponentWorkingCopyList(repository, workspace, componentDTOs);
                     }
                 }
 
