@@ -55,8 +55,7 @@ namespace com.ibm.team.filesystem.client
                                     new SourceArtifactVisibility(wscDTO.ReadScope.ReadScope,
                                                                  wscDTO.ReadScope.DefersTo == null ? null : wscDTO.ReadScope.DefersTo.ItemId);
                                 BaselineDTO baselineDTO = wscDTO.Baseline;
-                                ComponentWorkingCopy wsc =
-                                    new ComponentWorkingCopy(
+                                return new ComponentWorkingCopy(
                                         wscDTO.ItemId,
                                         wscDTO.Name,
                                         workspace,
@@ -65,7 +64,6 @@ namespace com.ibm.team.filesystem.client
                                         baselineDTO.Id,
                                         baselineDTO.Name,
                                         visibilityDTO);
-                                return wsc;
                             }
                         }
                     }
