@@ -127,11 +127,11 @@ namespace com.ibm.team.filesystem.client
 
                 if (changesetids != null && changesetids.Count > 0)
                 {
-                    parms.changeSets = new com.ibm.team.filesystem.client.rest.parameters.ParmsChangeSet[changesetids.Count];
-                    List<com.ibm.team.filesystem.client.rest.parameters.ParmsChangeSet> pwis = new List<com.ibm.team.filesystem.client.rest.parameters.ParmsChangeSet>();
+                    parms.changeSets = new ParmsChangeSet[changesetids.Count];
+                    List<ParmsChangeSet> pwis = new List<ParmsChangeSet>();
                     foreach (string workItemId in changesetids)
                     {
-                        com.ibm.team.filesystem.client.rest.parameters.ParmsChangeSet pwi = new com.ibm.team.filesystem.client.rest.parameters.ParmsChangeSet()
+                        ParmsChangeSet pwi = new ParmsChangeSet()
                         {
                             repositoryUrl = repositoryURL,
                             changeSetItemId = workItemId
