@@ -128,17 +128,17 @@ namespace com.ibm.team.filesystem.client
                 if (changesetids != null && changesetids.Count > 0)
                 {
                     parms.changeSets = new ParmsChangeSet[changesetids.Count];
-                    List<ParmsChangeSet> pwis = new List<ParmsChangeSet>();
-                    foreach (string workItemId in changesetids)
+                    List<ParmsChangeSet> parmsChangeSets = new List<ParmsChangeSet>();
+                    foreach (string changeSetId in changesetids)
                     {
-                        ParmsChangeSet pwi = new ParmsChangeSet()
+                        ParmsChangeSet parmsChangeSet = new ParmsChangeSet()
                         {
                             repositoryUrl = repositoryURL,
-                            changeSetItemId = workItemId
+                            changeSetItemId = changeSetId
                         };
-                        pwis.Add(pwi);
+                        parmsChangeSets.Add(parmsChangeSet);
                     }
-                    parms.changeSets = pwis.ToArray();
+                    parms.changeSets = parmsChangeSets.ToArray();
                 }
 
                 return fsClient.getWorkItemHierarchy(parms, new SubProgressMonitor(monitor, 8)); 
