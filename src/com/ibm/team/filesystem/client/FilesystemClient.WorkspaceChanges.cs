@@ -501,8 +501,7 @@ namespace com.ibm.team.filesystem.client
 
         public int GetMaximumThreads(IProgressMonitor monitor)
         {
-            ContentTransferDTO contentTransfer = GetContentTransfer(monitor);
-            return contentTransfer.MaxThreads;
+            return GetContentTransfer(monitor).MaxThreads;
         }
 
         public ContentTransferDTO GetContentTransfer(IProgressMonitor monitor)
@@ -510,8 +509,7 @@ namespace com.ibm.team.filesystem.client
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.GET_CONTENT_TRANSFER, 100);
             try
             {
-                FSServiceInterfaceManager manager = FSServiceInterfaceManager.DefaultInstance;
-                IFilesystemRestClient client = manager.GetFilesystemRestClient(new SubProgressMonitor(monitor, 20));
+                IFilesystemRestClient client = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(new SubProgressMonitor(monitor, 20));
                 return client.getContentTransfer(new SubProgressMonitor(monitor, 80));
             }
             finally
@@ -532,8 +530,7 @@ namespace com.ibm.team.filesystem.client
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.SET_CONTENT_TRANSFER, 100);
             try
             {
-                FSServiceInterfaceManager manager = FSServiceInterfaceManager.DefaultInstance;
-                IFilesystemRestClient client = manager.GetFilesystemRestClient(sandbox, new SubProgressMonitor(monitor, 20));
+                IFilesystemRestClient client = FSServiceInterfaceManager.DefaultInstance.GetFilesystemRestClient(sandbox, new SubProgressMonitor(monitor, 20));
                 client.postContentTransfer(parmsTransfer, new SubProgressMonitor(monitor, 80));
             }
             finally
