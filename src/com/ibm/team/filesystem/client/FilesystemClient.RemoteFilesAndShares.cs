@@ -50,11 +50,11 @@ namespace com.ibm.team.filesystem.client {
             }
             monitor = ProgressMonitorUtil.BeginWork(monitor, FilesystemClientResources.GET_LATEST_STATUS, 20);
 
-            bool useDocument;
+            bool isTargetRepositoryLoggedIn;
             if (string.IsNullOrEmpty(targetWsItemId) || string.IsNullOrEmpty(targetRepositoryUri)) {
-                string destRef = null;
-                useDocument = false;
-                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out useDocument, out targetWsItemId, out destRef, new SubProgressMonitor(monitor, 10))) {
+                string targetWorkspaceName = null;
+                isTargetRepositoryLoggedIn = false;
+                if (!GetFlowTargetInfo(repository, resourcePath, sandboxPath, wsItemId, compItemId, out targetRepositoryUri, out isTargetRepositoryLoggedIn, out targetWsItemId, out targetWorkspaceName, new SubProgressMonitor(monitor, 10))) {
                     return null;
                 }
             }
