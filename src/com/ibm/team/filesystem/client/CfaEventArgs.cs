@@ -5,7 +5,7 @@ namespace com.ibm.team.filesystem.client
 	/// <summary>
 	/// EventArgs class carrying a copy file area
 	/// </summary>
-	public class CfaEventArgs : System.EventArgs
+	public class CfaEventArgs : EventArgs
 	{
 		readonly string copyFileArea;
 

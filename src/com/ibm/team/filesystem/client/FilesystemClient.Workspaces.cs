@@ -299,7 +299,7 @@ namespace com.ibm.team.filesystem.client {
 					return null;
 				}
 
-				Workspace workspace = queryWorkspaceDTO.Workspace;;
+				Workspace workspace = queryWorkspaceDTO.Workspace;
 
 				List<QueryWorkspace> workspaces = new List<QueryWorkspace>();
 				QueryWorkspace queryWorkspace = new QueryWorkspace(projectArea.Parent.ConnectionInfo.RepositoryURI, workspace.ItemId, false, false);
