@@ -72,6 +72,10 @@ namespace FilesystemClient.Tests
         public void WithNoBaselineHistoryInTheWorkspaceTheLatestBaselineIsTheComponentsNewest()
         {
             s.Server.CreateBaseline(s.Stream, s.Component.ItemId, "1.0");
+            BaselineDTO initial = Client.DefaultInstance.GetLatestBaselineInWorkspace(s.Repository, s.Workspace.ItemId, s.Component.ItemId, s.Sandbox, s.Monitor);
+            Assert.Equal(RepositoryStandIn.INITIAL_BASELINE, initial?.Name);
+
+            s.Server.Baselines.Remove(s.Server.CreateBaseline(s.Workspace, s.Component.ItemId, "Gone"));
             BaselineDTO baseline = Client.DefaultInstance.GetLatestBaselineInWorkspace(s.Repository, s.Workspace.ItemId, s.Component.ItemId, s.Sandbox, s.Monitor);
             Assert.Equal("1.0", baseline?.Name);
         }

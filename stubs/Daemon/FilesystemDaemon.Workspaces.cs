@@ -228,7 +228,8 @@ namespace com.ibm.team.filesystem.service.fsdaemon
 
         /// <summary>
         /// Baselines: those with the given ids; else the baseline a component of a workspace is at (its history there, none when
-        /// it was never set to a baseline there); else the component's baselines in the repository, newest first (at most max when max is set).
+        /// the baseline it was set to is no longer in the repository); else the component's baselines in the repository, newest
+        /// first (at most max when max is set).
         /// </summary>
         public GetBaselinesDTO getBaselines(ParmsGetBaselines parms, IProgressMonitor monitor)
         {
@@ -256,7 +257,7 @@ namespace com.ibm.team.filesystem.service.fsdaemon
                     {
                         throw new TeamRepositoryException(String.Format("The workspace {0} has no component {1}.", parms.workspaceItemId, parms.componentItemId));
                     }
-                    if (entry.BaselineId == null)
+                    if (entry.BaselineId != null && server.FindBaseline(entry.BaselineId) == null)
                     {
                         return new GetBaselinesDTO();
                     }
